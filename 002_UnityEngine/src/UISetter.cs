@@ -1,0 +1,45 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+/// <summary>
+/// Copies a value between a settings property and a UI control, converting types, and runs a
+/// follow-up event after each direction.
+/// </summary>
+public class UISetter : MonoBehaviour
+{
+    public UnityPropertyDelegate UIElementProp;
+    public UnityPropertyDelegate SettingsProp;
+
+    public UnityEvent AfterElementFromSettings;
+    public UnityEvent AfterSettingsFromElement;
+
+    private void Awake()
+    {
+        EventSystem.Connect(Game.GameSession, "SettingsLoaded", OnSettingsLoaded);
+    }
+
+    private void OnSettingsLoaded()
+    {
+        SetElementFromSettings();
+    }
+
+    /// <summary>
+    /// Refreshing on enable keeps the control in step with settings changed while it was hidden.
+    /// </summary>
+    private void OnEnable()
+    {
+        SetElementFromSettings();
+    }
+
+    public void SetSettingsFromElement()
+    {
+        UIElementProp.SetValueConverted(SettingsProp.GetValue());
+        AfterSettingsFromElement.Invoke();
+    }
+
+    public void SetElementFromSettings()
+    {
+        SettingsProp.SetValueConverted(UIElementProp.GetValue());
+        AfterElementFromSettings.Invoke();
+    }
+}

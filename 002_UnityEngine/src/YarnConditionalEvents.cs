@@ -1,0 +1,95 @@
+using UnityEngine;
+
+/// <summary>
+/// Evaluates one Yarn variable against a fixed value whenever the listened event fires, then
+/// dispatches exactly one of two events on this object.
+/// </summary>
+public class DispatchYarnConditionalEventOnEvent : OnEvent {
+	public Yarn.Value Value = new Yarn.Value(true);
+	public YarnComparison.ComparisonType Comparison = YarnComparison.ComparisonType.EqualTo;
+	public string VariableName;
+	public bool UseDefaultIfNotFound = true;
+	public Events EventOnTrue = (Events) "ConditionTrue";
+	public Events EventOnFalse = (Events) "ConditionFalse";
+	public override void OnEventFunc(EventData data) {
+		YarnComparison condition = new YarnComparison(Value, Comparison, VariableName);
+		if (condition.Evaluate(UseDefaultIfNotFound)) {
+			EventSystem.DispatchEvent(gameObject, EventOnTrue);
+		}
+		else {
+			EventSystem.DispatchEvent(gameObject, EventOnFalse);
+		}
+	}
+}
+
+[System.Serializable]
+public struct YarnComparison {
+	[System.Serializable]
+	public enum ComparisonType {
+		LessThan,
+		LessThanOrEqualTo,
+		EqualTo,
+		NotEqualTo,
+		GreaterThanOrEqualTo,
+		GreaterThan
+	}
+
+	public Yarn.Value Value;
+	public ComparisonType Comparison;
+	public string VariableName;
+
+	public YarnComparison(Yarn.Value val, ComparisonType comp, string variableName) {
+		Value = val;
+		Comparison = comp;
+		VariableName = variableName;
+	}
+
+	/// <summary>
+	/// Returns false without comparing when the variable is missing and defaults are off; otherwise
+	/// a missing variable is compared as a fresh value of the same type as Value.
+	/// </summary>
+	public bool Evaluate(bool useDefaultIfNotFound = true) {
+		Yarn.Value toCheck;
+		if (!VariableStorage.TryGetVariable(VariableName, out toCheck)) {
+			Debug.LogWarning("Comparing to non-existant variable: " + VariableName);
+			Debug.LogWarning("Available variables:\n" + VariableStorageManager.VariableNamesString);
+			if (useDefaultIfNotFound) {
+				toCheck = new Yarn.Value() { type = Value.type };
+			}
+			else {
+				return false;
+			}
+		}
+
+		// Operands read stored-value-first, so LessThan is true when Value is below the stored
+		// variable, not the other way round.
+		switch (Comparison) {
+			case ComparisonType.LessThan:
+				return Value < toCheck;
+			case ComparisonType.LessThanOrEqualTo:
+				return Value <= toCheck;
+			case ComparisonType.EqualTo:
+				return Value.Equals(toCheck);
+			case ComparisonType.NotEqualTo:
+				return !Value.Equals(toCheck);
+			case ComparisonType.GreaterThanOrEqualTo:
+				return Value >= toCheck;
+			case ComparisonType.GreaterThan:
+				return Value > toCheck;
+		}
+		return false;
+	}
+}
+
+public class SetYarnVariableOnEvent : OnEvent {
+
+	public string VariableName;
+	public Yarn.Value Value;
+	public bool SerializeVariable = true;
+
+    public override void OnEventFunc(EventData data) {
+        // A new Yarn.Value is built from the field so the stored variable is a separate object
+        // from this component's serialized value.
+        VariableStorage.SetVariable(VariableName, new Yarn.Value(Value), SerializeVariable);
+	}
+}
