@@ -4,6 +4,8 @@ using System.Linq;
 
 public abstract partial class SingletonScriptableObject<T> : ScriptableObject where T : ScriptableObject
 {
+    private static T s_instance;
+
     public static T Instance
     {
         get

@@ -1,5 +1,4 @@
 using ActionSystem;
-using ActionSystem.Internal;
 using UnityEngine;
 
 public class ActionExample : MonoBehaviour

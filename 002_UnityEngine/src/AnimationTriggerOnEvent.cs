@@ -1,4 +1,3 @@
-using ActionSystem.Internal;
 using UnityEngine;
 using ActionSystem;
 

@@ -1,5 +1,4 @@
 using ActionSystem;
-using Filiecs.ex;
 using System.Linq.Expressions;
 using UnityEngine;
 

@@ -7,11 +7,9 @@ using System.Linq;
 using TMPro;
 using Yarn.Unity;
 
-using Modding;
 
 using static PoseManager;
 
-using Utilities;
 
 using Priority_Queue;
 

@@ -1,5 +1,4 @@
 using TMPro;
-using UE.AT;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TMPro;
-using UI.Forms;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 #nullable enable
 
-using Filiecs.Ecs;
 using TMPro;
 using UnityEngine;
 using Yarn;

@@ -1,4 +1,3 @@
-using Filiecs;
 using UnityEngine;
 using System.Linq.Expressions;
 using System.Collections.Generic;

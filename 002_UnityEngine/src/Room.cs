@@ -1,5 +1,3 @@
-using Filigree;
-using Filigree.KBAssets;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Serialization;

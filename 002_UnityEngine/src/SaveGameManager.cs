@@ -9,7 +9,6 @@ using System;
 using static SaveableFile;
 using UnityEngine.AddressableAssets;
 using Yarn.Unity;
-using UI.Dialogue;
 
 /// <summary>
 /// Save game manager subsystem. Controls saving and loading how the game operates.

@@ -1,4 +1,3 @@
-using TelraDex;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using Yarn.Unity;
 using System.Collections.Generic;
 using UnityEngine;
-using K2;
 using TMPro;
 
 // Singleton for keeping track of the last X pages that were shown

@@ -1,8 +1,5 @@
-using Crayon.Dialogue;
-using Crayon.Writing;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
-using AdvDebugging;
 
 public class YarnLibrary : Yarn.Library
 {

@@ -3,7 +3,7 @@ namespace DisCo {
   using UnityEngine;
   using Sirenix.OdinInspector;
   using UEAT;
-  using Game;
+  using static Game;
   using Yarn.Unity;
   using Yarn;
   using UnityEngine.Serialization;
