@@ -180,7 +180,7 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
 
                 Action<PoseManager.NodeInfo> modifier = null;
                 // Multiple poses are read from the character's own settings, not from this node.
-                bool allowMultiple = Settings.GetCharacterSettings(yarnInitials)?.AllowMultiplePoses ?? default(bool?).Value;
+                bool allowMultiple = Settings.GetCharacterSettings(yarnInitials)?.AllowMultiplePoses ?? false;
                 // A struct cannot capture this in a lambda, so a copy is captured instead. Later
                 // edits to the stored entry are not seen by the callback.
                 NodeInfo currentNode = this;
@@ -415,6 +415,12 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
         {
             poseMap[pose] = 1;
         }
+        try { return LoadPrefabForPose(pose, out wasChanged, onPrefabLoaded); }
+        finally { poseMap[pose]--; }
+    }
+
+    private AssetReference LoadPrefabForPose(string pose, out bool wasChanged, Action<GameObject, AssetReference> onPrefabLoaded)
+    {
         wasChanged = false;
         AssetReference assetRef = PoseDatabase.GetAsset(pose);
         if (assetRef != null)
@@ -636,7 +642,11 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
         AvailableDates.Clear();
         EventSystem.Disconnect(Game.GameSession, "PreRoomLoaded", SetupPersistentPoses);
         EventSystem.Disconnect(Game.GameSession, "GameLoaded", OnGameLoaded);
-        EventSystem.Disconnect(Game.GameSession, "UIInitialized", OnTextBoxInitialized);
+        EventSystem.Disconnect(Game.GameSession, "TextBoxInitialized", OnTextBoxInitialized);
+        EventSystem.Disconnect(Game.GameSession, "PreTimePassed", SetupPersistentPoses);
+        EventSystem.Disconnect(Game.GameSession, "AllTextsLoaded", OnAllTextsLoaded);
+        EventSystem.Disconnect(Game.GameSession, "ResetState", this);
+        EventSystem.Disconnect(Game.GameSession, "AllTextsInitialized", OnAllTextsInitialized);
     }
 
     public void PickDateByName(string name)
@@ -798,18 +808,7 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
                 {
                     info.DialogueNode = dialogueNode;
                 }
-                // When the character is standing on this node, its live dialogue component is
-                // updated straight away.
-                if (ActiveNode != null && ActiveNode.NodeName == info.NodeName)
-                {
-                    StartDialogueOnInventoryObjectUse dialogueOnItemUse = ActiveNode.CharacterInstance.GetOrAddComponentInChildren<StartDialogueOnInventoryObjectUse>();
-                    dialogueOnItemUse.NoItemDialogue = dialogueNode;
-                    dialogueOnItemUse.ItemDialoguePairs = new(dialogueOnItemUse.InitialPairs);
-                    dialogueOnItemUse.ItemDialoguePairs.AddRange(itemDialogues);
-                    ActiveNode.Node.UpdateInteractiveAndCollider(ActiveNode.CharacterInstance);
-                    ActiveNode.Node.CurrentNodeInfo.CurrentDialogueJson = JsonUtility.ToJson(dialogueOnItemUse);
-                }
-                if (itemDialogues != null)
+                if (itemDialogues != null && itemDialogues.Count > 0)
                 {
                     info.ItemDialogues = itemDialogues;
                 }
@@ -829,6 +828,17 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
                 if (conditional != null)
                 {
                     info.ConditionalStatement = conditional;
+                }
+                // When the character is standing on this node, its live dialogue component is
+                // updated straight away.
+                if (ActiveNode != null && ActiveNode.NodeName == info.NodeName)
+                {
+                    StartDialogueOnInventoryObjectUse dialogueOnItemUse = ActiveNode.CharacterInstance.GetOrAddComponentInChildren<StartDialogueOnInventoryObjectUse>();
+                    dialogueOnItemUse.NoItemDialogue = info.DialogueNode;
+                    dialogueOnItemUse.ItemDialoguePairs = new(dialogueOnItemUse.InitialPairs);
+                    dialogueOnItemUse.ItemDialoguePairs.AddRange(info.ItemDialogues);
+                    ActiveNode.Node.UpdateInteractiveAndCollider(ActiveNode.CharacterInstance);
+                    ActiveNode.Node.CurrentNodeInfo.CurrentDialogueJson = JsonUtility.ToJson(dialogueOnItemUse);
                 }
                 // NodeInfo is a struct, so the edited copy has to be written back into the list.
                 PersistentPoses[i] = info;

@@ -6,6 +6,7 @@ using System.Linq;
 
 using TMPro;
 using Yarn.Unity;
+using DisCo;
 
 
 using static PoseManager;
@@ -154,11 +155,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     /// </summary>
     public static void RegisterCommand(string commandName, Command func)
     {
-        Command f;
-        if (CommandMap.TryGetValue(commandName, out f))
-            f += func;
-        else
-            CommandMap.Add(commandName, func);
+        CommandMap[commandName] = func;
     }
 
 
@@ -166,7 +163,13 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     {
         Command f;
         if (CommandMap.TryGetValue(commandName, out f))
+        {
             f -= func;
+            if (f == null)
+                CommandMap.Remove(commandName);
+            else
+                CommandMap[commandName] = f;
+        }
     }
 
     /// <summary>
@@ -305,6 +308,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         RegisterCommand("setOnClick", OnSetOnClick);
         RegisterCommand("setPortrait", OnSetPortrait);
         RegisterCommand("clearPortrait", OnClearPortrait);
+        RegisterCommand("flipxOn", OnFlipxOn);
+        RegisterCommand("flipxOff", OnFlipxOff);
 
         EventSystem.Connect(DialogueManager.Instance.gameObject, "CommandResult", OnCommandResult);
         EventSystem.Connect(Game.GameSession, "LineStarted", OnLineStarted);
@@ -411,7 +416,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
         // Pausing lasts until PreRoomLoaded. That handler also lowers RoomWillBeLoaded, so
         // deferred actions registered on the same event see the room as loaded.
-        EventSystem.Connect(Game.GameSession, "PreRoomLoaded", () =>
+        EventRoutine.Create(Game.GameSession, "PreRoomLoaded", () =>
         {
             Instance.RoomWillBeLoaded = false;
             Game.Paused = false;
@@ -1230,9 +1235,12 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             Debug.LogWarning("Too many paramaters passed to 'setVolume'");
 
         if (MusicController.Instance != null)
-            MusicController.Instance.FadeVolume(gainMusic, gainLoop);
+            MusicController.Instance.FadeVolume(gainMusic, MusicController.Instance.FadeDuration);
         else
             Debug.LogWarning("Attempted to setVolume when no MusicController instance exists.");
+        var yarngameui = GameObject.Find("YarnGameUI(Clone)");
+        if (yarngameui)
+            yarngameui.GetComponent<LoopController>().Volume = gainLoop;
     }))(data);
 
     private void OnResetName(CommandEventData data) => Delayable(MinParamaters("resetName", 1, (data) =>
@@ -1580,7 +1588,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     {
         bool endWithDialogue = false;
         bool instant = false;
-        foreach (var tag in data.Data.Skip(1))
+        foreach (var tag in data.Data)
         {
             switch (ParamaterParser.Name(tag))
             {
@@ -2972,6 +2980,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
         private void OnRemoveTrigger(EventData data)
         {
+            RemoveTrigger();
         }
 
         [Serializable]

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -43,6 +44,23 @@ public class ConfirmationObject : MonoBehaviour
 	private void Awake()
 	{
 		EventSystem.Connect( gameObject , "EnterPressed" , OnEnterPessed );
+	}
+
+	/// <summary>
+	/// Adds a button named ButtonNamePrefix + title under ButtonParent. A press runs onClick (when
+	/// given) and then closes this confirmation. flag has no effect.
+	/// </summary>
+	public ButtonObject AddButton( string title , UnityAction onClick = null , bool flag = false )
+	{
+		ButtonObject button = Instantiate( ButtonPrefab , ButtonParent );
+		button.name = ButtonObject.ButtonNamePrefix + title;
+		button.TitleText = title;
+		if ( onClick != null ) {
+			button.Button.onClick.AddListener( onClick );
+		}
+		button.Button.onClick.AddListener( () => Destroy( gameObject ) );
+		ChildButtons.Add( button );
+		return button;
 	}
 
 	/// <summary>

@@ -104,8 +104,8 @@ public class DateInfo : ScriptableObject
 		}
 
 		Yarn.Value completed;
-		// Completion is checked here under "Date." + DateName, while IsCompleted and End use
-		// WorldManager.CompletedDates.
+		// "Date." + DateName reads WorldManager.CompletedDates (registered as the "Date" holder),
+		// the storage IsCompleted and End use.
 		if (VariableStorage.TryGetVariable("Date." + DateName, out completed) && completed.boolValue)
 		{
 			return;
@@ -266,9 +266,7 @@ public class DateInfo : ScriptableObject
 		VariableStorage.TryGetVariable("Date_Start_Bits", out dateStart);
 		eventData["bits_change"] = (int)currentBits - dateStart.AsNumber;
 
-		// Date_Start_Bits was stored with VariableStorage.SetVariable, but this removes it from
-		// the character's local variables.
-		Character.LocalVariables.RemoveValue("Date_Start_Bits");
+		VariableStorage.RemoveVariable("Date_Start_Bits");
 		Analytics.CustomEvent("Date_End", eventData as IDictionary<string, object>);
 		Analytics.FlushEvents();
 

@@ -3,7 +3,6 @@ using System.Linq.Expressions;
 
 using System.Reflection;
 using ActionSystem;
-using System;
 using TMPro;
 
 public class EditTextColorOnEvent : EditOnEvent

@@ -186,6 +186,9 @@ public class GameGlobals : ScriptableObject
 		}
 	}
 
+	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+	private static void OnGameLoad() => EventSystem.Connect(Game.GameSession, "AllTextsLoaded", Instance.OnAssetsLoaded);
+
 	/// <summary>
 	/// Runs the initial Yarn nodes, then disconnects so it fires once, and only then announces
 	/// "AllTextsInitialized".

@@ -36,8 +36,8 @@ public class GraphicsSettings : ScriptableObject, ISerializationCallbackReceiver
 				// above the screen never raises the keyword; e.g. cap 1920x1080 on a 1280-wide
 				// screen gives RES_1280x720.
 				ChangePostProcessQuality((PostProcessQuality)Mathf.Min((int)value, (int)Screen_PP_Quality));
-				_MaximumOutlineRes = value;
 			}
+			_MaximumOutlineRes = value;
 		}
 	}
 

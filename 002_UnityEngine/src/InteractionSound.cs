@@ -43,7 +43,7 @@ public class InteractionSound : MonoBehaviour
         {
             // Movement is measured from where the cursor first entered, so once it has moved more
             // than 0.1 pixels this stays true until the button is released.
-            while ((!OnlyIfMouseDown || Input.GetMouseButton(0)) && (!OnlyOnMouseMove || Vector3.Distance(initialMousePos, Input.mousePosition) > 0.1f))
+            while (MouseOver && (!OnlyIfMouseDown || Input.GetMouseButton(0)) && (!OnlyOnMouseMove || Vector3.Distance(initialMousePos, Input.mousePosition) > 0.1f))
             {
                 // A new cue starts only after the previous one ends, so sounds never overlap.
                 if (CurrentSound == null || !CurrentSound.isPlaying)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UEAT;
 
 [ExecuteAlways]
 public class MatchSpriteProperty : MonoBehaviour

@@ -10,6 +10,7 @@ public class MoveSelectableOnEvent : OnEvent
     Selectable ThisSelectable;
     public override void Awake()
     {
+        base.Awake();
         ThisSelectable = GetComponent<Selectable>();
     }
     public override void OnEventFunc(EventData data)

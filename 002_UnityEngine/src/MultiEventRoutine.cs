@@ -118,10 +118,8 @@ public class MultiEventRoutine : EventRoutine
 			return;
 		}
 
-		// ev is a struct copy, so this flag never reaches RecievedEvents; the early return above
-		// does not fire for repeats.
+		RecievedEvents[index].EventRecieved = true;
 		var ev = RecievedEvents[index];
-		ev.EventRecieved = true;
 		
 		var listenTarget = this.ListenTarget;
 		if (!(listenTarget is null))

@@ -160,7 +160,7 @@ public class OutlinePostProcess : MonoBehaviour
                 }
 
                 prop.InstantComplete();
-            }, dispatchMode: MultiEventRoutine.DispatchMode.AllEvents);
+            }, mode: MultiEventRoutine.DispatchMode.AllEvents);
         });
     }
 
@@ -320,7 +320,7 @@ public class OutlinePostProcess : MonoBehaviour
             Graphics.Blit(source, _tempTexture, _lightingMaterial);
         }
 
-        if(OutlinedObjects.Count > 0 && !RoomManager.IsRoomBeingLoaded && GraphicsSettings.Instance.MaximumOutlineRes != GraphicsSettings.OutlineRes.OFF)
+        if(OutlinedObjects.Count > 0 && !RoomManager.IsRoomBeingLoaded && GraphicsSettings.Instance.MaximumOutlineRes != GraphicsSettings.PostProcessQuality.None)
         {
             //Get best resolution for the outline pass
             Vector2Int bestRes = GraphicsSettings.GetBestOutlineResolution();
@@ -354,7 +354,7 @@ public class OutlinePostProcess : MonoBehaviour
 
         if (BlurEnabled)
         {
-            Blur.RenderWithParams(destination, destination, _blurComp.material, BlurIterations, blurIntensity);
+            Blur.RenderWithParams(destination, destination, _blurComp.material, BlurIterations, BlurSpread);
         }
 
 

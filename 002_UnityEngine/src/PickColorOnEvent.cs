@@ -1,4 +1,5 @@
 using UnityEngine;
+using UEAT;
 
 public class PickColorOnEvent : OnEvent {
     public ColorPropertyDelegate InitialColor = new ColorPropertyDelegate();

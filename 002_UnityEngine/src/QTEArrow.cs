@@ -23,10 +23,10 @@ public class QTEArrow : MonoBehaviour
 
     //All arrow input. Used to check if an invalid input is pressed
     List<InputCodes> AllInput = new List<InputCodes>() {
-        InputCodes.UpArrow, InputCodes.W,
-        InputCodes.DownArrow, InputCodes.S,
-        InputCodes.LeftArrow, InputCodes.A,
-        InputCodes.RightArrow, InputCodes.D
+        KeyCode.UpArrow, KeyCode.W,
+        KeyCode.DownArrow, KeyCode.S,
+        KeyCode.LeftArrow, KeyCode.A,
+        KeyCode.RightArrow, KeyCode.D
     };
 
     //The sprite of the arrow. Used to change sprite colors
@@ -45,19 +45,19 @@ public class QTEArrow : MonoBehaviour
         {
             case Direction.Up:
                 transform.localEulerAngles = new Vector3(0, 0, 90);
-                ValidInput = new List<InputCodes>() { InputCodes.UpArrow, InputCodes.W };
+                ValidInput = new List<InputCodes>() { KeyCode.UpArrow, KeyCode.W };
                 return;
             case Direction.Down:
                 transform.localEulerAngles = new Vector3(0, 0, -90);
-                ValidInput = new List<InputCodes>() { InputCodes.DownArrow, InputCodes.S };
+                ValidInput = new List<InputCodes>() { KeyCode.DownArrow, KeyCode.S };
                 return;
             case Direction.Left:
                 transform.localEulerAngles = new Vector3(0, 0, 180);
-                ValidInput = new List<InputCodes>() { InputCodes.LeftArrow, InputCodes.A };
+                ValidInput = new List<InputCodes>() { KeyCode.LeftArrow, KeyCode.A };
                 return;
             case Direction.Right:
                 transform.localEulerAngles = new Vector3(0, 0, 0);
-                ValidInput = new List<InputCodes>() { InputCodes.RightArrow, InputCodes.D };
+                ValidInput = new List<InputCodes>() { KeyCode.RightArrow, KeyCode.D };
                 return;
             default:
                 return;

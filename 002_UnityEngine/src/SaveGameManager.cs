@@ -9,6 +9,7 @@ using System;
 using static SaveableFile;
 using UnityEngine.AddressableAssets;
 using Yarn.Unity;
+using DisCo;
 
 /// <summary>
 /// Save game manager subsystem. Controls saving and loading how the game operates.
@@ -74,13 +75,14 @@ public class SaveGameManager : MonoBehaviour
         DeleteIncompatibleFiles();
 
         LoadFile(out SettingsFile, SaveFileLocation, SettingsFileName);
-        EventSystem.DispatchEvent(Game.GameSession, "SettingsLoaded");
+        LoadSettings();
         EventSystem.Connect(Game.GameSession, "AllCharactersLoaded", OnAllCharactersLoaded);
     }
 
     private void OnAllCharactersLoaded(EventData data)
     {
         LoadFile(out CharacterNamesFile, SaveFileLocation, CharacterNamesFileName);
+        LoadNames();
 
         // Forces name colours fully opaque after loading names, since a stored colour can carry
         // alpha below 1.
@@ -202,9 +204,8 @@ public class SaveGameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A new name saves at once; an existing one asks first. Declining releases the thumbnail
-    /// through Addressables and reports false; accepting deletes the old save before writing the
-    /// new one.
+    /// A new name saves at once; an existing one asks first. Declining destroys the thumbnail and
+    /// reports false; accepting deletes the old save before writing the new one.
     /// </summary>
     public static void SaveGame(string fileName, Texture2D thumbnail, bool isAutosave = false, Action<bool> onSaveResult = null)
     {
@@ -223,7 +224,7 @@ public class SaveGameManager : MonoBehaviour
             }
             void onNo()
             {
-                Addressables.Release(thumbnail);
+                UnityEngine.Object.Destroy(thumbnail);
                 onSaveResult?.Invoke(false);
             }
 
@@ -265,15 +266,16 @@ public class SaveGameManager : MonoBehaviour
 
             saveData.TextureDimensions.x = thumbnail.width;
             saveData.TextureDimensions.y = thumbnail.height;
+            UnityEngine.Object.Destroy(thumbnail);
         }
         else
         {
             saveData.TextureDimensions = new Vector2Int();
         }
 
-        // Building the file with its data is expected to write it; only then is it listed, and Add
-        // throws if the name is still present.
-        var saveFile = new SaveableFile<SaveFileInfo>(saveData, Instance.SaveFileLocation + "/" + SaveFileFolder, fileName, SaveFileExtension);
+        // Building the file with its data writes it; only then is it listed, and Add throws if the
+        // name is still present.
+        var saveFile = new SaveableFile<SaveFileInfo>(saveData, Instance.SaveFileLocation + "/" + SaveFileFolder, fileName, SaveFileExtension, saveImmediately: true);
         Instance.SaveFileList.Add(fileName, saveFile);
     }
 

@@ -13,6 +13,7 @@ public class SetVelocityMagnitudeOnEvent : OnEvent
 
     public override void Start()
     {
+        base.Start();
         Body2D = GetComponent<Rigidbody2D>();
     }
 

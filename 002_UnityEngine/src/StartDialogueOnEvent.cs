@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using DisCo;
 
 public class StartDialogueOnEvent : OnEvent {
 	public string StartNode;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Yarn.Unity;
+using DisCo;
 
 [Serializable, ExecuteInEditMode]
 public class StartDialogueOnInventoryObjectUse : MonoBehaviour

@@ -162,6 +162,7 @@ public static class TagProcesser {
 				++j;
 				if (j < input.Length && input[j] == '/') {
 					//may have found a tag with an empty variable, keep looking
+					isOpeningTag = false;
 					openingIndex = j - 1;
 					nameIndex = j + 1;
 				}
@@ -223,6 +224,7 @@ public static class TagProcesser {
 		outInfo.TagText = tag;
 		outInfo.IsOpening = isOpeningTag;
 		outInfo.IsSelfClosing = isSelfClosing;
+		outInfo.ValidTagIndex = Array.IndexOf(ValidTags, tagName);
 
 		// Registered custom names take precedence; every other tag is marked Standard.
 		if (CustomTags.CustomTagsList.TryGetValue(tagName, out ICustomTag customTag)) {
@@ -252,7 +254,7 @@ public static class TagProcesser {
 
 			while (GetNextTag(secondHalf, out TagInfo info)) {
 				if (info.IsOpening) {
-					if (!info.IsSelfClosing) {
+					if (!info.IsSelfClosing && info.ValidTagIndex >= 0) {
 						tagStack.Add(info);
 					}
 				}
@@ -265,7 +267,7 @@ public static class TagProcesser {
 			}
 
 			foreach (TagInfo openTag in tagStack) {
-				// Closing names come from ValidTags, so only i, b and color are closed correctly.
+				// Only i, b and color are carried across words.
 				splitWords[i] += string.Format("</{0}>", ValidTags[openTag.ValidTagIndex]);
 			}
 		}

@@ -34,7 +34,7 @@ public class TextBoxProController : MonoBehaviour
     /// pageToDisplay is one-based while pageInfo is zero-based, hence the minus one; the result is
     /// clamped so a page of zero or below reads page 0.
     /// </summary>
-    public TMP_PageInfo CurrentPage => TextComp.textInfo.pageInfo[Mathf.Max(0, Mathf.Min(TextComp.textInfo.pageCount, TextComp.pageToDisplay - 1))];
+    public TMP_PageInfo CurrentPage => TextComp.textInfo.pageInfo[Mathf.Max(0, Mathf.Min(TextComp.textInfo.pageCount - 1, TextComp.pageToDisplay - 1))];
     public bool IsLastWord => TextComp.maxVisibleWords >= TextComp.textInfo.wordCount;
 
     public void Awake()

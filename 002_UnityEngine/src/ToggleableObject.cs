@@ -92,11 +92,13 @@ public class ToggleableObject : InteractiveObject
     }
     protected override void OnDisable()
     {
+        base.OnDisable();
         // Always fires OnToggleOff and ToggledOff, even when the object is already off.
         ToggleOff();
     }
     protected override void OnDestroy()
     {
+        base.OnDestroy();
         ToggleOff();
     }
 }

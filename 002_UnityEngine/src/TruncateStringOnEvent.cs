@@ -1,4 +1,5 @@
 using UnityEngine;
+using UEAT;
 
 public class TruncateStringOnEvent : OnEvent
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UEAT;
 using UnityEngine.Events;
 
 /// <summary>
@@ -33,13 +34,13 @@ public class UISetter : MonoBehaviour
 
     public void SetSettingsFromElement()
     {
-        UIElementProp.SetValueConverted(SettingsProp.GetValue());
+        SettingsProp.SetValueConverted(UIElementProp.GetValue());
         AfterSettingsFromElement.Invoke();
     }
 
     public void SetElementFromSettings()
     {
-        SettingsProp.SetValueConverted(UIElementProp.GetValue());
+        UIElementProp.SetValueConverted(SettingsProp.GetValue());
         AfterElementFromSettings.Invoke();
     }
 }

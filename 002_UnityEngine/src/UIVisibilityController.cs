@@ -31,6 +31,8 @@ public class UIVisibilityController : MonoBehaviour
         SceneManager.sceneLoaded += OnSceneLoad;
     }
 
+    private void Start() => EventSystem.DispatchEvent(Game.GameSession, "UIInitialized");
+
     private void OnUIInitialized(EventData data)
     {
         UIInitialized = true;

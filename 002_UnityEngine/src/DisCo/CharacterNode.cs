@@ -136,7 +136,7 @@ namespace DisCo {
     public void ApplyPreNodeSettings(PoseManager.NodeInfo nodeInfo, GameObject characterInstance) {
       if(StoredNodeInfo.IsOccupied) {
         StoredNodeInfo.Clear();
-        EventSystem.Disconnect(gameObject, DialogueEvent, OnRestartNode);
+        EventSystem.Disconnect(GameSession, DialogueEvent, OnRestartNode);
       }
 
 

@@ -1,0 +1,6 @@
+/// <summary>
+/// Controller buttons (none are bound yet).
+/// </summary>
+public enum Buttons
+{
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Label options of CustomNamesAttribute.
+/// </summary>
+public enum EditorNameFlags
+{
+    AllSame,
+}

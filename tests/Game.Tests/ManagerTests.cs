@@ -1,0 +1,147 @@
+using System.Collections.Generic;
+using System.IO;
+using DisCo;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The managers in a small scene "Town": rooms Hall and Park, a fader, the "Center" dialogue node
+/// and the character MK (pose "happy"), with commands sent as the dialogue sends them.
+/// </summary>
+public class ManagerTests
+{
+    readonly List<string> events = new List<string>();
+
+    public ManagerTests()
+    {
+        Host.Reset();
+        Assets.Folder = Path.Combine(Path.GetTempPath(), "manager-tests");
+        Write("Resources/ScriptableObjects/AssetManager", @"{""m_Script"": ""AssetManager"", ""Rooms"": {
+            ""SerializedAssets"": [{""AssetTag"": ""Hall"", ""AssetRef"": {""m_AssetGUID"": ""room-hall""}},
+                                   {""AssetTag"": ""Park"", ""AssetRef"": {""m_AssetGUID"": ""room-park""}}],
+            ""SerializedRooms"": [{""RoomName"": ""Hall"", ""SceneName"": ""Town""}, {""RoomName"": ""Park"", ""SceneName"": ""Town""}]}}");
+        Write("Resources/ScriptableObjects/GameGlobals", @"{""m_Script"": ""GameGlobals"", ""UseCharacterTextStyle"": false, ""UseCharacterTextColor"": false}");
+        Write("Characters/MK", @"{""m_Script"": ""CharacterSettings"", ""_YarnInitials"": ""MK"", ""_DefaultPose"": ""happy"",
+            ""PoseDatabase"": {""SerializedAssets"": [{""AssetTag"": ""happy"", ""AssetRef"": {""m_AssetGUID"": ""mk-happy""}}]}}");
+        foreach (string room in new[] { "Hall", "Park" })
+        {
+            GameObject prefab = Host.CreatePrefab(room);
+            prefab.AddComponent<Room>();
+            Assets.Register("room-" + room.ToLower(), prefab);
+        }
+        GameObject mk = Host.CreatePrefab("MK");
+        mk.AddComponent<SpriteRenderer>();
+        mk.AddComponent<Animator>();
+        mk.AddComponent<BasicCharacter>();
+        Assets.Register("mk-happy", mk);
+        Assets.Load("Characters/MK", typeof(CharacterSettings));
+        Host.RegisterScene("Town", BuildTown);
+        Host.Start("Town");
+        foreach (string name in new[] { "FadeOutDone", "FadeInDone", "PreTimePassed", "TimePassed", "NewSceneLoaded" })
+        {
+            Game.GameSession.Connect(name, _ => events.Add(name));
+        }
+        Host.Frames(5);
+        RoomManager.LoadRoom("Hall");
+        Host.RunFor(2);
+        events.Clear();
+    }
+
+    static void Write(string key, string json)
+    {
+        string file = Path.Combine(Assets.Folder, key + ".json");
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, json);
+    }
+
+    static void BuildTown()
+    {
+        new GameObject("DialogueManager").AddComponent<DialogueManager>().enabled = false;
+        new GameObject("CommandHandler").AddComponent<CommandHandler>();
+        var fade = new GameObject("Fade") { tag = "FadeInOut" };
+        fade.AddComponent<Image>();
+        fade.AddComponent<FadeController>();
+        new GameObject("RoomLoader").AddComponent<RoomLoader>();
+        new GameObject("Center").AddComponent<CharacterNode>();
+    }
+
+    /// <summary>Runs a command as the dialogue does, then two seconds of frames.</summary>
+    static void Command(string text)
+    {
+        DialogueManager.Instance.InstantComplete = true;
+        DialogueManager.Instance.gameObject.DispatchEvent("CommandResult", new CommandEventData(text));
+        Host.RunFor(2);
+    }
+
+    [Fact]
+    public void RoomCommandFadesOutSwitchesTheRoomAndFadesIn()
+    {
+        Image fade = FadeController.Instance.GetComponent<Image>();
+        Room hall = RoomLoader.CurrentRoom;
+        var atFadedOut = new List<object>();
+        Game.GameSession.Connect("FadeOutDone", _ => atFadedOut.AddRange(new object[] { fade.color.a, RoomLoader.CurrentRoom.name }));
+
+        Command("room Park");
+
+        Assert.Equal(new object[] { 1f, "Hall" }, atFadedOut);
+        Assert.Equal(new[] { "FadeOutDone", "FadeInDone" }, events);
+        Assert.Equal("Park", RoomLoader.CurrentRoom.name);
+        Assert.False(hall.gameObject.activeSelf);
+        Assert.Equal(0f, fade.color.a);
+        Assert.False(RoomManager.IsRoomBeingLoaded);
+    }
+
+    [Fact]
+    public void PassTimeAdvancesTheWorldTimeWhileTheRoomReloads()
+    {
+        var times = new List<WorldManager.WorldTime>();
+        Game.GameSession.Connect("WorldTimeUpdated", data => times.Add((EventData<WorldManager.WorldTime>)data));
+
+        Command("passTime");
+
+        Assert.Equal(WorldManager.WorldTime.Afternoon, WorldManager.Instance.CurrentTime);
+        Assert.Equal(new[] { WorldManager.WorldTime.Afternoon }, times);
+        Assert.Equal(new[] { "FadeOutDone", "PreTimePassed", "FadeInDone", "TimePassed" }, events);
+        Assert.False(WorldManager.PassingTime);
+    }
+
+    [Fact]
+    public void SpeakingWithAPosePutsTheCharacterOnTheCenterNode()
+    {
+        Command("speaking MK pose=happy");
+
+        PoseManager.NodeInfo node = PoseManager.GetNodeWithCharacter("MK");
+        Assert.Equal("Center", node.NodeName);
+        ICharacter character = node.CharacterInstance.GetComponent<ICharacter>();
+        Assert.Equal("happy", character.Pose);
+        Assert.Equal(1f, character.Alpha);
+        Assert.Equal("MK", DialogueManager.CharacterSpeaking.YarnInitials);
+    }
+
+    [Fact]
+    public void GameLoadedPutsTheSavedCharactersBackInTheReloadedScene()
+    {
+        Command("speaking MK pose=happy");
+        var save = new SaveGameManager.SaveFileInfo
+        {
+            PoseManagerJSON = JsonUtility.ToJson(PoseManager.Instance),
+            CommandHandlerJSON = JsonUtility.ToJson(CommandHandler.Instance),
+            CharacterNodes = SerializedBehaviour<CharacterNode>.GetSerializedObjects(),
+        };
+        save.RoomInfoData.CurrentRoomName = "Hall";
+        GameObject before = PoseManager.GetNodeWithCharacter("MK").CharacterInstance;
+
+        Game.GameSession.DispatchEvent("GameLoaded", new EventData<SaveGameManager.SaveFileInfo>(save));
+        Assert.Null(PoseManager.GetNodeWithCharacter("MK"));
+        Host.RunFor(2);
+
+        PoseManager.NodeInfo node = PoseManager.GetNodeWithCharacter("MK");
+        Assert.Equal("Center", node.NodeName);
+        Assert.True(node.CharacterInstance && node.CharacterInstance != before);
+        Assert.Equal("happy", node.CharacterInstance.GetComponent<ICharacter>().Pose);
+        Assert.Equal(new[] { "NewSceneLoaded", "FadeOutDone", "FadeInDone" }, events);
+        Assert.Equal("Hall", RoomLoader.CurrentRoom.name);
+    }
+}

@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using StandIn;
+using UnityEngine;
+using UnityEngine.ResourceManagement.AsyncOperations;
+using Xunit;
+
+/// <summary>The package stand-ins (TextMeshPro, Addressables) driven through the game's own classes.</summary>
+public class PackageTests
+{
+    public PackageTests()
+    {
+        Host.Reset();
+        Host.Start();
+    }
+
+    class Runner : MonoBehaviour { }
+
+    [Fact]
+    public void TextBoxTypesTheTextOnePageAtATime()
+    {
+        var box = new GameObject("TextBox", typeof(RectTransform)).AddComponent<TextBoxProController>();
+        box.Settings = ScriptableObject.CreateInstance<TextSettings>();
+        var events = new List<string>();
+        box.gameObject.Connect("PageFinished", _ => events.Add("page"));
+        box.gameObject.Connect("TextFinished", _ => events.Add("text"));
+
+        box.gameObject.DispatchEvent("SetText", new StringEvent("<b>Hi</b> you<page>Bye"));
+        Host.RunFor(0.1f);
+        Assert.InRange(box.TextComp.maxVisibleCharacters, 1, 5);
+        Host.RunFor(1f);
+        Assert.Equal(6, box.TextComp.maxVisibleCharacters);
+        Assert.Equal(new[] { "page" }, events);
+
+        box.gameObject.DispatchEvent("NextPage");
+        Host.RunFor(1f);
+        Assert.Equal(2, box.TextComp.pageToDisplay);
+        Assert.Equal(9, box.TextComp.maxVisibleCharacters);
+        Assert.Equal(new[] { "page", "page", "text" }, events);
+    }
+
+    [Fact]
+    public void DatabaseLoadsItsAssetsInsideACoroutine()
+    {
+        var script = new TextAsset("title: Start") { name = "Script" };
+        Assets.Register("guid-1", script);
+        var db = new TextAssetDatabase();
+        JsonUtility.FromJsonOverwrite("{\"SerializedAssets\":[{\"AssetTag\":\"Script\",\"AssetRef\":{\"m_AssetGUID\":\"guid-1\"}}]}", db);
+        AsyncOperationHandle<TextAsset>[] loaded = null;
+
+        new GameObject("runner").AddComponent<Runner>().StartCoroutine(db.LoadAllAssetsRoutine(handles => loaded = handles));
+        Assert.True(db.AreAssetsLoading);
+        Host.Frame();
+        Assert.Null(loaded);
+        Host.Frame();
+
+        Assert.False(db.AreAssetsLoading);
+        Assert.Equal(AsyncOperationStatus.Succeeded, loaded[0].Status);
+        Assert.Same(script, loaded[0].Result);
+    }
+}
