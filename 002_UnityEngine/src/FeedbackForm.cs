@@ -58,6 +58,7 @@ public class FeedbackForm : MonoBehaviour {
     public TMP_InputField ContactEmail;
     [HideInInspector]
     public string ApiKey;
+    public string MailApiUrl = "https://api.sendgrid.com/v3/mail/send";
 
     /// <summary>
     /// This flag starts true and is not changed in this class.
@@ -221,7 +222,7 @@ public class FeedbackForm : MonoBehaviour {
 
         var json = Json.JsonParser.Serialize(request, false);
 
-        string url = "https://api.sendgrid.com/v3/mail/send";
+        string url = MailApiUrl;
 
         bytes = System.Text.Encoding.Default.GetBytes(json);
 

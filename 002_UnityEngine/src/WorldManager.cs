@@ -100,8 +100,8 @@ public class WorldManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The storages were replaced by the loaded JSON (VersionManager), so they are registered again
-    /// and the loaded time is announced.
+    /// The loaded JSON (read by VersionManager) may bring new storages, so they are registered
+    /// again, and the loaded time is announced.
     /// </summary>
     private void OnGameLoaded(EventData data)
     {

@@ -86,13 +86,15 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
             => Ancestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
 
+        /// <summary>The object itself (searched even when inactive, as Unity does), then its
+        /// children that are active unless includeInactive.</summary>
         IEnumerable<GameObject> Descendants(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
             foreach (Transform child in transform.children.ToList())
-                foreach (GameObject g in child.gameObject.Descendants(includeInactive))
-                    yield return g;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (GameObject g in child.gameObject.Descendants(includeInactive))
+                        yield return g;
         }
 
         IEnumerable<GameObject> Ancestors()
