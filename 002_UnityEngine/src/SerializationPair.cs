@@ -1,17 +1,2 @@
-using System;
-
-/// <summary>
-/// The saved JSON of one live component and the id that finds it again on load.
-/// </summary>
-[Serializable]
-public struct SerializationPair
-{
-    public string Id;
-    public string Json;
-
-    public SerializationPair(string id, string json)
-    {
-        Id = id;
-        Json = json;
-    }
-}
+// A saved component is a name (its id) and its JSON: the pair Serialization.NameObjectPair holds.
+global using SerializationPair = Serialization.NameObjectPair;

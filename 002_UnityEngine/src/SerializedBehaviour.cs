@@ -46,7 +46,7 @@ public abstract class SerializedBehaviour<T> : MonoBehaviour where T : Serialize
     /// </summary>
     public virtual void Deserialize(SerializationPair data)
     {
-        JsonUtility.FromJsonOverwrite(data.Json, this);
+        JsonUtility.FromJsonOverwrite(data.ObjectData, this);
     }
 
     /// <summary>
@@ -66,7 +66,7 @@ public abstract class SerializedBehaviour<T> : MonoBehaviour where T : Serialize
         var unmatched = new List<T>(Instances);
         foreach (var pair in pairs)
         {
-            int index = unmatched.FindIndex(instance => instance.Id == pair.Id);
+            int index = unmatched.FindIndex(instance => instance.Id == pair.Name);
             if (index < 0)
             {
                 continue;
