@@ -93,7 +93,7 @@ namespace StandIn
             context.Response.StatusCode = status;
             if (error != null)
             {
-                var bytes = Encoding.UTF8.GetBytes(new JObject { ["errors"] = new JArray(new JObject { ["field"] = error, ["message"] = error + " is missing or invalid" }) }.ToString());
+                var bytes = Encoding.UTF8.GetBytes(new JObject { ["errors"] = new JArray(new JObject { ["field"] = error, ["message"] = error + " is missing or invalid" }) }.ToString(Newtonsoft.Json.Formatting.None));
                 context.Response.ContentType = "application/json";
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             }

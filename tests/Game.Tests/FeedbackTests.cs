@@ -78,6 +78,7 @@ public class FeedbackTests : IDisposable
     {
         api.Stop();
         Environment.SetEnvironmentVariable("USERPROFILE", userProfile);
+        Directory.Delete(folder, true);
     }
 
     void Send(string text)
