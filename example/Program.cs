@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
+using System.Threading;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -17,31 +19,45 @@ public static class Program
 {
     static long frames, maxFrames = long.MaxValue;
     static readonly Dictionary<string, string> shown = new Dictionary<string, string>();
+    static readonly HashSet<string> mails = new HashSet<string>();
+    static MailApi mail;
+    static int feedbackResults;
 
     public static int Main(string[] args)
     {
         var scripts = new List<string>();
-        string saveDir = null;
+        string saveDir = null, mailDir = null;
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--save-dir" && i + 1 < args.Length) saveDir = args[++i];
+            else if (args[i] == "--mail-api" && i + 1 < args.Length) mailDir = args[++i];
             else if (args[i] == "--max-frames" && i + 1 < args.Length) maxFrames = long.Parse(args[++i]);
             else scripts.Add(args[i]);
         }
         if (scripts.Count == 0)
         {
-            Console.Error.WriteLine("usage: dotnet run --project example -- script.yarn [more.yarn] [--save-dir DIR] [--max-frames N]");
+            Console.Error.WriteLine("usage: dotnet run --project example -- script.yarn [more.yarn] [--save-dir DIR] [--max-frames N] [--mail-api DIR]");
             return 2;
         }
         // Without --save-dir the saves go to a fresh temporary folder, removed at the end.
         string tempDir = saveDir == null ? Path.Combine(Path.GetTempPath(), "dialogue-game-" + Guid.NewGuid().ToString("N")) : null;
         Host.PersistentDataPath = Directory.CreateDirectory(saveDir ?? tempDir).FullName;
+        // The player log the feedback form attaches is looked up under %USERPROFILE%.
+        Environment.SetEnvironmentVariable("USERPROFILE", Path.Combine(Host.PersistentDataPath, "home"));
+        // The feedback form mails to the loopback stand-in, which only listens with --mail-api (else a send fails).
+        mail = new MailApi(mailDir != null ? Path.GetFullPath(mailDir) : Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N")));
+        if (mailDir != null)
+        {
+            mail.Start();
+            Console.WriteLine($"(mail API stand-in at {mail.BaseUrl}, mails stored in {mail.Folder})");
+        }
         try
         {
             return Play(scripts);
         }
         finally
         {
+            mail.Stop();
             if (tempDir != null) Directory.Delete(tempDir, true);
         }
     }
@@ -59,11 +75,17 @@ public static class Program
             entries.Add("{\"AssetTag\":\"" + name + "\",\"AssetRef\":{\"m_AssetGUID\":\"Yarn/" + name + "\"}}");
         }
         JsonUtility.FromJsonOverwrite("{\"SerializedAssets\":[" + string.Join(",", entries) + "]}", AssetManager.Instance.YarnScripts);
-        Scene.Register();
+        Scene.Register(mail.BaseUrl + "v3/mail/send");
         // The player's preloaded assets.
         Assets.Load("Settings", typeof(Settings));
         Host.Start("Boot");
         Object.DontDestroyOnLoad(new GameObject("Player").AddComponent<Player>());
+        foreach (string e in new[] { "EmptyFeedback", "WaitLonger", "MessageSuccess", "MessageFailure", "ClearForm", "MessageResult" })
+            Scene.Feedback.gameObject.Connect(e, () =>
+            {
+                Console.WriteLine("  Feedback event: " + e);
+                if (e == "MessageResult") feedbackResults++;
+            });
         while (frames < maxFrames && frames < 60 * 20 && State()["Text"] == "") Run(1);
         Settle(20);
         Show();
@@ -78,7 +100,20 @@ public static class Program
             if (verb == "") Host.PressKey(KeyCode.Space);
             else if (int.TryParse(verb, out int option) && option >= 1 && option <= 9) Host.PressKey(KeyCode.Alpha0 + option);
             else if (verb == "key" && Enum.TryParse(rest, true, out KeyCode key)) Host.PressKey(key);
-            else if (verb == "click") Player.Do(() => Host.Click(Find(rest)), rest);
+            else if (verb == "click")
+            {
+                // A send (or its retry) posts on a background thread: frames run until the form has its result.
+                bool send = rest == "SendButton" || rest == "Button_Retry";
+                if (send) WriteLog();
+                int results = feedbackResults;
+                Player.Do(() => Host.Click(Find(rest)), rest);
+                for (int i = 0; send && i < 500 && results == feedbackResults && frames < maxFrames; i++)
+                {
+                    Run(1);
+                    Thread.Sleep(10);
+                }
+                if (send) ShowMail();
+            }
             else if (verb == "type" && words.Length == 3) Player.Do(() => Type(Find(words[1]).GetComponentInParent<TMP_InputField>(), words[2]), words[1]);
             else if (verb == "wait" && float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds))
             {
@@ -131,7 +166,7 @@ public static class Program
         }
     }
 
-    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the options, the open menus and popups.</summary>
+    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the options, the open menus, the feedback form and popups.</summary>
     static Dictionary<string, string> State()
     {
         var state = new Dictionary<string, string>();
@@ -149,9 +184,37 @@ public static class Program
         state["Options"] = string.Join("  ", options.Select((o, i) => $"{i + 1}) {o}"));
         state["Menu"] = string.Join(" | ", Object.FindObjectsOfType<UILayerObject>()
             .Select(l => l.name + ": " + string.Join(" ", l.GetComponentsInChildren<Button>().Select(Label))));
+        FeedbackForm form = Scene.Feedback;
+        state["Feedback"] = form && form.isActiveAndEnabled ? $"text \"{form.FeedbackText.text}\", contact \"{form.ContactEmail.text}\"" : "";
         state["Popup"] = string.Join(" | ", Object.FindObjectsOfType<ConfirmationObject>()
             .Select(c => c.Title.text + " " + string.Join(" ", c.GetComponentsInChildren<Button>().Select(b => "[" + b.name + "]"))));
         return state;
+    }
+
+    /// <summary>The host's part of the player log: Unity writes it where the feedback form looks for it.</summary>
+    static void WriteLog()
+    {
+        string path = Environment.ExpandEnvironmentVariables($"%USERPROFILE%\\AppData\\LocalLow\\{Application.companyName}\\{Application.productName}\\output_log.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllLines(path, Host.Logs);
+    }
+
+    /// <summary>Prints the mails the stand-in stored since the last time: recipient, body and attachments.</summary>
+    static void ShowMail()
+    {
+        if (!Directory.Exists(mail.Folder)) return;
+        string[] files = Directory.GetFiles(mail.Folder).Order().Where(mails.Add).ToArray();
+        if (files.Length == 0) Console.WriteLine("  (no mail stored)");
+        foreach (string file in files)
+        {
+            using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file));
+            JsonElement m = doc.RootElement;
+            Console.WriteLine($"  Mail stored: {file}");
+            Console.WriteLine($"    to {m.GetProperty("personalizations")[0].GetProperty("to")[0].GetProperty("email")}");
+            Console.WriteLine("    body: " + m.GetProperty("content")[0].GetProperty("value").GetString().Replace("\n\n", " / "));
+            Console.WriteLine("    attachments: " + string.Join(", ", m.GetProperty("attachments").EnumerateArray()
+                .Select(a => $"{a.GetProperty("filename")} ({Convert.FromBase64String(a.GetProperty("content").GetString() ?? "").Length} bytes)")));
+        }
     }
 
     static string Label(Button b)

@@ -56,6 +56,7 @@ namespace StandIn
                 Type scriptType = FindType((string)json["m_Script"]);
                 if (scriptType == null) return null;
                 var so = (ScriptableObject)SerializedFields.New(scriptType);
+                SerializedFields.Initialize(so);
                 so.name = name;
                 JsonUtility.ReadObject(json, so);
                 LifeCycle.Wake(so);

@@ -50,6 +50,7 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type)
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializedFields.Initialize(so);
             LifeCycle.Wake(so);
             return so;
         }

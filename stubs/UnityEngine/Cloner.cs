@@ -82,6 +82,23 @@ namespace UnityEngine
             => type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
                 ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
 
+        /// <summary>
+        /// Fills the null serialized fields of a new script object as Unity does: strings empty, arrays and
+        /// lists empty, [Serializable] classes new (to Unity's depth limit).
+        /// </summary>
+        internal static void Initialize(object target, int depth = 0)
+        {
+            if (target.GetType().Assembly == engine || depth > 7) return;
+            foreach (FieldInfo f in Fields(target.GetType()))
+            {
+                Type t = f.FieldType;
+                if (f.GetValue(target) != null || t.IsValueType || typeof(Object).IsAssignableFrom(t)) continue;
+                object value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : New(t);
+                if (IsSerializableValue(t)) Initialize(value, depth + 1);
+                f.SetValue(target, value);
+            }
+        }
+
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in Fields(source.GetType()))

@@ -70,6 +70,7 @@ namespace UnityEngine
                 return rt;
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            SerializedFields.Initialize(c);
             Attach(c);
             LifeCycle.SyncComponent(c);
             return c;

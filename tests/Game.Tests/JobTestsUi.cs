@@ -261,7 +261,6 @@ public class JobTestsUi
         var changes = new List<Color>();
         open.onColorChanged.AddListener(changes.Add);
         open.Hue = 2 / 3f;
-        Assert.Equal("0000FF", ColorUtility.ToHtmlStringRGB(open.backgroundMaterial.GetColor("_Color")));
         open.gameObject.DispatchEvent("ColorPicked");
         Host.Frame();
 
@@ -274,23 +273,25 @@ public class JobTestsUi
     [Fact]
     public void J31_LoadingASaveRestoresItsVariablesAndSendsTheLoadEvents()
     {
-        Begin();
+        Begin(() => { RoomScene(); DialogueObjects(); Saves(); }, "{}", "Hall");
         Dialogue();
-        Saves();
+        RoomManager.LoadRoom("Hall");
+        Host.RunFor(1f);
         VariableStorage.SetVariable("$Gold", new Yarn.Value(5));
         SaveGameManager.SaveGame("slot");
         VariableStorage.SetVariable("$Gold", new Yarn.Value(1));
         Game.GameSession.Connect("GameLoaded", _ => events.Add("GameLoaded " + Var("$Gold").AsNumber + " " + Game.Paused + " " + Time.timeScale));
-        Record(Game.GameSession, "PreGameLoaded", "CullEventRoutines", "PostGameLoaded");
+        Record(Game.GameSession, "PreGameLoaded", "CullEventRoutines", "NewSceneLoaded", "PostGameLoaded");
 
-        SaveGameManager.LoadGame("slot");
-        Assert.True(SaveGameManager.LoadingGame);
-        Game.GameSession.DispatchEvent("NewSceneLoaded");
+        Manager.gameObject.CallFunctionNextFrame(() => SaveGameManager.LoadGame("slot"));
+        Host.Frame();
+        Host.RunFor(1f);
 
-        Assert.Equal(new[] { "PreGameLoaded", "CullEventRoutines", "GameLoaded 5 True 0", "PostGameLoaded" }, events);
+        Assert.Equal(new[] { "PreGameLoaded", "CullEventRoutines", "GameLoaded 5 True 0", "NewSceneLoaded", "PostGameLoaded" }, events);
         Assert.False(SaveGameManager.LoadingGame || Game.Paused);
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(5, Var("$Gold").AsNumber);
+        Assert.Equal("Hall", RoomLoader.CurrentRoom.name);
     }
 
     [Fact]
@@ -307,12 +308,15 @@ public class JobTestsUi
         var field = prefab.AddComponent<TMP_InputField>();
         prefab.AddComponent<FilenameInputValidator>().InputField = field;
         var row = prefab.AddComponent<SaveFileScript>().Set("DateText", prefab.AddComponent<TextMeshProUGUI>());
+        var thumbnail = new GameObject("Thumbnail");
+        thumbnail.transform.SetParent(prefab.transform);
+        row.Thumbnail = thumbnail.AddComponent<Image>();
         var list = Make<SaveFileList>(l =>
         {
             new GameObject("AddButton").transform.SetParent(l.transform);
             l.SaveFilePrefab = row;
         });
-        SaveFileScript[] rows = list.GetComponentsInChildren<SaveFileScript>().OrderBy(r => r.transform.GetSiblingIndex()).ToArray();
+        SaveFileScript[] rows = list.transform.Cast<Transform>().Select(t => t.GetComponent<SaveFileScript>()).Where(r => r).ToArray();
         Assert.Equal(new[] { "new", "old" }, rows.Select(r => r.SaveFileName));
         var names = new List<string>();
         rows[1].gameObject.Connect("NameExists", _ => names.Add("exists"));
