@@ -177,6 +177,26 @@ namespace StandIn
         public static void PressMouse(int button) => pressed.Add(323 + button);
         public static void HoldMouse(int button, bool down) { if (down) held.Add(323 + button); else held.Remove(323 + button); }
 
+        /// <summary>
+        /// The physics engine's part: sends a trigger message (OnTriggerEnter2D, OnTriggerStay2D or
+        /// OnTriggerExit2D) with the other collider to the components of target that have it.
+        /// </summary>
+        public static void Trigger(GameObject target, string message, Collider2D other)
+        {
+            foreach (Component c in target.GetComponents<Component>())
+            {
+                MethodInfo m = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, new[] { typeof(Collider2D) });
+                try
+                {
+                    m?.Invoke(c, new object[] { other });
+                }
+                catch (TargetInvocationException e)
+                {
+                    LogException(e.InnerException);
+                }
+            }
+        }
+
         /// <summary>Records and prints a log line.</summary>
         public static void Log(string line)
         {

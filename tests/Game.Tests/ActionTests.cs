@@ -82,7 +82,7 @@ public class ActionTests
     }
 
     [Fact]
-    public void MassEditPositionOnEventMovesItsObjectOverFrames()
+    public void J40_MassEditPositionOnEventMovesItsObjectOverFrames()
     {
         var go = new GameObject("mover");
         go.SetActive(false);

@@ -14,7 +14,7 @@ public class EngineTests
     }
 
     [Fact]
-    public void PrefabChildInstantiatesOnFirstUpdateAndRebuildsAfterDeferredDestroy()
+    public void J43_PrefabChildInstantiatesOnFirstUpdateAndRebuildsAfterDeferredDestroy()
     {
         GameObject prefab = Host.CreatePrefab("Lamp");
         var holder = new GameObject("Holder") { layer = 5 };

@@ -83,7 +83,7 @@ public class EventTests
     }
 
     [Fact]
-    public void SetObjectActiveOnEventActivatesTargetAndSendsItsEvent()
+    public void J38_SetObjectActiveOnEventActivatesTargetAndSendsItsEvent()
     {
         var target = new GameObject("target");
         target.SetActive(false);

@@ -93,7 +93,7 @@ public class FeedbackTests : IDisposable
     }
 
     [Fact]
-    public void FeedbackIsMailedWithTheDiagnosticsAndAttachments()
+    public void J35_FeedbackIsMailedWithTheDiagnosticsAndAttachments()
     {
         form.ContactEmail.text = "player@example.com";
         Send("The door sticks.");

@@ -210,5 +210,11 @@ public class JobTestsComponents
         Assert.Equal((2f, 3f), (strand1.mass, strand2.mass));
         Assert.Same(strand1, strand2.GetComponent<RelativeJoint2D>().connectedBody);
         Assert.Equal(new[] { room.transform, room.transform }, new[] { strand1.transform.parent, strand2.transform.parent });
+
+        var ghost = new GameObject("Ghost").AddComponent<GhostTrigger>();
+        ghost.OnlyOnMouseDown = false;
+        ghost.GetComponent<Rigidbody2D>().velocity = new Vector2(20, -0.5f);
+        Host.Trigger(ghost.gameObject, "OnTriggerStay2D", strand2.gameObject.AddComponent<BoxCollider2D>());
+        Assert.Equal(new Vector2(1000, -50), strand2.totalForce);
     }
 }

@@ -120,10 +120,9 @@ public class JobTestsDialogue
     }
 
     [Fact]
-    public void J05_ARoomCommandWaitsForTheNextLineWhileOthersRunAtOnce()
+    public void J05_ADelayableCommandWaitsForTheNextLineWhileOthersRunAtOnce()
     {
         Dialogue(Node("Start", "One\n<<screenShake intensity=2>>\n<<dispatchEvent Boom>>\nTwo"));
-        var shakes = new List<float>();
         Game.GameSession.Connect("ScreenShake", d => events.Add("shake " + ((ShakeOnEvent.ShakeEvent)d).Intensity));
         Record(Game.GameSession, "Boom");
         Manager.StartDialogue("Start");

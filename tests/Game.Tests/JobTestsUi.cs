@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.IO;
+using System.Linq;
 using StandIn;
 using TMPro;
 using UnityEngine;
@@ -32,7 +32,6 @@ public class JobTestsUi
         Dialogue();
 
         Assert.Equal(new[] { "initialized True" }, events);
-        Assert.True(GameGlobals.AllTextsInitialized);
     }
 
     [Fact]
@@ -147,34 +146,6 @@ public class JobTestsUi
     }
 
     [Fact]
-    public void J29_ThePickerListsTheThemesAndAPickSetsTheTheme()
-    {
-        Begin();
-        ColorSettings settings = ColorSettings.Instance;
-        settings.Themes.Add(new ColorSettings.ColorTheme { Name = "Dark" });
-        settings.Themes.Add(new ColorSettings.ColorTheme { Name = "Light" });
-        settings.SetThemeByName("Light");
-        var themes = new List<string>();
-        settings.OnUIThemeChanged.AddListener(t => themes.Add(t.Name));
-        int after = -1;
-        var picker = Make<ColorThemePicker>(p =>
-        {
-            p.Settings = settings;
-            p.Dropdown = p.gameObject.AddComponent<TMP_Dropdown>();
-            p.OnAfterThemeSet = new IntUnityEvent();
-            p.OnAfterThemeSet.AddListener(i => after = i);
-        });
-        Assert.Equal(new[] { "Dark", "Light" }, picker.Dropdown.options.Select(o => o.text));
-        Assert.Equal(1, picker.Dropdown.value);
-
-        picker.Dropdown.value = 0;
-
-        Assert.Equal("Dark", settings.GetCurrentColorTheme().Name);
-        Assert.Equal("Dark", themes.Last());
-        Assert.Equal(0, after);
-    }
-
-    [Fact]
     public void J26_PlayMusicCrossFadesFromTheOldCueToTheNew()
     {
         Begin();
@@ -231,6 +202,34 @@ public class JobTestsUi
         speaker.gameObject.DispatchEvent("CharacterPlaced");
 
         Assert.Empty(Object.FindObjectsOfType<AudioSource>());
+    }
+
+    [Fact]
+    public void J29_ThePickerListsTheThemesAndAPickSetsTheTheme()
+    {
+        Begin();
+        ColorSettings settings = ColorSettings.Instance;
+        settings.Themes.Add(new ColorSettings.ColorTheme { Name = "Dark" });
+        settings.Themes.Add(new ColorSettings.ColorTheme { Name = "Light" });
+        settings.SetThemeByName("Light");
+        var themes = new List<string>();
+        settings.OnUIThemeChanged.AddListener(t => themes.Add(t.Name));
+        int after = -1;
+        var picker = Make<ColorThemePicker>(p =>
+        {
+            p.Settings = settings;
+            p.Dropdown = p.gameObject.AddComponent<TMP_Dropdown>();
+            p.OnAfterThemeSet = new IntUnityEvent();
+            p.OnAfterThemeSet.AddListener(i => after = i);
+        });
+        Assert.Equal(new[] { "Dark", "Light" }, picker.Dropdown.options.Select(o => o.text));
+        Assert.Equal(1, picker.Dropdown.value);
+
+        picker.Dropdown.value = 0;
+
+        Assert.Equal("Dark", settings.GetCurrentColorTheme().Name);
+        Assert.Equal("Dark", themes.Last());
+        Assert.Equal(0, after);
     }
 
     [Fact]

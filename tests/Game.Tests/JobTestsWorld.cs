@@ -31,26 +31,6 @@ public class JobTestsWorld
     }
 
     [Fact]
-    public void J13_LoadRoomOnEventFadesOutSwitchesTheRoomAndFadesIn()
-    {
-        Begin(RoomScene, "{}", "Hall", "Park");
-        Host.Frames(3);
-        var door = On<LoadRoomOnEvent>("MouseUpAsButton", d => d.RoomName = "Hall");
-        door.gameObject.DispatchEvent("MouseUpAsButton");
-        Host.RunFor(2);
-        door.RoomName = "Park";
-        Record(Game.GameSession, "UIOff", "FadeOut", "FadeOutDone", "RoomExit", "PreRoomLoaded", "FadeIn", "FadeInDone", "RoomLoaded", "PostRoomLoaded");
-
-        door.gameObject.DispatchEvent("MouseUpAsButton");
-        Host.RunFor(2);
-
-        Assert.Equal(new[] { "UIOff", "FadeOut", "FadeOutDone", "RoomExit", "PreRoomLoaded", "FadeIn", "FadeInDone", "RoomLoaded", "PostRoomLoaded" }, events);
-        Assert.Equal(new[] { "Park" }, Object.FindObjectsOfType<Room>().Select(r => r.name));
-        Assert.Equal("Park", Var("$CurrentRoom").AsString);
-        Assert.False(RoomManager.IsRoomBeingLoaded);
-    }
-
-    [Fact]
     public void J11_TheNamePromptFadesInAndTheTypedNameGoesToYarn()
     {
         Begin();
@@ -102,6 +82,26 @@ public class JobTestsWorld
     }
 
     [Fact]
+    public void J13_LoadRoomOnEventFadesOutSwitchesTheRoomAndFadesIn()
+    {
+        Begin(RoomScene, "{}", "Hall", "Park");
+        Host.Frames(3);
+        var door = On<LoadRoomOnEvent>("MouseUpAsButton", d => d.RoomName = "Hall");
+        door.gameObject.DispatchEvent("MouseUpAsButton");
+        Host.RunFor(2);
+        door.RoomName = "Park";
+        Record(Game.GameSession, "UIOff", "FadeOut", "FadeOutDone", "RoomExit", "PreRoomLoaded", "FadeIn", "FadeInDone", "RoomLoaded", "PostRoomLoaded");
+
+        door.gameObject.DispatchEvent("MouseUpAsButton");
+        Host.RunFor(2);
+
+        Assert.Equal(new[] { "UIOff", "FadeOut", "FadeOutDone", "RoomExit", "PreRoomLoaded", "FadeIn", "FadeInDone", "RoomLoaded", "PostRoomLoaded" }, events);
+        Assert.Equal(new[] { "Park" }, Object.FindObjectsOfType<Room>().Select(r => r.name));
+        Assert.Equal("Park", Var("$CurrentRoom").AsString);
+        Assert.False(RoomManager.IsRoomBeingLoaded);
+    }
+
+    [Fact]
     public void J20_AddItemStacksStackableItemsAndRemoveItemTakesThemAway()
     {
         Begin(null, "{\"InventoryObjects\": {\"SerializedAssets\": [{\"AssetTag\": \"Apple\", \"AssetRef\": {\"m_AssetGUID\": \"item-apple\"}}, "
@@ -111,12 +111,12 @@ public class JobTestsWorld
         Dialogue();
 
         Command("addItem Apple count=2");
-        Command("addItem Apple");
+        Command("addItem Apple count=2");
         Command("addItem Key count=2");
         Command("addItem Pear");
         Host.Frames(2);
-        Assert.Equal(new[] { "Apple 3", "Key 1", "Key 1" }, InventoryManager.Instance.Inventory.Select(i => i.Name + " " + i.StackCount));
-        Command("removeItem Apple count=2");
+        Assert.Equal(new[] { "Apple 4", "Key 1", "Key 1" }, InventoryManager.Instance.Inventory.Select(i => i.Name + " " + i.StackCount));
+        Command("removeItem Apple count=3");
         Command("removeItem Key");
 
         Assert.Equal(new[] { "Apple 1", "Key 1" }, InventoryManager.Instance.Inventory.Select(i => i.Name + " " + i.StackCount));

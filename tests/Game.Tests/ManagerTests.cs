@@ -108,7 +108,7 @@ public class ManagerTests
     }
 
     [Fact]
-    public void SpeakingWithAPosePutsTheCharacterOnTheCenterNode()
+    public void J10_SpeakingWithAPosePutsTheCharacterOnTheCenterNode()
     {
         Command("speaking MK pose=happy");
 

@@ -39,7 +39,7 @@ public class PackageTests
     }
 
     [Fact]
-    public void DatabaseLoadsItsAssetsInsideACoroutine()
+    public void J14_DatabaseLoadsItsAssetsInsideACoroutine()
     {
         var script = new TextAsset("title: Start") { name = "Script" };
         Assets.Register("guid-1", script);

@@ -71,7 +71,7 @@ public class SlipTests
     }
 
     [Fact]
-    public void MultiEventRoutineRunsOnceAllItsEventsHaveArrived()
+    public void J42_MultiEventRoutineRunsOnceAllItsEventsHaveArrived()
     {
         var target = new GameObject("target");
         int runs = 0;
@@ -87,7 +87,7 @@ public class SlipTests
     }
 
     [Fact]
-    public void UISetterShowsTheSettingOnEnableAndStoresTheControlOnRequest()
+    public void J28_UISetterShowsTheSettingOnEnableAndStoresTheControlOnRequest()
     {
         var settings = ScriptableObject.CreateInstance<AudioSettings>();
         settings.MusicVolume = 0.25f;

@@ -51,7 +51,7 @@ public class TypesTests
     }
 
     [Fact]
-    public void PressingAConfirmationButtonRunsItsActionAndClosesThePopup()
+    public void J16_PressingAConfirmationButtonRunsItsActionAndClosesThePopup()
     {
         Host.Reset();
         Host.Start();

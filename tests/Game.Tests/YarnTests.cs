@@ -75,7 +75,7 @@ public class YarnTests
     }
 
     [Fact]
-    public void LibraryFunctionsWriteThroughBareVariableArguments()
+    public void J06_LibraryFunctionsWriteThroughBareVariableArguments()
     {
         Run("<<set $N to Max(2, 7, 4)>>\n<<ClampUnder($N, 5)>>\n<<set $S to Cat(\"N=\", $N)>>", 1);
 
