@@ -26,32 +26,14 @@ public class FeedbackTests : IDisposable
     {
         Host.Reset();
         Host.PersistentDataPath = Path.Combine(folder, "data");
-        new GameObject("Canvas") { tag = "MainCanvas" }.AddComponent<Canvas>();
-        var buttonPrefab = Host.CreatePrefab("Button");
-        var button = buttonPrefab.AddComponent<ButtonObject>();
-        button.Button = buttonPrefab.AddComponent<Button>();
-        button.Title = buttonPrefab.AddComponent<TextMeshProUGUI>();
-        var popupPrefab = Host.CreatePrefab("Confirm");
-        var confirm = popupPrefab.AddComponent<ConfirmationObject>();
-        confirm.Title = popupPrefab.AddComponent<TextMeshProUGUI>();
-        confirm.ButtonParent = popupPrefab.transform;
-        confirm.ButtonPrefab = button;
-        confirm.ChildButtons = new List<ButtonObject>();
         var globals = ScriptableObject.CreateInstance<GameGlobals>();
-        globals.ConfirmationPrefab = confirm;
+        TestScene.Popups(globals);
         Assets.Register("Resources/ScriptableObjects/GameGlobals", globals);
         Assets.Register("Resources/ScriptableObjects/InventoryManager", ScriptableObject.CreateInstance<InventoryManager>());
         Host.Start();
 
         // The managers the attached save is read from.
-        new GameObject("DialogueManager").AddComponent<DialogueManager>().enabled = false;
-        new GameObject("CommandHandler").AddComponent<CommandHandler>();
-        var textBox = new GameObject("TextBox").AddComponent<TextBoxProController>();
-        var wayback = new GameObject("Wayback");
-        wayback.SetActive(false);
-        wayback.AddComponent<WaybackMachine>().ListenTextBox = textBox;
-        wayback.SetActive(true);
-        new GameObject("SaveGameManager").AddComponent<SaveGameManager>();
+        TestScene.SaveSources();
 
         // The player log the form attaches (Windows path form; %USERPROFILE% points into the temp folder).
         Environment.SetEnvironmentVariable("USERPROFILE", Path.Combine(folder, "home"));

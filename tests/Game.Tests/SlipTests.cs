@@ -20,19 +20,6 @@ public class SlipTests
         Assets.Register("Resources/ScriptableObjects/InventoryManager", ScriptableObject.CreateInstance<InventoryManager>());
     }
 
-    /// <summary>The managers a save reads from, and the save manager itself.</summary>
-    static void BuildSaveScene()
-    {
-        new GameObject("DialogueManager").AddComponent<DialogueManager>().enabled = false;
-        new GameObject("CommandHandler").AddComponent<CommandHandler>();
-        var textBox = new GameObject("TextBox").AddComponent<TextBoxProController>();
-        var wayback = new GameObject("Wayback");
-        wayback.SetActive(false);
-        wayback.AddComponent<WaybackMachine>().ListenTextBox = textBox;
-        wayback.SetActive(true);
-        new GameObject("SaveGameManager").AddComponent<SaveGameManager>();
-    }
-
     static void RunCommand(string text)
     {
         DialogueManager.Instance.gameObject.DispatchEvent("CommandResult", new CommandEventData(text));
@@ -41,7 +28,7 @@ public class SlipTests
     [Fact]
     public void ASaveReachesTheDiskAndIsListedAndLoadedAfterARestart()
     {
-        BuildSaveScene();
+        TestScene.SaveSources();
 
         SaveGameManager.SaveGame("slot", null, isAutosave: true);
 
@@ -57,7 +44,7 @@ public class SlipTests
     [Fact]
     public void RegisteringACommandAgainReplacesItAndDeregisteringRemovesIt()
     {
-        BuildSaveScene();
+        TestScene.SaveSources();
         var calls = new List<string>();
         CommandHandler.Command first = _ => calls.Add("first"), second = _ => calls.Add("second");
 

@@ -55,19 +55,8 @@ public class TypesTests
     {
         Host.Reset();
         Host.Start();
-        new GameObject("Canvas") { tag = "MainCanvas" }.AddComponent<Canvas>();
-        var buttonPrefab = Host.CreatePrefab("Button");
-        var button = buttonPrefab.AddComponent<ButtonObject>();
-        button.Button = buttonPrefab.AddComponent<Button>();
-        button.Title = buttonPrefab.AddComponent<TextMeshProUGUI>();
-        var popupPrefab = Host.CreatePrefab("Confirm");
-        var confirm = popupPrefab.AddComponent<ConfirmationObject>();
-        confirm.Title = popupPrefab.AddComponent<TextMeshProUGUI>();
-        confirm.ButtonParent = popupPrefab.transform;
-        confirm.ButtonPrefab = button;
-        confirm.ChildButtons = new List<ButtonObject>();
         var globals = ScriptableObject.CreateInstance<GameGlobals>();
-        globals.ConfirmationPrefab = confirm;
+        TestScene.Popups(globals);
         Assets.Register("Resources/ScriptableObjects/GameGlobals", globals);
 
         bool yes = false;
