@@ -106,8 +106,6 @@ namespace UnityEngine.AddressableAssets
     {
         public enum MergeMode { Union = 1 }
 
-        static readonly HashSet<object> Loaded = new HashSet<object>();
-
         static AsyncOperationHandle<T> Start<T>(object key, Func<(T result, bool ok)> work)
         {
             var op = new Operation<T> { Name = KeyString(key) };
@@ -122,12 +120,7 @@ namespace UnityEngine.AddressableAssets
 
         static string KeyString(object key) => key is AssetReference r ? (string)r.RuntimeKey : key?.ToString();
 
-        static T Find<T>(object key)
-        {
-            if (StandIn.Assets.Load(KeyString(key), typeof(T)) is not T t) return default;
-            Loaded.Add(t);
-            return t;
-        }
+        static T Find<T>(object key) => StandIn.Assets.Load(KeyString(key), typeof(T)) is T t ? t : default;
 
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
             => Start(key, () => { TObject t = Find<TObject>(key); return (t, t != null); });
@@ -145,7 +138,6 @@ namespace UnityEngine.AddressableAssets
                     IEnumerable<TObject> assets = t != null ? new[] { t } : StandIn.Assets.WithLabel(KeyString(key)).OfType<TObject>();
                     foreach (TObject a in assets.Where(a => !found.Contains(a)))
                     {
-                        Loaded.Add(a);
                         found.Add(a);
                         callback?.Invoke(a);
                     }
@@ -157,12 +149,5 @@ namespace UnityEngine.AddressableAssets
         /// <summary>Loads the prefab and puts a copy of it in the scene.</summary>
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key)
             => Start(key, () => { GameObject prefab = Find<GameObject>(key); return (prefab ? Object.Instantiate(prefab) : null, prefab != null); });
-
-        /// <summary>Releases a loaded asset; an object Addressables did not load only logs an error.</summary>
-        public static void Release<TObject>(TObject obj)
-        {
-            if (!Loaded.Contains(obj))
-                Debug.LogError("Addressables.Release was called on an object that Addressables was not previously aware of. Thus nothing is being released");
-        }
     }
 }

@@ -35,7 +35,7 @@ namespace TMPro
     [Serializable]
     public class TMP_TextInfo
     {
-        public int characterCount, wordCount, pageCount;
+        public int wordCount, pageCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[8];
         public TMP_PageInfo[] pageInfo = new TMP_PageInfo[16];
     }
@@ -99,7 +99,6 @@ namespace TMPro
             if (pageStarts.Count > 1 && pageStarts[^1] == parsed.Length) pageStarts.RemoveAt(pageStarts.Count - 1);
 
             var info = textInfo;
-            info.characterCount = parsed.Length;
             info.characterInfo = new TMP_CharacterInfo[Math.Max(8, parsed.Length)];
             foreach (var s in sprites) info.characterInfo[s.Key].spriteIndex = s.Value;
             info.wordCount = 0;

@@ -93,20 +93,13 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
-    public interface ILayoutController
-    {
-        void SetLayoutHorizontal();
-        void SetLayoutVertical();
-    }
+    public interface ILayoutController { }
 
     public enum CanvasUpdate { Prelayout }
 
     public interface ICanvasElement
     {
-        void Rebuild(CanvasUpdate executing);
         Transform transform { get; }
-        void LayoutComplete();
-        void GraphicUpdateComplete();
         bool IsDestroyed();
     }
 
@@ -160,7 +153,7 @@ namespace UnityEngine.UI
     }
 
     /// <summary>A UI control that can be selected and pressed. Neighbours are not searched (no layout), so automatic navigation finds none.</summary>
-    public class Selectable : UIBehaviour, IPointerDownHandler, IMoveHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler
     {
         protected enum SelectionState { Normal, Pressed }
 
@@ -261,8 +254,6 @@ namespace UnityEngine.UI
     }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     /// <summary>Sizes its rect to the content in Unity; here the layout system never calls it.</summary>
     public class ContentSizeFitter : UIBehaviour, ILayoutController

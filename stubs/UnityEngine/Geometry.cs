@@ -47,14 +47,11 @@ namespace UnityEngine
         public override string ToString() => $"({x}, {y})";
     }
 
-    /// <summary>A set of layers as a bit mask; layer names get numbers on first use.</summary>
+    /// <summary>Layer numbers and masks by name; layer names get numbers on first use.</summary>
     [Serializable]
     public struct LayerMask
     {
         static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
-        [SerializeField] int m_Mask;
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int mask) => new LayerMask { m_Mask = mask };
 
         /// <summary>The layer's number; a name not seen before gets the next free user layer (8 on).</summary>
         public static int NameToLayer(string layerName)

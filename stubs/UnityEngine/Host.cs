@@ -16,7 +16,7 @@ namespace StandIn
         internal static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
         static readonly List<(Object obj, float time)> destroyQueue = new List<(Object, float)>();
         static readonly List<Action> endOfFrame = new List<Action>();
-        static readonly HashSet<int> held = new HashSet<int>(), pressed = new HashSet<int>();
+        static readonly HashSet<int> pressed = new HashSet<int>();
         internal static bool InFrame;
 
         /// <summary>Mouse position seen by Input from the next frame on.</summary>
@@ -55,10 +55,9 @@ namespace StandIn
             Scenes.Clear();
             Assets.Clear();
             Time.Reset();
-            held.Clear();
             pressed.Clear();
-            Input.NextFrame(held);
-            Input.NextFrame(held);
+            Input.NextFrame(pressed);
+            Input.NextFrame(pressed);
             MousePosition = Vector3.zero;
             MouseScroll = Vector2.zero;
             Touches.Clear();
@@ -111,7 +110,7 @@ namespace StandIn
             try
             {
                 Time.Advance(deltaTime);
-                Input.NextFrame(new HashSet<int>(held.Concat(pressed)));
+                Input.NextFrame(pressed);
                 pressed.Clear();
                 Input.mousePosition = MousePosition;
                 Input.mouseScrollDelta = MouseScroll;
@@ -172,10 +171,6 @@ namespace StandIn
 
         /// <summary>Key down on the next frame, released on the one after.</summary>
         public static void PressKey(KeyCode key) => pressed.Add((int)key);
-        /// <summary>Holds or releases a key from the next frame on.</summary>
-        public static void HoldKey(KeyCode key, bool down) { if (down) held.Add((int)key); else held.Remove((int)key); }
-        public static void PressMouse(int button) => pressed.Add(323 + button);
-        public static void HoldMouse(int button, bool down) { if (down) held.Add(323 + button); else held.Remove(323 + button); }
 
         /// <summary>
         /// The physics engine's part: sends a trigger message (OnTriggerEnter2D, OnTriggerStay2D or

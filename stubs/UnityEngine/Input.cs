@@ -8,28 +8,21 @@ namespace UnityEngine
     public static class Input
     {
         const int Mouse0 = 323;
-        internal static HashSet<int> Held = new HashSet<int>(), Down = new HashSet<int>(), Up = new HashSet<int>();
+        internal static HashSet<int> Held = new HashSet<int>(), Down = new HashSet<int>();
         internal static Touch[] Touches = new Touch[0];
 
         public static bool GetKey(KeyCode key) => Held.Contains((int)key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains((int)key);
-        public static bool GetKeyUp(KeyCode key) => Up.Contains((int)key);
         public static bool GetMouseButton(int button) => Held.Contains(Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => Down.Contains(Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => Up.Contains(Mouse0 + button);
-        public static bool anyKey => Held.Count > 0;
-        public static bool anyKeyDown => Down.Count > 0;
         public static Vector3 mousePosition { get; internal set; }
         public static Vector2 mouseScrollDelta { get; internal set; }
-        public static int touchCount => Touches.Length;
         public static Touch[] touches => Touches.ToArray();
-        public static Touch GetTouch(int index) => Touches[index];
 
-        /// <summary>Starts a frame: keys and buttons held now versus the previous frame give Down/Up.</summary>
+        /// <summary>Starts a frame: keys and buttons held now but not in the previous frame are Down.</summary>
         internal static void NextFrame(HashSet<int> heldNow)
         {
             Down = new HashSet<int>(heldNow.Except(Held));
-            Up = new HashSet<int>(Held.Except(heldNow));
             Held = new HashSet<int>(heldNow);
         }
     }

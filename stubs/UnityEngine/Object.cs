@@ -48,9 +48,8 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
             => (T)Cloner.Clone(original, parent, t => { t.position = position; t.rotation = rotation; });
 
-        /// <summary>Destroys the object at the end of the frame (or after <paramref name="t"/> seconds).</summary>
+        /// <summary>Destroys the object at the end of the frame.</summary>
         public static void Destroy(Object obj) => Host.ScheduleDestroy(obj, 0);
-        public static void Destroy(Object obj, float t) => Host.ScheduleDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => LifeCycle.DestroyNow(obj);
 
         /// <summary>Moves the object's root to the scene that survives LoadScene.</summary>

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (UnityEngine): 2D physics components (values stored; no solver, trigger messages come from the host).
 namespace UnityEngine
 {
-    public enum RigidbodyType2D { Dynamic = 0, Kinematic = 1, Static = 2 }
+    public enum RigidbodyType2D { Dynamic = 0, Static = 2 }
 
     public class Rigidbody2D : Component
     {

@@ -26,22 +26,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material shared;
-        [System.NonSerialized] bool ownsMaterial;
 
         public bool enabled { get; set; } = true;
 
-        public Material sharedMaterial { get => shared; set { shared = value; ownsMaterial = false; } }
-
-        /// <summary>This renderer's own copy of the shared material, made on first use.</summary>
-        public Material material
-        {
-            get
-            {
-                if (!ownsMaterial && shared != null) shared = new Material(shared);
-                ownsMaterial = true;
-                return shared;
-            }
-        }
+        public Material sharedMaterial { get => shared; set => shared = value; }
 
         /// <summary>The world-space box the renderer covers (a point at the object for renderers with no sprite).</summary>
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
@@ -102,18 +90,8 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        readonly HashSet<string> keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
-
-        /// <summary>A copy of the material with its values and keywords.</summary>
-        public Material(Material source)
-        {
-            shader = source.shader;
-            name = source.name;
-            values = new Dictionary<string, object>(source.values);
-            keywords = new HashSet<string>(source.keywords);
-        }
 
         public Shader shader { get; set; }
 
@@ -121,7 +99,7 @@ namespace UnityEngine
         public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetColor(string name, Color value) => values[name] = value;
 
-        public void EnableKeyword(string keyword) => keywords.Add(keyword);
+        public void EnableKeyword(string keyword) { }
     }
 
     public static class Graphics

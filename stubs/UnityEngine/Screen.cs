@@ -15,9 +15,9 @@ namespace UnityEngine
         public static bool fullScreen { get; set; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None }
 
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto }
 
     /// <summary>The mouse cursor; SetCursor is recorded in Host.CursorTexture/CursorHotspot.</summary>
     public static class Cursor

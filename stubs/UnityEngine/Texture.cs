@@ -25,7 +25,7 @@ namespace UnityEngine
 
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7, ARGBHalf = 2 }
 
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderTextureReadWrite { Default }
 
     /// <summary>A render target; the stand-in draws nothing, but cameras clear it to their background colour.</summary>
     public class RenderTexture : Texture

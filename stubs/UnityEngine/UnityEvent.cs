@@ -10,7 +10,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public enum UnityEventCallState { Off = 0, EditorAndRuntime = 1, RuntimeOnly = 2 }
+    public enum UnityEventCallState { Off = 0, RuntimeOnly = 2 }
 
     /// <summary>What a persistent call passes: the event's own arguments, nothing, or one stored argument.</summary>
     public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }

@@ -67,10 +67,7 @@ namespace UnityEngine
 
     /// <summary>A 4D vector.</summary>
     [Serializable]
-    public struct Vector4
-    {
-        public float x, y, z, w;
-    }
+    public struct Vector4 { }
 
     /// <summary>A rotation.</summary>
     [Serializable]
