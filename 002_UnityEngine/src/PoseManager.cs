@@ -162,6 +162,8 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
 
     [SerializeField]
     private List<SavedNode> SavedNodes = new List<SavedNode>();
+    /// <summary>Loaded occupants of nodes not registered yet: a room's nodes register when it is first switched on.</summary>
+    private readonly List<SavedNode> PendingNodes = new List<SavedNode>();
 
     /// <summary>Made at start, so a save loaded before any character is placed is restored.</summary>
     [RuntimeInitializeOnLoadMethod]
@@ -181,6 +183,10 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
     public static void AddCharacterNode(CharacterNode node, FadeDirection fadeIn, FadeDirection fadeOut)
     {
         Nodes[node.name] = new NodeInfo { Node = node, FadeInDirection = fadeIn, FadeOutDirection = fadeOut };
+        if (_Instance && _Instance.PendingNodes.Any(saved => saved.NodeName == node.name))
+        {
+            _Instance.Restore(_Instance.PendingNodes.First(saved => saved.NodeName == node.name));
+        }
     }
 
     public static void RemoveCharacterNode(string nodeName)
@@ -502,7 +508,7 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
     public void OnBeforeSerialize()
     {
         SavedNodes = Nodes.Values.Where(info => info.IsOccupied)
-            .Select(info => new SavedNode { NodeName = info.NodeName, Occupant = new CharacterNode.NodeInfo(info) }).ToList();
+            .Select(info => new SavedNode { NodeName = info.NodeName, Occupant = new CharacterNode.NodeInfo(info) }).Concat(PendingNodes).ToList();
     }
 
     public void OnAfterDeserialize()
@@ -518,21 +524,30 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
         SaveGameManager.SaveFileInfo info = data as EventData<SaveGameManager.SaveFileInfo>;
         ClearAllNodes(true, false);
         JsonUtility.FromJsonOverwrite(info.PoseManagerJSON, this);
+        PendingNodes.Clear();
         EventRoutine.Create(Game.GameSession, "PreRoomLoaded", () =>
         {
             SerializedBehaviour<CharacterNode>.DeserializeObjects(info.CharacterNodes);
-            foreach (SavedNode saved in SavedNodes)
+            PendingNodes.AddRange(SavedNodes);
+            foreach (SavedNode saved in SavedNodes.Where(saved => Nodes.ContainsKey(saved.NodeName)))
             {
-                string json = saved.Occupant.CurrentDialogueJson;
-                SetCharacterAtNode(saved.Occupant.YarnInitials, saved.NodeName, false, saved.Occupant.CurrentPose, true, true, true, null, node =>
-                {
-                    if (!string.IsNullOrEmpty(json))
-                    {
-                        node.Node.SetObjectUseComp(node.CharacterInstance, json);
-                    }
-                });
+                Restore(saved);
             }
         });
         RoomManager.LoadRoom(info.RoomInfoData.CurrentRoomName, true);
+    }
+
+    /// <summary>Places a loaded occupant on its node again.</summary>
+    private void Restore(SavedNode saved)
+    {
+        PendingNodes.Remove(saved);
+        string json = saved.Occupant.CurrentDialogueJson;
+        SetCharacterAtNode(saved.Occupant.YarnInitials, saved.NodeName, false, saved.Occupant.CurrentPose, true, true, true, null, node =>
+        {
+            if (!string.IsNullOrEmpty(json))
+            {
+                node.Node.SetObjectUseComp(node.CharacterInstance, json);
+            }
+        });
     }
 }
