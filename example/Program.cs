@@ -86,6 +86,9 @@ public static class Program
                 Console.WriteLine("  Feedback event: " + e);
                 if (e == "MessageResult") feedbackResults++;
             });
+        // The first room as it shows before its dialogue starts.
+        while (frames < maxFrames && frames < 60 * 20 && State()["Room"] == "") Run(1);
+        Show();
         while (frames < maxFrames && frames < 60 * 20 && State()["Text"] == "") Run(1);
         Settle(20);
         Show();
@@ -166,7 +169,7 @@ public static class Program
         }
     }
 
-    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the options, the open menus, the feedback form and popups.</summary>
+    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the HUD, the options, the open menus, the feedback form and popups.</summary>
     static Dictionary<string, string> State()
     {
         var state = new Dictionary<string, string>();
@@ -179,6 +182,11 @@ public static class Program
         state["Characters"] = string.Join(", ", Settings.CharacterList.Select(c => c.ActiveNode)
             .Where(n => n != null && n.CharacterInstance && n.CharacterInstance.activeInHierarchy).Select(n => $"{n.YarnInitials} on {n.NodeName} ({n.CurrentPose})"));
         state["Music"] = string.Join(", ", Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name));
+        GameCanvasFadeController hud = Object.FindObjectOfType<GameCanvasFadeController>();
+        CanvasGroup group = hud ? hud.FadeGroup : null;
+        state["HUD"] = !group ? "" : !group.gameObject.activeInHierarchy ? "hidden"
+            : group.alpha < 1 ? $"fading {(hud.FadingIn ? "in" : "out")} (alpha {group.alpha:0.0})"
+            : "shown" + (hud.ToggledUI.activeInHierarchy ? ", with the map and backpack" : "");
         OptionPicker picker = Object.FindObjectOfType<OptionPicker>();
         var options = picker ? picker.GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<TMP_Text>().GetParsedText()).ToList() : new List<string>();
         state["Options"] = string.Join("  ", options.Select((o, i) => $"{i + 1}) {o}"));
