@@ -166,7 +166,7 @@ public static class Program
         }
     }
 
-    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the options, the open menus, the feedback form and popups.</summary>
+    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the options, the open menus (and their item slots), the Bits and held item, the feedback form and popups.</summary>
     static Dictionary<string, string> State()
     {
         var state = new Dictionary<string, string>();
@@ -184,6 +184,8 @@ public static class Program
         state["Options"] = string.Join("  ", options.Select((o, i) => $"{i + 1}) {o}"));
         state["Menu"] = string.Join(" | ", Object.FindObjectsOfType<UILayerObject>()
             .Select(l => l.name + ": " + string.Join(" ", l.GetComponentsInChildren<Button>().Select(Label))));
+        state["Bits"] = VariableStorage.TryGetVariable("$Bits", out Yarn.Value bits) ? bits.AsString : "";
+        state["Held"] = InventoryManager.SelectedObject ? InventoryManager.SelectedObject.name : "";
         FeedbackForm form = Scene.Feedback;
         state["Feedback"] = form && form.isActiveAndEnabled ? $"text \"{form.FeedbackText.text}\", contact \"{form.ContactEmail.text}\"" : "";
         state["Popup"] = string.Join(" | ", Object.FindObjectsOfType<ConfirmationObject>()
@@ -217,8 +219,9 @@ public static class Program
         }
     }
 
-    static string Label(Button b)
-        => $"[{b.name} \"{string.Join(" ", b.GetComponentsInChildren<TMP_Text>().Select(t => t.GetParsedText()).Where(t => t != "").Distinct())}\"]";
+    static string Label(Button b) => b.GetComponent<InventoryObjectUI>() is InventoryObjectUI slot
+        ? $"[{slot.transform.parent.name}/{b.name} \"{slot.ItemInfo.Name} x{slot.StackCount.text}\"{(b.interactable ? "" : " disabled")}]"
+        : $"[{b.name} \"{string.Join(" ", b.GetComponentsInChildren<TMP_Text>().Select(t => t.GetParsedText()).Where(t => t != "").Distinct())}\"]";
 
     /// <summary>The characters of the shown page up to maxVisibleCharacters.</summary>
     static string Visible(TMP_Text text)
@@ -233,9 +236,9 @@ public static class Program
         return info.pageCount > 1 ? $"{visible}  (page {page + 1}/{info.pageCount})" : visible;
     }
 
-    /// <summary>An active object by name, else the one showing that text; the newest (topmost) first.</summary>
+    /// <summary>An active object by name (or "parent/name"), else the one showing that text; the newest (topmost) first.</summary>
     static GameObject Find(string name)
-        => Object.FindObjectsOfType<GameObject>().Reverse().FirstOrDefault(g => g.name == name)
+        => Object.FindObjectsOfType<GameObject>().Reverse().FirstOrDefault(g => g.name == name || g.transform.parent != null && g.transform.parent.name + "/" + g.name == name)
            ?? Object.FindObjectsOfType<TMP_Text>().Reverse().FirstOrDefault(t => t.GetParsedText() == name)?.gameObject;
 
     static void Type(TMP_InputField field, string text)

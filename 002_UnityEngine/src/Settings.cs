@@ -5,8 +5,8 @@ using UnityEngine.ResourceManagement.AsyncOperations;
 
 /// <summary>
 /// The game's settings asset: the settings assets kept in the settings file, the characters and
-/// the shops. When enabled it loads the characters and shops of the asset manager, and sends
-/// "AllCharactersLoaded" on the game session once they are in.
+/// the shops. When enabled it loads the characters and shops of the asset manager, stocks the shops
+/// no inventory holds yet, and sends "AllCharactersLoaded" on the game session once they are in.
 /// </summary>
 [CreateAssetMenu(fileName = "Settings", menuName = "Settings/Settings", order = 0)]
 public class Settings : SingletonScriptableObject<Settings>
@@ -46,6 +46,11 @@ public class Settings : SingletonScriptableObject<Settings>
             if (shop.Result)
             {
                 ShopMap[shop.Result.ConstantIdentifier] = shop.Result;
+                // Stocked before "AllTextsInitialized", where InventoryManager snapshots the inventories.
+                if (!InventoryManager.Instance.Inventories.ContainsKey(shop.Result.ConstantIdentifier))
+                {
+                    InventoryManager.AddShop(shop.Result);
+                }
             }
         }
         EventSystem.DispatchEvent(Game.GameSession, "AllCharactersLoaded");

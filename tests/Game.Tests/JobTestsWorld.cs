@@ -122,6 +122,69 @@ public class JobTestsWorld
         Assert.Equal(new[] { "Apple 1", "Key 1" }, InventoryManager.Instance.Inventory.Select(i => i.Name + " " + i.StackCount));
     }
 
+    const string Apples = "{\"InventoryObjects\": {\"SerializedAssets\": [{\"AssetTag\": \"Apple\", \"AssetRef\": {\"m_AssetGUID\": \"Items/Apple\"}}], \"InventoryMetaInfo\": []}";
+
+    /// <summary>An item slot as the dialogue UI's: a button with the stack count below it.</summary>
+    static InventoryObjectUI SlotPrefab()
+    {
+        GameObject prefab = Host.CreatePrefab("Slot");
+        var count = new GameObject("Count");
+        count.transform.SetParent(prefab.transform);
+        count.AddComponent<TMPro.TextMeshProUGUI>();
+        prefab.AddComponent<UnityEngine.UI.Button>();
+        var slot = prefab.AddComponent<InventoryObjectUI>();
+        slot.StackCounter = count;
+        return slot;
+    }
+
+    [Fact]
+    public void J20_TheShopScreenStockedFromItsAssetBuysAndSellsOneItemForBits()
+    {
+        Popups(Begin(null, Apples + ", \"Shops\": {\"SerializedAssets\": [{\"AssetTag\": \"Market\", \"AssetRef\": {\"m_AssetGUID\": \"Shops/Market\"}}]}}"));
+        Asset<InventoryObject>("Items/Apple", "{\"Stackable\": true, \"Buyable\": true, \"BuyPrice\": 4, \"Sellable\": true}");
+        Asset<ItemShop>("Shops/Market", "{\"InitialStock\": [{\"_Item\": {\"asset\": \"Items/Apple\"}, \"Amount\": 2}]}");
+        Asset<Settings>("Settings", "{}");
+        Dialogue();
+        var screen = new GameObject("Shop");
+        screen.SetActive(false);
+        screen.transform.SetParent(GameGlobals.Instance.UICanvas.transform);
+        var shop = screen.AddComponent<ShopUI>();
+        shop.SlotPrefab = SlotPrefab();
+        shop.ShopSlots = new GameObject("Stock").transform;
+        shop.PlayerSlots = new GameObject("Bag").transform;
+        VariableStorage.SetVariable("$Bits", new Yarn.Value(5));
+
+        Command("openShop Market");
+        Host.Frame();
+        InventoryObjectUI stock = shop.ShopSlots.GetComponentInChildren<InventoryObjectUI>();
+        Host.Click(stock.gameObject);
+        Host.Frame();
+        InventoryObjectUI bag = shop.PlayerSlots.GetComponentInChildren<InventoryObjectUI>();
+        Assert.Equal((1, "1", false, "1"), (WorldManager.Instance.Bits, stock.StackCount.text, stock.ObjectButton.interactable, bag.StackCount.text));
+        Host.Click(bag.gameObject);
+        Host.Frame();
+
+        Assert.Equal((3, "2", false), (WorldManager.Instance.Bits, stock.StackCount.text, InventoryManager.HasItem("Apple")));
+        Assert.False(bag);
+    }
+
+    [Fact]
+    public void J20_ClickingABackpackSlotHoldsItsItemAndClickingItAgainDropsIt()
+    {
+        Popups(Begin(null, Apples + "}"));
+        Asset<InventoryObject>("Items/Apple", "{}");
+        Dialogue();
+        var backpack = Make<InventoryUI>(b => (b.SlotPrefab, b.PlayerSlots) = (SlotPrefab(), b.transform));
+        Command("addItem Apple");
+        Host.Frame();
+        GameObject slot = backpack.GetComponentInChildren<InventoryObjectUI>().gameObject;
+
+        Host.Click(slot);
+        Assert.Equal("Apple", InventoryManager.SelectedObject.name);
+        Host.Click(slot);
+        Assert.Null(InventoryManager.SelectedObject);
+    }
+
     [Fact]
     public void J21_ClickingACharacterWithAHeldItemStartsTheItemsNode()
     {
