@@ -1,13 +1,20 @@
 // Stand-in for Unity's smaller packages and services: Analytics, Remote Settings, Post Processing v2, Standard Assets' Blur, SpriteAtlas, and namespaces the scripts import but do not use.
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 
 namespace UnityEngine
 {
-    /// <summary>Remote config is not fetched: every value is the default given.</summary>
+    /// <summary>Remote config read from the file the host names (StandIn.Host.RemoteSettingsFile, one "key=value" a line); a missing key, or no file named, gives the default.</summary>
     public static class RemoteSettings
     {
-        public static float GetFloat(string key, float defaultValue) => defaultValue;
+        public static float GetFloat(string key, float defaultValue)
+        {
+            string file = StandIn.Host.RemoteSettingsFile;
+            string line = file == null ? null : File.ReadLines(file).FirstOrDefault(l => l.Split('=')[0].Trim() == key);
+            return line != null && float.TryParse(line.Substring(line.IndexOf('=') + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out float value) ? value : defaultValue;
+        }
     }
 }
 

@@ -51,10 +51,12 @@ namespace TMPro
             "strikethrough", "style", "sub", "sup", "u", "underline", "uppercase", "voffset", "width", "zwj", "zwsp"
         };
 
+        static TMP_FontAsset defaultFont;
         string m_text = "";
         string parsed = "";
 
-        public TMP_FontAsset font;
+        /// <summary>The default font asset, which Unity gives every new text.</summary>
+        public TMP_FontAsset font = defaultFont ? defaultFont : defaultFont = new TMP_FontAsset { name = "LiberationSans SDF" };
         public FontStyles fontStyle;
         public int maxVisibleCharacters = 99999;
         public int maxVisibleWords = 99999;
@@ -138,14 +140,20 @@ namespace TMPro
             if (textComponent) textComponent.text = m_text;
         }
 
-        /// <summary>Appends typed characters (each passed through onValidateInput; '\0' drops it), then ends the edit.</summary>
+        /// <summary>
+        /// Types over the text, which focus selects as a whole: the first character kept replaces it
+        /// (each passed through onValidateInput; '\0' drops it), then ends the edit.
+        /// </summary>
         internal void Type(string typed)
         {
+            string selected = m_text;
+            m_text = "";
             foreach (char c in typed)
             {
                 char ch = onValidateInput != null ? onValidateInput(m_text, m_text.Length, c) : c;
                 if (ch != '\0') text = m_text + ch;
             }
+            if (m_text == "") text = selected;
             onEndEdit.Invoke(m_text);
         }
     }

@@ -17,7 +17,7 @@ namespace UnityEngine.EventSystems
         public bool IsDestroyed() => this == null;
     }
 
-    /// <summary>The selection, and whether the host's pointer is over a UI object; it also sends scroll to the hovered objects.</summary>
+    /// <summary>The selection, and whether the host's pointer is over a UI object; it also sends scroll to the hovered objects and Submit (Enter/Return) to the selected one.</summary>
     public class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> Systems = new List<EventSystem>();
@@ -41,6 +41,8 @@ namespace UnityEngine.EventSystems
 
         void Update()
         {
+            if (current == this && currentSelectedGameObject && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)))
+                ExecuteEvents.Execute<ISubmitHandler>(currentSelectedGameObject, new BaseEventData(this), (h, d) => h.OnSubmit(d));
             if (current != this || Input.mouseScrollDelta == Vector2.zero) return;
             var data = new PointerEventData(this) { position = Input.mousePosition, scrollDelta = Input.mouseScrollDelta };
             foreach (GameObject g in StandIn.Host.Hovered.ToList())
@@ -83,8 +85,9 @@ namespace UnityEngine.EventSystems
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
     public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IInitializePotentialDragHandler : IEventSystemHandler { }
-    public interface IDragHandler : IEventSystemHandler { }
+    public interface IInitializePotentialDragHandler : IEventSystemHandler { void OnInitializePotentialDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
     public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
 
     /// <summary>Sends an event to the handler components (enabled behaviours) of an object.</summary>

@@ -1,5 +1,6 @@
-// Stand-in for the player's pointer and keyboard on UI (part of StandIn.Host): clicks, hovering and typing into input fields.
+// Stand-in for the player's pointer and keyboard on UI (part of StandIn.Host): clicks, drags, hovering and typing into input fields.
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -36,6 +37,33 @@ namespace StandIn
             target.SendMessage("OnMouseUp", SendMessageOptions.DontRequireReceiver);
             ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(target, data, (h, d) => h.OnPointerClick((PointerEventData)d));
             target.SendMessage("OnMouseUpAsButton", SendMessageOptions.DontRequireReceiver);
+            return true;
+        }
+
+        /// <summary>
+        /// Drags the left button on the object through the screen points: pointer down at the first,
+        /// a drag event (with its delta) at each next one, there being no drag threshold, and pointer
+        /// up at the last, each to the nearest handler on it or above it. False (and nothing sent)
+        /// when the object cannot be reached, as for Click.
+        /// </summary>
+        public static bool Drag(GameObject target, params Vector2[] points)
+        {
+            if (!Reachable(target))
+            {
+                Log($"Drag on '{(target ? target.name : "null")}' did not reach it.");
+                return false;
+            }
+            var data = Pointer();
+            data.position = points[0];
+            ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(target, data, (h, d) => h.OnPointerDown((PointerEventData)d));
+            ExecuteEvents.ExecuteHierarchy<IInitializePotentialDragHandler>(target, data, (h, d) => h.OnInitializePotentialDrag((PointerEventData)d));
+            foreach (Vector2 point in points.Skip(1))
+            {
+                data.delta = point - data.position;
+                data.position = point;
+                ExecuteEvents.ExecuteHierarchy<IDragHandler>(target, data, (h, d) => h.OnDrag((PointerEventData)d));
+            }
+            ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(target, data, (h, d) => h.OnPointerUp((PointerEventData)d));
             return true;
         }
 

@@ -205,8 +205,8 @@ namespace UnityEngine.UI
         protected virtual void DoStateTransition(SelectionState state, bool instant) { }
     }
 
-    /// <summary>A button: a left click on an active, interactable button invokes onClick.</summary>
-    public class Button : Selectable, IPointerClickHandler
+    /// <summary>A button: a left click on (or Submit to) an active, interactable button invokes onClick.</summary>
+    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
 
@@ -216,6 +216,11 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData)
         {
             if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable()) onClick.Invoke();
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            if (IsActive() && IsInteractable()) onClick.Invoke();
         }
     }
 

@@ -29,6 +29,8 @@ namespace StandIn
         public static string PersistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "standin-persistent");
         /// <summary>Folder behind Application.dataPath.</summary>
         public static string DataPath { get; set; } = AppContext.BaseDirectory;
+        /// <summary>The key/value file RemoteSettings reads (one "key=value" a line); null: every value is the default.</summary>
+        public static string RemoteSettingsFile { get; set; }
         /// <summary>Every line logged (Debug, exceptions in game callbacks, engine messages).</summary>
         public static List<string> Logs { get; } = new List<string>();
         /// <summary>Exceptions thrown by life-cycle methods and coroutines (also logged).</summary>

@@ -31,7 +31,8 @@ namespace Yarn
     /// <summary>Line-based parser for node bodies plus a recursive-descent expression compiler.</summary>
     internal static class Compiler
     {
-        private static readonly Regex HashTags = new Regex(@"(?:^|\s)#[^\s#]+(?:\s+#[^\s#]+)*\s*$");
+        // A # inside an unclosed <<...>> is part of the command, not a line hashtag.
+        private static readonly Regex HashTags = new Regex(@"(?<!<<(?:(?!>>).)*)(?:^|\s)#[^\s#]+(?:\s+#[^\s#]+)*\s*$");
         private static readonly Regex OptionCondition = new Regex(@"<<\s*if\s+(.*)>>$");
         private static readonly Regex SetStatement = new Regex(@"^set\s+(\$[\w.]+)\s*(?:=|\bto\b)\s*(.+)$");
         private static readonly Regex Token = new Regex(

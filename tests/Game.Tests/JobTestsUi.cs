@@ -35,6 +35,16 @@ public class JobTestsUi
     }
 
     [Fact]
+    public void J15_RemoteVersionIsTheGameVersionOfTheHostsRemoteSettings()
+    {
+        Begin();
+        Host.RemoteSettingsFile = Path.GetTempFileName();
+        File.WriteAllText(Host.RemoteSettingsFile, "other=1\ngame_version=2.5\n");
+
+        Assert.Equal(2.5f, GameGlobals.RemoteVersion);
+    }
+
+    [Fact]
     public void J17_AnOpenLayerPausesTheGameAndEscapeClosesIt()
     {
         Begin();
@@ -270,6 +280,25 @@ public class JobTestsUi
     }
 
     [Fact]
+    public void J30_DraggingThePadSetsSaturationAndValue()
+    {
+        Begin();
+        var pad = new GameObject("Pad", typeof(RectTransform));
+        pad.SetActive(false);
+        var picker = pad.AddComponent<ColorSaturationBrightnessPicker>();
+        picker.onColorChanged = new ColorSaturationBrightnessPicker.ColorChangedEvent();
+        var handle = new GameObject("Handle", typeof(RectTransform)).AddComponent<Image>();
+        handle.transform.SetParent(pad.transform, false);
+        picker.Set("_handleGraphic", handle);
+        pad.SetActive(true);
+
+        Host.Drag(pad, new Vector2(-50, -50), Vector2.zero, new Vector2(50, -25));
+
+        Assert.Equal((1f, 0.25f), (picker.Saturation, picker.Value));
+        Assert.Equal(new Vector2(1f, 0.25f), handle.rectTransform.anchorMin);
+    }
+
+    [Fact]
     public void J31_LoadingASaveRestoresItsVariablesAndSendsTheLoadEvents()
     {
         Begin(() => { RoomScene(); DialogueObjects(); Saves(); }, "{}", "Hall");
@@ -335,5 +364,26 @@ public class JobTestsUi
         Assert.Equal("mysave", rows[1].SaveFileName);
         Assert.True(File.Exists(Path.Combine(Host.PersistentDataPath, "Saves", "mysave.pone")));
         Assert.True(SaveGameManager.SaveExists("mysave") && !SaveGameManager.SaveExists("old"));
+    }
+
+    [Fact]
+    public void J32_TypingOverASaveTitleReplacesItAndRenamesTheSave()
+    {
+        Begin();
+        Dialogue();
+        Saves();
+        SaveGameManager.SaveGame("Main_1");
+        var title = new GameObject("Title").AddComponent<TMP_InputField>();
+        var row = Make<SaveFileScript>(r =>
+        {
+            r.Set("TitleText", title).Set("DateText", new GameObject("Date").AddComponent<TextMeshProUGUI>());
+            r.Thumbnail = new GameObject("Thumbnail").AddComponent<Image>();
+        });
+        row.SetFileName("Main_1");
+        title.onEndEdit.AddListener(_ => row.UpdateFilename());
+
+        Host.Type(title.gameObject, "GardenSave");
+
+        Assert.True(SaveGameManager.SaveExists("GardenSave") && !SaveGameManager.SaveExists("Main_1"));
     }
 }

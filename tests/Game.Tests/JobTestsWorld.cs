@@ -31,6 +31,18 @@ public class JobTestsWorld
     }
 
     [Fact]
+    public void J09_NameTagsTakeTheTextBoxFontWithTheNameMaterial()
+    {
+        GameGlobals globals = Begin();
+        globals.NameMaterial = new Material(Shader.Find("UI/Default")) { name = "Names" };
+        Dialogue();
+
+        Character("NM", "Nia");
+
+        Assert.Equal("<color=#FFFFFFFF><b><font=\"LiberationSans SDF\" material=\"Names\">Nia</font></b></color>", TextPreprocesser.PreprocessText("<NM_F>"));
+    }
+
+    [Fact]
     public void J11_TheNamePromptFadesInAndTheTypedNameGoesToYarn()
     {
         Begin();

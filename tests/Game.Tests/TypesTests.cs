@@ -70,6 +70,24 @@ public class TypesTests
     }
 
     [Fact]
+    public void J16_EnterSelectsTheYesButtonAndTheEventSystemPressesIt()
+    {
+        Host.Reset();
+        Host.Start();
+        var globals = ScriptableObject.CreateInstance<GameGlobals>();
+        TestScene.Popups(globals);
+        Assets.Register("Resources/ScriptableObjects/GameGlobals", globals);
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        bool yes = false;
+        GameGlobals.SpawnYesNoConfirmation("Quit?", () => yes = true);
+
+        Host.PressKey(KeyCode.Return);
+        Host.Frame();
+
+        Assert.True(yes);
+    }
+
+    [Fact]
     public void ListEndsAreReadAndPopped()
     {
         var pages = new List<string> { "first", "middle", "last" };

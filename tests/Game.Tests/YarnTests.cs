@@ -63,6 +63,14 @@ public class YarnTests
     }
 
     [Fact]
+    public void J05_AHashInsideACommandIsPartOfItWhileALineHashtagIsDropped()
+    {
+        Run("<<setColor AJ #00FF00>>\nDone #mood", 2);
+
+        Assert.Equal(new[] { "C:setColor AJ #00FF00", "L:Done" }, Results);
+    }
+
+    [Fact]
     public void PickedOptionRunsItsBranchAndFailedConditionsLeaveNulls()
     {
         Run("<<set $Brave to false>>\n-> Fight <<if $Brave>>\n    Ouch\n-> Go home | Label: Leave\n    Home again\nAfter", 1);
