@@ -173,7 +173,7 @@ public static class Program
         }
     }
 
-    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the HUD, the options, the open menus (and their item slots), the Bits and held item, the feedback form and popups.</summary>
+    /// <summary>What the game shows: the dialogue box (its visible characters), the speaker, the room, the characters, the music, the speaker's voice, the HUD, the options, the open menus (and their item slots), the Bits and held item, the feedback form and popups.</summary>
     static Dictionary<string, string> State()
     {
         var state = new Dictionary<string, string>();
@@ -185,7 +185,10 @@ public static class Program
         state["Room"] = RoomLoader.CurrentRoom ? $"{RoomLoader.CurrentRoom.name} ({WorldManager.Instance.CurrentTime})" : "";
         state["Characters"] = string.Join(", ", Settings.CharacterList.Select(c => c.ActiveNode)
             .Where(n => n != null && n.CharacterInstance && n.CharacterInstance.activeInHierarchy).Select(n => $"{n.YarnInitials} on {n.NodeName} ({n.CurrentPose})"));
-        state["Music"] = string.Join(", ", Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name));
+        var sources = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).ToLookup(a => a.name == "Spawned Sound (Clone)");
+        state["Music"] = string.Join(", ", sources[false].Select(a => a.clip.name));
+        PlaySoundOnEvent voice = Object.FindObjectOfType<PlaySoundOnEvent>();
+        state["Voice"] = voice && voice.SoundClip ? $"{voice.SoundClip.name} blips at pitch {voice.Pitch} ± {voice.PitchVariation}" : "";
         GameCanvasFadeController hud = Object.FindObjectOfType<GameCanvasFadeController>();
         CanvasGroup group = hud ? hud.FadeGroup : null;
         state["HUD"] = !group ? "" : !group.gameObject.activeInHierarchy ? "hidden"
