@@ -402,6 +402,13 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             }
         }
 
+        // An unknown room loads nothing, so the dialogue goes on in the room it is in.
+        if (!RoomManager.IsKnownRoom(roomName))
+        {
+            Instance.RoomWillBeLoaded = false;
+            return;
+        }
+
         // The UI visibility change is postponed to PostRoomLoaded so it applies after the new room
         // is up.
         if (showUI != null)

@@ -186,8 +186,12 @@ public class GameGlobals : ScriptableObject
 		}
 	}
 
+	/// <summary>
+	/// OnAssetsLoaded runs on the frame after "AllTextsLoaded", so the other handlers (the characters'
+	/// setup nodes) have run before "AllTextsInitialized".
+	/// </summary>
 	[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
-	private static void OnGameLoad() => EventSystem.Connect(Game.GameSession, "AllTextsLoaded", Instance.OnAssetsLoaded);
+	private static void OnGameLoad() => EventRoutine.Create(Game.GameSession, "AllTextsLoaded", () => Game.GameSession.CallFunctionNextFrame(() => Instance.OnAssetsLoaded(null)));
 
 	/// <summary>
 	/// Runs the initial Yarn nodes, then disconnects so it fires once, and only then announces

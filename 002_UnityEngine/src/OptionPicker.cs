@@ -32,7 +32,7 @@ public class OptionPicker : MonoBehaviour {
 	private readonly List<Button> CurrentButtons = new List<Button>();
 	
     /// <summary>
-    /// Number keys 1 to 7 pick options 0 to 6; options past the seventh can only be clicked.
+    /// Number keys 1 to 7 click the first to seventh shown button; later ones can only be clicked.
     /// </summary>
     private readonly List<KeyCode> Keys = new List<KeyCode>
     {
@@ -163,7 +163,11 @@ public class OptionPicker : MonoBehaviour {
         {
             if (InputManager.IsKeyTriggered(Keys[i]))
             {
-                PickOption(i);
+                List<Button> shown = CurrentButtons.FindAll(button => button.gameObject.activeSelf);
+                if (i < shown.Count && shown[i].interactable)
+                {
+                    shown[i].onClick.Invoke();
+                }
                 return;
             }
         }

@@ -59,10 +59,13 @@ public class PauseMenuManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// With no menu open, escape is passed on as "EscapePressedFollowup" instead of closing a
-    /// layer.
+    /// With no menu open, escape is passed on as "EscapePressedFollowup" (which opens the pause
+    /// menu) instead of closing a layer, and only while CanActivatePauseMenu holds.
     /// </summary>
     private void OnEscapePressed(EventData obj) {
+        if (MenuLayers.Count == 0 && !CanActivatePauseMenu) {
+            return;
+        }
         if (MenuLayers.Count == 0) {
             EventSystem.DispatchEvent(Game.GameSession, "EscapePressedFollowup");
             return;

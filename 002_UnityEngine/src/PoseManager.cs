@@ -162,8 +162,6 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
 
     [SerializeField]
     private List<SavedNode> SavedNodes = new List<SavedNode>();
-    /// <summary>Loaded occupants of nodes not registered yet: a room's nodes register when it is first switched on.</summary>
-    private readonly List<SavedNode> PendingNodes = new List<SavedNode>();
 
     /// <summary>Made at start, so a save loaded before any character is placed is restored.</summary>
     [RuntimeInitializeOnLoadMethod]
@@ -179,14 +177,18 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
         EventSystem.Connect(Game.GameSession, "GameLoaded", OnGameLoaded);
     }
 
-    /// <summary>Registers the node under its object's name, with its fade sides.</summary>
+    /// <summary>
+    /// Registers the node under its object's name, with its fade sides. A node registered already
+    /// (by a game load, before its room was switched on) keeps its occupant.
+    /// </summary>
     public static void AddCharacterNode(CharacterNode node, FadeDirection fadeIn, FadeDirection fadeOut)
     {
-        Nodes[node.name] = new NodeInfo { Node = node, FadeInDirection = fadeIn, FadeOutDirection = fadeOut };
-        if (_Instance && _Instance.PendingNodes.Any(saved => saved.NodeName == node.name))
+        if (!Nodes.TryGetValue(node.name, out NodeInfo info) || info.Node != node)
         {
-            _Instance.Restore(_Instance.PendingNodes.First(saved => saved.NodeName == node.name));
+            Nodes[node.name] = info = new NodeInfo { Node = node };
         }
+        info.FadeInDirection = fadeIn;
+        info.FadeOutDirection = fadeOut;
     }
 
     public static void RemoveCharacterNode(string nodeName)
@@ -227,6 +229,11 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
             return;
         }
         CharacterSettings character = Settings.GetCharacterSettings(yarnInitials);
+        if (!character)
+        {
+            Debug.LogWarning("No character with initials " + yarnInitials);
+            return;
+        }
         pose = string.IsNullOrEmpty(pose) ? character.DefaultPose : pose;
         NodeInfo other = GetNodeByInitials(yarnInitials);
         if (other != null && other != info)
@@ -508,7 +515,7 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
     public void OnBeforeSerialize()
     {
         SavedNodes = Nodes.Values.Where(info => info.IsOccupied)
-            .Select(info => new SavedNode { NodeName = info.NodeName, Occupant = new CharacterNode.NodeInfo(info) }).Concat(PendingNodes).ToList();
+            .Select(info => new SavedNode { NodeName = info.NodeName, Occupant = new CharacterNode.NodeInfo(info) }).ToList();
     }
 
     public void OnAfterDeserialize()
@@ -524,30 +531,29 @@ public class PoseManager : MonoBehaviour, ISerializationCallbackReceiver
         SaveGameManager.SaveFileInfo info = data as EventData<SaveGameManager.SaveFileInfo>;
         ClearAllNodes(true, false);
         JsonUtility.FromJsonOverwrite(info.PoseManagerJSON, this);
-        PendingNodes.Clear();
         EventRoutine.Create(Game.GameSession, "PreRoomLoaded", () =>
         {
             SerializedBehaviour<CharacterNode>.DeserializeObjects(info.CharacterNodes);
-            PendingNodes.AddRange(SavedNodes);
-            foreach (SavedNode saved in SavedNodes.Where(saved => Nodes.ContainsKey(saved.NodeName)))
+            // Nodes of the rooms not switched on (all loaded afresh) have not registered themselves.
+            foreach (CharacterNode node in RoomLoader.LoadedRooms.Where(room => !room.gameObject.activeSelf).SelectMany(room => room.GetComponentsInChildren<CharacterNode>(true)))
             {
-                Restore(saved);
+                if (SavedNodes.Any(saved => saved.NodeName == node.name))
+                {
+                    AddCharacterNode(node, FadeDirection.None, FadeDirection.None);
+                }
+            }
+            foreach (SavedNode saved in SavedNodes)
+            {
+                string json = saved.Occupant.CurrentDialogueJson;
+                SetCharacterAtNode(saved.Occupant.YarnInitials, saved.NodeName, false, saved.Occupant.CurrentPose, true, true, true, null, node =>
+                {
+                    if (!string.IsNullOrEmpty(json))
+                    {
+                        node.Node.SetObjectUseComp(node.CharacterInstance, json);
+                    }
+                });
             }
         });
         RoomManager.LoadRoom(info.RoomInfoData.CurrentRoomName, true);
-    }
-
-    /// <summary>Places a loaded occupant on its node again.</summary>
-    private void Restore(SavedNode saved)
-    {
-        PendingNodes.Remove(saved);
-        string json = saved.Occupant.CurrentDialogueJson;
-        SetCharacterAtNode(saved.Occupant.YarnInitials, saved.NodeName, false, saved.Occupant.CurrentPose, true, true, true, null, node =>
-        {
-            if (!string.IsNullOrEmpty(json))
-            {
-                node.Node.SetObjectUseComp(node.CharacterInstance, json);
-            }
-        });
     }
 }

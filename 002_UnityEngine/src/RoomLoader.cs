@@ -8,7 +8,7 @@ public class RoomLoader : MonoBehaviour
 
     public static RoomLoader Instance { get; set; } = null;
     public static Room CurrentRoom { get; private set; } = null;
-    static List<Room> LoadedRooms = new List<Room>();
+    internal static List<Room> LoadedRooms = new List<Room>();
     public bool AreRoomsLoading { get; private set; }
 
     private void Awake()

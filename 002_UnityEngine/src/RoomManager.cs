@@ -21,9 +21,14 @@ public static class RoomManager
     /// <summary>
     /// Shows the room. With reloadScene its scene is loaded afresh even when it is the loaded one
     /// (as when a save is loaded). After a scene load "NewSceneLoaded" is sent on the game session.
+    /// An unknown room loads nothing.
     /// </summary>
     public static void LoadRoom(string roomName, bool reloadScene = false)
     {
+        if (!IsKnownRoom(roomName))
+        {
+            return;
+        }
         CurrentRoomName = roomName;
         IsRoomBeingLoaded = true;
         Instance.RoomToSceneMap.TryGetValue(roomName, out string scene);
@@ -36,6 +41,17 @@ public static class RoomManager
             SceneManager.sceneLoaded += OnSceneLoaded;
             SceneManager.LoadScene(scene);
         }
+    }
+
+    /// <summary>Whether the room is in the room database or among the loaded rooms; if not, a warning is logged.</summary>
+    public static bool IsKnownRoom(string roomName)
+    {
+        if (Instance.RoomToSceneMap.ContainsKey(roomName) || RoomLoader.LoadedRooms.Exists(room => room.ConstantIdentifier == roomName))
+        {
+            return true;
+        }
+        UnityEngine.Debug.LogWarning("No room named " + roomName);
+        return false;
     }
 
     private static void OnSceneLoaded(Scene scene, LoadSceneMode mode)

@@ -503,7 +503,11 @@ public class SaveGameManager : MonoBehaviour
         public override void OnAfterDeserialize()
         {
             base.OnAfterDeserialize();
-            GameGlobals.Instance.Labels = LocationNames;
+            // The loaded names go into the label objects CustomTags holds, matched by tag.
+            foreach (CustomName label in GameGlobals.Instance.Labels)
+            {
+                label.ActualName = LocationNames.Find(loaded => loaded.TagName == label.TagName)?.ActualName ?? label.ActualName;
+            }
         }
 
         [Serializable]

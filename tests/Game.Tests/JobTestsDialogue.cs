@@ -50,20 +50,26 @@ public class JobTestsDialogue
         Assert.False(Manager.IsDialogueRunning);
     }
 
-    [Fact]
-    public void J02_OptionButtonsAppearAfterTheDelayAndAClickPicksTheChoice()
+    /// <summary>The option picker of the dialogue, with its button prefab.</summary>
+    static OptionPicker Picker()
     {
-        Dialogue(Node("Start", "-> Tea | Label: warm\n    <<set $Drink to \"tea\">>\n-> Coffee | DisableIf: true\n-> Juice | HideIf: true\nDone"));
         GameObject prefab = Host.CreatePrefab("Option");
         prefab.AddComponent<Button>();
         prefab.AddComponent<TextMeshProUGUI>();
-        var picker = Make<OptionPicker>(p =>
+        return Make<OptionPicker>(p =>
         {
             p.gameObject.AddComponent<VerticalLayoutGroup>();
             p.Set("_DialogueManager", Manager.gameObject);
             p.OptionButtonPrefab = prefab.GetComponent<Button>();
             p.Settings = TextTiming;
         });
+    }
+
+    [Fact]
+    public void J02_OptionButtonsAppearAfterTheDelayAndAClickPicksTheChoice()
+    {
+        Dialogue(Node("Start", "-> Tea | Label: warm\n    <<set $Drink to \"tea\">>\n-> Coffee | DisableIf: true\n-> Juice | HideIf: true\nDone"));
+        OptionPicker picker = Picker();
         Record(picker.gameObject, "OptionPicked");
 
         Manager.StartDialogue("Start");
@@ -83,6 +89,24 @@ public class JobTestsDialogue
         Assert.Equal("tea", Var("$Drink").AsString);
         Assert.Equal("Done", TextBox.TextComp.text);
         Assert.Empty(picker.GetComponentsInChildren<Button>(true));
+    }
+
+    [Fact]
+    public void J02_NumberKeyIsAClickOnThatShownButton()
+    {
+        Dialogue(Node("Start", "-> Cake <<if false>>\n-> Tea | Label: warm\n    <<set $Drink to \"tea\">>\n-> Coffee\nDone"));
+        Picker();
+        Manager.StartDialogue("Start");
+        Host.RunFor(0.6f);
+
+        Host.PressKey(KeyCode.Alpha7);
+        Host.Frame();
+        Host.PressKey(KeyCode.Alpha1);
+        Host.RunFor(0.5f);
+
+        Assert.Equal("warm", Var("$Temp.ChoiceLabel").AsString);
+        Assert.Equal("tea", Var("$Drink").AsString);
+        Assert.Equal("Done", TextBox.TextComp.text);
     }
 
     [Fact]

@@ -35,20 +35,39 @@ public class JobTestsUi
     }
 
     [Fact]
-    public void J17_AnOpenLayerPausesTheGameAndEscapeClosesIt()
+    public void J15_AllTextsInitializedFollowsTheOtherAllTextsLoadedHandlers()
     {
         Begin();
+        Game.GameSession.Connect("AllTextsLoaded", _ => events.Add("loaded"));
+        Game.GameSession.Connect("AllTextsInitialized", _ => events.Add("initialized"));
+
+        Dialogue();
+
+        Assert.Equal(new[] { "loaded", "initialized" }, events);
+    }
+
+    /// <summary>The pause manager and a layer that closes on "SetInactive" (open).</summary>
+    static (GameObject background, Canvas canvas, GameObject menu) PauseMenu()
+    {
         var background = new GameObject("Blocking");
         var canvas = background.AddComponent<Canvas>();
         background.SetActive(false);
         Make<PauseMenuManager>(p => p.BlockingBackground = background);
-        Record(Game.GameSession, "EscapePressedFollowup");
         var menu = On<SetObjectActiveOnEvent>("SetInactive", s =>
         {
             s.TargetObj = s.gameObject;
             s.State = SetObjectActiveOnEvent.ActiveState.Inactive;
             s.gameObject.AddComponent<UILayerObject>().BlockingLayer = 12;
         }).gameObject;
+        return (background, canvas, menu);
+    }
+
+    [Fact]
+    public void J17_AnOpenLayerPausesTheGameAndEscapeClosesIt()
+    {
+        Begin();
+        Record(Game.GameSession, "EscapePressedFollowup");
+        var (background, canvas, menu) = PauseMenu();
 
         Assert.True(Game.Paused);
         Assert.Equal(0f, Time.timeScale);
@@ -61,6 +80,29 @@ public class JobTestsUi
         Assert.Equal(1f, Time.timeScale);
         Assert.False(background.activeSelf);
         Assert.Empty(events);
+        Host.Frame();
+        Host.PressKey(KeyCode.Escape);
+        Host.Frame();
+
+        Assert.Equal(new[] { "EscapePressedFollowup" }, events);
+    }
+
+    [Fact]
+    public void J17_DuringAFadeEscapeClosesTheOpenLayerButOpensNoPauseMenu()
+    {
+        Begin();
+        Record(Game.GameSession, "EscapePressedFollowup");
+        GameObject menu = PauseMenu().menu;
+        Game.GameSession.DispatchEvent("FadeOut");
+
+        Host.PressKey(KeyCode.Escape);
+        Host.Frame();
+        Assert.False(menu.activeSelf);
+        Host.Frame();
+        Host.PressKey(KeyCode.Escape);
+        Host.Frame();
+        Assert.Empty(events);
+        Game.GameSession.DispatchEvent("FadeInDone");
         Host.Frame();
         Host.PressKey(KeyCode.Escape);
         Host.Frame();

@@ -55,6 +55,22 @@ public class JobTestsWorld
     }
 
     [Fact]
+    public void J11_ALabelRenamedAfterTheNamesFileLoadedReachesTheText()
+    {
+        GameGlobals globals = Begin();
+        var pier = new CustomName { TagName = "Pier", ActualName = "Old Pier" };
+        globals.Labels.Add(pier);
+        CustomTags.AddReplacementTag(pier);
+        Asset<Settings>("Settings", "{}");
+        Saves();
+        Host.Frames(2);
+
+        GameGlobals.Instance.Labels[0].ActualName = "New Pier";
+
+        Assert.Equal("New Pier", TextPreprocesser.PreprocessText("<Pier>"));
+    }
+
+    [Fact]
     public void J12_PickedDateStartsItsNodeAndEndingItCompletesItAndAutosaves()
     {
         Begin();

@@ -7,8 +7,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The managers in a small scene "Town": rooms Hall and Park, a fader, the "Center" dialogue node
-/// and the character MK (pose "happy"), with commands sent as the dialogue sends them.
+/// The managers in a small scene "Town": rooms Hall and Park (with the "Sofa" dialogue node), a
+/// fader, the "Center" dialogue node and the character MK (pose "happy"), with commands sent as the
+/// dialogue sends them.
 /// </summary>
 public class ManagerTests
 {
@@ -31,6 +32,9 @@ public class ManagerTests
             prefab.AddComponent<Room>();
             Assets.Register("room-" + room.ToLower(), prefab);
         }
+        var sofa = new GameObject("Sofa");
+        sofa.transform.SetParent(((GameObject)Assets.Load("room-park", typeof(GameObject))).transform);
+        sofa.AddComponent<CharacterNode>();
         GameObject mk = Host.CreatePrefab("MK");
         mk.AddComponent<SpriteRenderer>();
         mk.AddComponent<Animator>();
@@ -143,5 +147,51 @@ public class ManagerTests
         Assert.Equal("happy", node.CharacterInstance.GetComponent<ICharacter>().Pose);
         Assert.Equal(new[] { "NewSceneLoaded", "FadeOutDone", "FadeInDone" }, events);
         Assert.Equal("Hall", RoomLoader.CurrentRoom.name);
+    }
+
+    [Fact]
+    public void GameLoadedPlacesTheSavedOccupantOfANodeInARoomNotSwitchedOn()
+    {
+        Command("room Park");
+        Command("place MK node=Sofa pose=happy");
+        var save = new SaveGameManager.SaveFileInfo
+        {
+            PoseManagerJSON = JsonUtility.ToJson(PoseManager.Instance),
+            CommandHandlerJSON = JsonUtility.ToJson(CommandHandler.Instance),
+            CharacterNodes = SerializedBehaviour<CharacterNode>.GetSerializedObjects(),
+        };
+        save.RoomInfoData.CurrentRoomName = "Hall";
+
+        Game.GameSession.DispatchEvent("GameLoaded", new EventData<SaveGameManager.SaveFileInfo>(save));
+        Host.RunFor(2);
+        Assert.Equal("Sofa", PoseManager.GetNodeWithCharacter("MK").NodeName);
+        GameObject mk = PoseManager.GetNodeWithCharacter("MK").CharacterInstance;
+        Command("room Park");
+
+        Assert.Same(mk, PoseManager.GetNodeWithCharacter("MK").CharacterInstance);
+        Assert.True(mk.activeInHierarchy);
+    }
+
+    [Fact]
+    public void AnUnknownRoomIsWarnedOfAndLoadsNothing()
+    {
+        Command("room Attic");
+
+        Assert.Contains("Warning: No room named Attic", Host.Logs);
+        Assert.False(RoomManager.IsRoomBeingLoaded || Game.Paused || CommandHandler.Instance.RoomWillBeLoaded);
+        Command("room Park");
+        Assert.Equal("Park", RoomLoader.CurrentRoom.name);
+    }
+
+    [Fact]
+    public void PlacingUnknownInitialsIsWarnedOfAndLeavesTheNode()
+    {
+        Command("speaking MK pose=happy");
+        Command("place ZZ node=Center pose=happy");
+
+        PoseManager.NodeInfo node = PoseManager.GetNodeWithCharacter("MK");
+        Assert.Equal("Center", node.NodeName);
+        Assert.False(node.IsCharacterLoading);
+        Assert.True(node.CharacterInstance);
     }
 }
