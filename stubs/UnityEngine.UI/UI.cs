@@ -95,6 +95,15 @@ namespace UnityEngine.UI
 {
     public interface ILayoutController { }
 
+    /// <summary>A component that gives the layout its minimum and preferred size.</summary>
+    public interface ILayoutElement
+    {
+        float minWidth { get; }
+        float preferredWidth { get; }
+        float minHeight { get; }
+        float preferredHeight { get; }
+    }
+
     public enum CanvasUpdate { Prelayout }
 
     public interface ICanvasElement
@@ -276,10 +285,19 @@ namespace UnityEngine.UI
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 
-    /// <summary>Without layout elements the min and preferred sizes are the rect's current size.</summary>
+    /// <summary>The largest size the object's enabled layout elements give (0 with none); the preferred size is at least the min size.</summary>
     public static class LayoutUtility
     {
-        public static float GetMinSize(RectTransform rect, int axis) => rect.rect.size[axis];
-        public static float GetPreferredSize(RectTransform rect, int axis) => rect.rect.size[axis];
+        public static float GetMinSize(RectTransform rect, int axis) => Largest(rect, e => axis == 0 ? e.minWidth : e.minHeight);
+        public static float GetPreferredSize(RectTransform rect, int axis)
+            => Math.Max(GetMinSize(rect, axis), Largest(rect, e => axis == 0 ? e.preferredWidth : e.preferredHeight));
+
+        static float Largest(RectTransform rect, Func<ILayoutElement, float> size)
+        {
+            float largest = 0;
+            foreach (ILayoutElement e in rect.GetComponents<ILayoutElement>())
+                if (e is not Behaviour b || b.isActiveAndEnabled) largest = Math.Max(largest, size(e));
+            return largest;
+        }
     }
 }

@@ -99,10 +99,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Copies the serialized fields, then calls the copy's OnAfterDeserialize, as Unity's deserialization does.</summary>
         internal static void CopyFields(object source, object target, Dictionary<Object, Object> map)
         {
             foreach (FieldInfo f in Fields(source.GetType()))
                 f.SetValue(target, Copy(f.GetValue(source), map));
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
     }
 

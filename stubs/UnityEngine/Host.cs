@@ -103,7 +103,7 @@ namespace StandIn
         /// <summary>A GameObject that is an asset: no scene, no life cycle, not found by Find; Instantiate gives live copies.</summary>
         public static GameObject CreatePrefab(string name) => new GameObject(name) { isAsset = true, sceneInfo = null };
 
-        /// <summary>Runs one frame: Time, Input, pending Start, Update, coroutines, LateUpdate, end-of-frame coroutines, deferred Destroy.</summary>
+        /// <summary>Runs one frame: Time, Input, pending Start, Update, coroutines, LateUpdate, OnRenderImage, end-of-frame coroutines, deferred Destroy.</summary>
         public static void Frame(float deltaTime = 1 / 60f)
         {
             InFrame = true;
@@ -126,6 +126,7 @@ namespace StandIn
                 Run("Update");
                 Coroutines.Tick(false);
                 Run("LateUpdate");
+                Render();
                 Coroutines.Tick(true);
                 for (List<Object> due; (due = destroyQueue.Where(d => d.time <= Time.time).Select(d => d.obj).ToList()).Count > 0;)
                 {
@@ -162,6 +163,23 @@ namespace StandIn
                 if (c.isOn) LifeCycle.Invoke(c, method);
         }
 
+        /// <summary>
+        /// The built-in pipeline's image effects: each enabled camera sends OnRenderImage(source, destination) to its
+        /// enabled components, with plain render textures of the screen size; nothing is drawn.
+        /// </summary>
+        static void Render()
+        {
+            foreach (Camera camera in Object.FindObjectsOfType<Camera>().Where(c => c.isOn))
+            {
+                var source = new RenderTexture(Screen.width, Screen.height, 24);
+                var destination = new RenderTexture(Screen.width, Screen.height, 24);
+                foreach (Component c in camera.GetComponents<Component>().Where(c => c.isOn && c.started))
+                    Send(c, "OnRenderImage", new[] { typeof(RenderTexture), typeof(RenderTexture) }, source, destination);
+                LifeCycle.DestroyNow(source);
+                LifeCycle.DestroyNow(destination);
+            }
+        }
+
         internal static void ScheduleDestroy(Object obj, float delay)
         {
             if (obj != null) destroyQueue.Add((obj, Time.time + delay));
@@ -179,16 +197,20 @@ namespace StandIn
         public static void Trigger(GameObject target, string message, Collider2D other)
         {
             foreach (Component c in target.GetComponents<Component>())
+                Send(c, message, new[] { typeof(Collider2D) }, other);
+        }
+
+        /// <summary>Calls the component's method of that name and parameter types, if it has one; an exception is logged.</summary>
+        static void Send(Component c, string message, Type[] types, params object[] args)
+        {
+            MethodInfo m = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, types);
+            try
             {
-                MethodInfo m = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, new[] { typeof(Collider2D) });
-                try
-                {
-                    m?.Invoke(c, new object[] { other });
-                }
-                catch (TargetInvocationException e)
-                {
-                    LogException(e.InnerException);
-                }
+                m?.Invoke(c, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                LogException(e.InnerException);
             }
         }
 

@@ -63,12 +63,20 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
         /// <summary>Objects of the type in the loaded scenes on active objects; no prefab assets.</summary>
-        public static Object[] FindObjectsOfType(Type type) => LiveOf(type).Where(o => o switch
+        public static Object[] FindObjectsOfType(Type type) => Typed(type, LiveOf(type).Where(o => o switch
         {
             GameObject g => g.IsLive && g.activeInHierarchy,
             Component c => c.gameObject.IsLive && c.gameObject.activeInHierarchy,
             _ => true,
-        }).ToArray();
+        }).ToArray());
+
+        /// <summary>The objects in an array whose element type is the type, as Unity returns them.</summary>
+        static Object[] Typed(Type type, Object[] found)
+        {
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            found.CopyTo(typed, 0);
+            return typed;
+        }
 
         /// <summary>Every undestroyed object of the type, in creation order.</summary>
         internal static IEnumerable<Object> LiveOf(Type type) => Live.Values.Where(type.IsInstanceOfType).OrderBy(o => o.id).ToList();

@@ -9,8 +9,11 @@ namespace UnityEngine
     /// <summary>An image: its size and its pixels, row 0 at the bottom as in Unity.</summary>
     public class Texture : Object
     {
-        internal Color[] pixels = new Color[0];
+        Color[] data;
         int w, h;
+
+        /// <summary>Made on first use, so a texture whose pixels nothing touches costs no memory.</summary>
+        internal Color[] pixels => data ??= new Color[w * h];
 
         public int width => w;
         public int height => h;
@@ -19,7 +22,7 @@ namespace UnityEngine
         {
             w = newWidth;
             h = newHeight;
-            pixels = new Color[w * h];
+            data = null;
         }
     }
 

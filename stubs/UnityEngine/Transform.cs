@@ -106,10 +106,22 @@ namespace UnityEngine
     /// <summary>A Transform with the rectangle layout of UI objects (values stored; no layout pass).</summary>
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
+        Vector2 anchorMinValue = new Vector2(0.5f, 0.5f), anchorMaxValue = new Vector2(0.5f, 0.5f), pivotValue = new Vector2(0.5f, 0.5f), sizeDeltaValue = new Vector2(100, 100);
+
+        public Vector2 anchorMin { get => anchorMinValue; set => Change(ref anchorMinValue, value); }
+        public Vector2 anchorMax { get => anchorMaxValue; set => Change(ref anchorMaxValue, value); }
+        public Vector2 pivot { get => pivotValue; set => Change(ref pivotValue, value); }
+        public Vector2 sizeDelta { get => sizeDeltaValue; set => Change(ref sizeDeltaValue, value); }
+
+        /// <summary>A new value sends OnRectTransformDimensionsChange to the awake components of an active object.</summary>
+        void Change(ref Vector2 field, Vector2 value)
+        {
+            if (field == value) return;
+            field = value;
+            if (gameObject.activeInHierarchy)
+                foreach (Component c in gameObject.components.FindAll(c => c.awoken))
+                    LifeCycle.Invoke(c, "OnRectTransformDimensionsChange");
+        }
 
         public Vector2 anchoredPosition
         {

@@ -36,6 +36,108 @@ public class EngineTests
         Assert.NotSame(first, child.PrefabInstance);
     }
 
+    /// <summary>The main camera with the game's OutlinePostProcess, run for a frame.</summary>
+    static OutlinePostProcess PostProcessCamera()
+    {
+        TestScene.Begin();
+        var post = TestScene.Make<OutlinePostProcess>(p => p.gameObject.AddComponent<Camera>().gameObject.tag = "MainCamera");
+        Host.Frame();
+        return post;
+    }
+
+    [Fact]
+    public void J24_OutlinePostProcessStartSetsUpItsHelperCamerasAndBlur()
+    {
+        OutlinePostProcess post = PostProcessCamera();
+
+        Camera outline = post.GetComponentsInChildren<Camera>()[1];
+        Assert.Equal("OutlineCamera", outline.name);
+        Assert.False(outline.enabled);
+        Assert.Equal(1 << LayerMask.NameToLayer("Outline"), outline.cullingMask);
+        Assert.False(post.GetComponent<UnityStandardAssets.ImageEffects.Blur>().enabled);
+    }
+
+    [Fact]
+    public void J24_TheCameraRendersEachFrameSoAResizedScreenSwitchesTheOutlineKeyword()
+    {
+        PostProcessCamera();
+        var sizes = new List<Vector2Int>();
+        Game.GameSession.Connect("ResolutionChanged", d => sizes.Add(((ResolutionEventData)d).NewRes));
+
+        Screen.width = 1280;
+        Screen.height = 720;
+        try
+        {
+            Host.Frame();
+        }
+        finally
+        {
+            Screen.width = 1920;
+            Screen.height = 1080;
+        }
+
+        Assert.Equal(new[] { new Vector2Int(1280, 720) }, sizes);
+        Assert.True(Shader.IsKeywordEnabled("RES_1280x720"));
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
+    public void J41_ASpawnedPrefabsColorDelegateIsBoundToTheCopy()
+    {
+        GameObject prefab = Host.CreatePrefab("Lamp");
+        var cycle = prefab.AddComponent<CycleColorOnEvent>().Set("_ListenEventName", (Events)"Cycle");
+        cycle.VariableList.Add(Color.cyan);
+        cycle.ColorToCycle.TargetObject = prefab.AddComponent<SpriteRenderer>();
+        cycle.ColorToCycle.PropInfo = typeof(SpriteRenderer).GetProperty("color");
+
+        GameObject lamp = Object.Instantiate(prefab);
+        lamp.DispatchEvent("Cycle");
+
+        Assert.Empty(Host.Exceptions);
+        Assert.Equal(Color.cyan, lamp.GetComponent<SpriteRenderer>().color);
+        Assert.Equal(Color.white, prefab.GetComponent<SpriteRenderer>().color);
+    }
+
+    [Fact]
+    public void J43_UIBoxCollider2DFollowsItsRectsSizeAndPivot()
+    {
+        var box = new GameObject("Button", typeof(RectTransform)).AddComponent<UIBoxCollider2D>();
+        var rect = (RectTransform)box.transform;
+
+        rect.sizeDelta = new Vector2(200, 50);
+        rect.pivot = Vector2.zero;
+
+        Assert.Equal(new Vector2(200, 50), box.TargetCollider.size);
+        Assert.Equal(new Vector2(100, 25), box.TargetCollider.offset);
+    }
+
+    class Label : MonoBehaviour, UnityEngine.UI.ILayoutElement
+    {
+        public float minWidth => 40;
+        public float preferredWidth => 100;
+        public float minHeight => 10;
+        public float preferredHeight => 100;
+    }
+
+    [Fact]
+    public void J43_ScaledContentSizeFitterKeepsTheScaledLayoutSizeOverRebuilds()
+    {
+        var panel = new GameObject("Panel", typeof(RectTransform));
+        panel.AddComponent<Label>();
+        var fitter = panel.AddComponent<ScaledContentSizeFitter>();
+        fitter.horizontalFit = UnityEngine.UI.ContentSizeFitter.FitMode.PreferredSize;
+        fitter.verticalFit = UnityEngine.UI.ContentSizeFitter.FitMode.MinSize;
+        panel.transform.localScale = new Vector3(0.5f, 2, 1);
+
+        for (int i = 0; i < 2; i++)
+        {
+            fitter.SetLayoutHorizontal();
+            fitter.SetLayoutVertical();
+        }
+
+        Assert.Equal(new Vector2(50, 20), ((RectTransform)panel.transform).sizeDelta);
+    }
+
     [Fact]
     public void ProjectileManagerAdvancesLaunchedProjectilesEachFrameUntilTheyEnd()
     {
