@@ -86,6 +86,9 @@ public static class Program
                 Console.WriteLine("  Feedback event: " + e);
                 if (e == "MessageResult") feedbackResults++;
             });
+        // The camera's OutlinePostProcess reports the size it renders at; GraphicsSettings picks the outline keyword from it.
+        Game.GameSession.Connect("ResolutionChanged", d => Console.WriteLine(
+            $"  Resolution changed: {((ResolutionEventData)d).PreviousRes} -> {((ResolutionEventData)d).NewRes}, outline keyword {GraphicsSettings.PP_Quality}"));
         while (frames < maxFrames && frames < 60 * 20 && State()["Text"] == "") Run(1);
         Settle(20);
         Show();
@@ -176,6 +179,9 @@ public static class Program
         GameObject name = GameObject.Find("NameText");
         state["Speaker"] = on && name ? name.GetComponent<TMP_Text>().GetParsedText() : "";
         state["Room"] = RoomLoader.CurrentRoom ? $"{RoomLoader.CurrentRoom.name} ({WorldManager.Instance.CurrentTime})" : "";
+        // The main camera's post-processing: its lighting colour and blur.
+        OutlinePostProcess post = Camera.main ? Camera.main.GetComponent<OutlinePostProcess>() : null;
+        state["Camera"] = post ? $"lighting #{ColorUtility.ToHtmlStringRGBA(post.LightingColor)}, blur {post.BlurSpread:0.##}" : "";
         state["Characters"] = string.Join(", ", Settings.CharacterList.Select(c => c.ActiveNode)
             .Where(n => n != null && n.CharacterInstance && n.CharacterInstance.activeInHierarchy).Select(n => $"{n.YarnInitials} on {n.NodeName} ({n.CurrentPose})"));
         state["Music"] = string.Join(", ", Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name));
