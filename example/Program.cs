@@ -89,6 +89,9 @@ public static class Program
                 Console.WriteLine("  Feedback event: " + e);
                 if (e == "MessageResult") feedbackResults++;
             });
+        // The camera's OutlinePostProcess reports the size it renders at; GraphicsSettings picks the outline keyword from it.
+        Game.GameSession.Connect("ResolutionChanged", d => Console.WriteLine(
+            $"  Resolution changed: {((ResolutionEventData)d).PreviousRes} -> {((ResolutionEventData)d).NewRes}, outline keyword {GraphicsSettings.PP_Quality}"));
         // The first room as it shows before its dialogue starts.
         while (frames < maxFrames && frames < 60 * 20 && State()["Room"] == "") Run(1);
         Show();
@@ -183,6 +186,9 @@ public static class Program
         GameObject name = GameObject.Find("NameText");
         state["Speaker"] = on && name ? name.GetComponent<TMP_Text>().GetParsedText() : "";
         state["Room"] = RoomLoader.CurrentRoom ? $"{RoomLoader.CurrentRoom.name} ({WorldManager.Instance.CurrentTime})" : "";
+        // The main camera's post-processing: its lighting colour and blur.
+        OutlinePostProcess post = Camera.main ? Camera.main.GetComponent<OutlinePostProcess>() : null;
+        state["Camera"] = post ? $"lighting #{ColorUtility.ToHtmlStringRGBA(post.LightingColor)}, blur {post.BlurSpread:0.##}" : "";
         state["Characters"] = string.Join(", ", Settings.CharacterList.Select(c => c.ActiveNode)
             .Where(n => n != null && n.CharacterInstance && n.CharacterInstance.activeInHierarchy).Select(n => $"{n.YarnInitials} on {n.NodeName} ({n.CurrentPose})"));
         var sources = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying).ToLookup(a => a.name == "Spawned Sound (Clone)");
