@@ -124,17 +124,24 @@ public class ManagerTests
         Assert.Equal("MK", DialogueManager.CharacterSpeaking.YarnInitials);
     }
 
-    [Fact]
-    public void GameLoadedPutsTheSavedCharactersBackInTheReloadedScene()
+    /// <summary>A save of the characters and commands as they are, in that room.</summary>
+    static SaveGameManager.SaveFileInfo Save(string room)
     {
-        Command("speaking MK pose=happy");
         var save = new SaveGameManager.SaveFileInfo
         {
             PoseManagerJSON = JsonUtility.ToJson(PoseManager.Instance),
             CommandHandlerJSON = JsonUtility.ToJson(CommandHandler.Instance),
             CharacterNodes = SerializedBehaviour<CharacterNode>.GetSerializedObjects(),
         };
-        save.RoomInfoData.CurrentRoomName = "Hall";
+        save.RoomInfoData.CurrentRoomName = room;
+        return save;
+    }
+
+    [Fact]
+    public void GameLoadedPutsTheSavedCharactersBackInTheReloadedScene()
+    {
+        Command("speaking MK pose=happy");
+        SaveGameManager.SaveFileInfo save = Save("Hall");
         GameObject before = PoseManager.GetNodeWithCharacter("MK").CharacterInstance;
 
         Game.GameSession.DispatchEvent("GameLoaded", new EventData<SaveGameManager.SaveFileInfo>(save));
@@ -154,13 +161,7 @@ public class ManagerTests
     {
         Command("room Park");
         Command("place MK node=Sofa pose=happy");
-        var save = new SaveGameManager.SaveFileInfo
-        {
-            PoseManagerJSON = JsonUtility.ToJson(PoseManager.Instance),
-            CommandHandlerJSON = JsonUtility.ToJson(CommandHandler.Instance),
-            CharacterNodes = SerializedBehaviour<CharacterNode>.GetSerializedObjects(),
-        };
-        save.RoomInfoData.CurrentRoomName = "Hall";
+        SaveGameManager.SaveFileInfo save = Save("Hall");
 
         Game.GameSession.DispatchEvent("GameLoaded", new EventData<SaveGameManager.SaveFileInfo>(save));
         Host.RunFor(2);
