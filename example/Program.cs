@@ -124,7 +124,6 @@ public static class Program
                 if (send) ShowMail();
             }
             else if (verb == "type" && words.Length == 3) Player.Do(() => Type(Find(words[1]).GetComponentInParent<TMP_InputField>(), words[2]), words[1]);
-            else if (verb == "drag" && words.Length == 3 && Points(words[2]) is Vector2[] points) Player.Do(() => Host.Drag(Find(words[1]), points), words[1]);
             else if (verb == "wait" && float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float seconds))
             {
                 Run((int)(seconds * 60));
@@ -133,7 +132,7 @@ public static class Program
             }
             else
             {
-                Console.WriteLine("  (not understood: empty line, 1-9, key <KeyCode>, click <name>, type <name> <text>, drag <name> <x> <y> ..., wait <seconds>)");
+                Console.WriteLine("  (not understood: empty line, 1-9, key <KeyCode>, click <name>, type <name> <text>, wait <seconds>)");
                 continue;
             }
             Settle(20);
@@ -261,16 +260,6 @@ public static class Program
     static GameObject Find(string name)
         => Object.FindObjectsOfType<GameObject>().Reverse().FirstOrDefault(g => g.name == name || g.transform.parent != null && g.transform.parent.name + "/" + g.name == name)
            ?? Object.FindObjectsOfType<TMP_Text>().Reverse().FirstOrDefault(t => t.GetParsedText() == name)?.gameObject;
-
-    /// <summary>Screen points from "x y x y ...": null unless there is at least one and every number parses.</summary>
-    static Vector2[] Points(string text)
-    {
-        string[] n = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        var xy = new float[n.Length];
-        for (int i = 0; i < n.Length; i++)
-            if (!float.TryParse(n[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out xy[i])) return null;
-        return n.Length == 0 || n.Length % 2 != 0 ? null : Enumerable.Range(0, n.Length / 2).Select(i => new Vector2(xy[2 * i], xy[2 * i + 1])).ToArray();
-    }
 
     static void Type(TMP_InputField field, string text)
     {
