@@ -69,8 +69,9 @@ public static class Program
         Host.RemoteSettingsFile = Path.Combine(AppContext.BaseDirectory, "remote-settings.txt");
         Console.WriteLine($"(remote settings from remote-settings.txt: GameGlobals.RemoteVersion {GameGlobals.RemoteVersion.ToString(System.Globalization.CultureInfo.InvariantCulture)})");
 
-        // The editor's part: the YarnScripts database lists the scripts of its folder, here the ones named on the command line.
-        var entries = new List<string>();
+        // The editor's part: the YarnScripts database lists the scripts of its folder, here the game's own
+        // (Assets/Yarn/NewGame.yarn, the initial node) and the ones named on the command line.
+        var entries = new List<string> { "{\"AssetTag\":\"NewGame\",\"AssetRef\":{\"m_AssetGUID\":\"Yarn/NewGame\"}}" };
         foreach (string path in scripts)
         {
             string name = Path.GetFileNameWithoutExtension(path);

@@ -565,7 +565,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         // Even with replace=false, the character is fully re-placed if it has no active node or is
         // on a different node. A pose-only change is used only when it already stands on the
         // target node.
-        replace = replace || characterSettings.ActiveNode == null || characterSettings.ActiveNode.NodeName != node;
+        replace = replace || !characterSettings || characterSettings.ActiveNode == null || characterSettings.ActiveNode.NodeName != node;
 
         // The talk node variable is written straight away, not deferred, and only for
         // non-persistent placements.
@@ -2671,6 +2671,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     {
         SaveGameManager.SaveFileInfo data = obj as EventData<SaveGameManager.SaveFileInfo>;
         DelayedCommands.Clear();
+        RoomWillBeLoaded = false;
+        TimeWillPass = false;
 
         var jsonString = data.CommandHandlerJSON;
 

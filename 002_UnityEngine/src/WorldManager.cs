@@ -142,6 +142,7 @@ public class WorldManager : MonoBehaviour
     /// Moves the clock on while the room (the current one when room is null) is loaded again with
     /// a fade of duration seconds: when the room is switched the time advances, then
     /// "PreTimePassed" and "WorldTimeUpdated" are sent; once it has faded in, "TimePassed".
+    /// While a room is being loaded, the time passes with that load.
     /// </summary>
     public void ProgressTime(string room, float duration)
     {
@@ -159,7 +160,10 @@ public class WorldManager : MonoBehaviour
             EventSystem.DispatchEvent(Game.GameSession, "SetFadeDuration");
             EventSystem.DispatchEvent(Game.GameSession, "TimePassed");
         });
-        RoomManager.LoadRoom(room ?? RoomManager.CurrentRoomName);
+        if (!RoomManager.IsRoomBeingLoaded)
+        {
+            RoomManager.LoadRoom(room ?? RoomManager.CurrentRoomName);
+        }
     }
 
     /// <summary>

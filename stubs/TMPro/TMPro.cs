@@ -124,15 +124,23 @@ namespace TMPro
     public class TMP_InputField : Selectable
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
+        [Serializable] public class SelectionEvent : UnityEvent<string> { }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
         string m_text = "";
 
         public TMP_Text textComponent;
         public SubmitEvent onEndEdit = new SubmitEvent();
+        public SelectionEvent onSelect = new SelectionEvent();
         public OnValidateInput onValidateInput;
 
         public string text { get => m_text; set { m_text = value ?? ""; ForceLabelUpdate(); } }
+
+        public override void Select()
+        {
+            base.Select();
+            onSelect.Invoke(m_text);
+        }
 
         /// <summary>Shows the current text on the text component.</summary>
         public void ForceLabelUpdate()

@@ -365,6 +365,37 @@ public class JobTestsUi
     }
 
     [Fact]
+    public void J31_LoadingASaveWhileARoomWaitsForItsLinePlaysOnFromTheSavesLine()
+    {
+        Begin(RoomScene, "{}", "Hall", "Garden");
+        Dialogue(Node("Start", "S\nA\n<<room Garden>>\nB"));
+        SaveGameManager saves = Saves();
+        // The dialogue and the saves stay over the load's scene reload, as the game's managers do.
+        foreach (Component c in new Component[] { Manager, TextBox, Object.FindObjectOfType<DialogueNavigator>(), saves, Camera.main })
+        {
+            Object.DontDestroyOnLoad(c.gameObject);
+        }
+        RoomManager.LoadRoom("Hall");
+        Manager.StartDialogue("Start");
+        Host.RunFor(1f);
+        SaveGameManager.SaveGame("slot");
+        Host.PressKey(KeyCode.Space);
+        Host.RunFor(1f);
+
+        Manager.gameObject.CallFunctionNextFrame(() => SaveGameManager.LoadGame("slot"));
+        Host.Frame();
+        Host.RunFor(3f);
+        Assert.Equal("S", TextBox.TextComp.text);
+        Host.PressKey(KeyCode.Space);
+        Host.RunFor(1f);
+        Assert.Equal("A", TextBox.TextComp.text);
+        Host.PressKey(KeyCode.Space);
+        Host.RunFor(2f);
+
+        Assert.Equal(("B", "Garden"), (TextBox.TextComp.text, RoomLoader.CurrentRoom.name));
+    }
+
+    [Fact]
     public void J32_TheSaveListShowsTheNewestFirstAndRenamesOnlyToAFreeValidName()
     {
         GameGlobals globals = Begin();

@@ -214,6 +214,24 @@ public class JobTestsWorld
     }
 
     [Fact]
+    public void J21_UsingUpTheHeldItemDropsIt()
+    {
+        Popups(Begin(null, Apples + "}"));
+        Asset<InventoryObject>("Items/Apple", "{}");
+        Dialogue(Node("Eat", "<<removeItem Apple>>\nYum."));
+        var backpack = Make<InventoryUI>(b => (b.SlotPrefab, b.PlayerSlots) = (SlotPrefab(), b.transform));
+        Command("addItem Apple");
+        Host.Frame();
+        Host.Click(backpack.GetComponentInChildren<InventoryObjectUI>().gameObject);
+
+        Manager.StartDialogue("Eat");
+        Host.RunFor(1f);
+
+        Assert.Equal("Yum.", TextBox.TextComp.text);
+        Assert.Null(InventoryManager.SelectedObject);
+    }
+
+    [Fact]
     public void J21_ClickingACharacterWithAHeldItemStartsTheItemsNode()
     {
         Begin();

@@ -111,6 +111,28 @@ public class ManagerTests
         Assert.False(WorldManager.PassingTime);
     }
 
+    /// <summary>Queues a command as the dialogue does outside an instant context: it runs at the next line start.</summary>
+    static void Queue(string text)
+    {
+        DialogueManager.Instance.InstantComplete = false;
+        DialogueManager.Instance.gameObject.DispatchEvent("CommandResult", new CommandEventData(text));
+    }
+
+    [Fact]
+    public void PassTimeQueuedAfterARoomPassesWithThatRoomsLoad()
+    {
+        Game.GameSession.Connect("UIOff", _ => events.Add("UIOff"));
+        Queue("room Park");
+        Queue("passTime");
+
+        Game.GameSession.DispatchEvent("LineStarted");
+        Host.RunFor(2);
+
+        Assert.Equal(new[] { "UIOff", "FadeOutDone", "PreTimePassed", "FadeInDone", "TimePassed" }, events);
+        Assert.Equal(("Park", WorldManager.WorldTime.Afternoon), (RoomLoader.CurrentRoom.name, WorldManager.Instance.CurrentTime));
+        Assert.False(RoomManager.IsRoomBeingLoaded || Game.Paused);
+    }
+
     [Fact]
     public void J10_SpeakingWithAPosePutsTheCharacterOnTheCenterNode()
     {
@@ -189,6 +211,7 @@ public class ManagerTests
     {
         Command("speaking MK pose=happy");
         Command("place ZZ node=Center pose=happy");
+        Command("place ZZ node=Center pose=happy replace=false");
 
         PoseManager.NodeInfo node = PoseManager.GetNodeWithCharacter("MK");
         Assert.Equal("Center", node.NodeName);
