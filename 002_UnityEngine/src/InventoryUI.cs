@@ -52,7 +52,7 @@ public class InventoryUI : MonoBehaviour
     private void DropUsedUpItem(EventData data)
     {
         InventoryObject item = InventoryManager.SelectedObject;
-        if (item && !InventoryManager.Instance.Inventory.HasItem(item.ConstantIdentifier))
+        if (item && !InventoryManager.HasItem(item.ConstantIdentifier))
         {
             InventoryManager.SelectedObject = null;
         }
