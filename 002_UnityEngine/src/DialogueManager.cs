@@ -616,12 +616,18 @@ public class DialogueManager : MonoBehaviour
                 DialogueQueue.RemoveAt(0);
             }
 
-            if (!Dialogue.NodeExists(nextNode))
+            while (!Dialogue.NodeExists(nextNode))
             {
                 Debug.LogWarning("No Yarn node named: " + nextNode);
-                // An unknown successor leaves CurrentLine null and IsDialogueRunning true, so
-                // dialogue stays open with nothing to advance.
-                return;
+                // An unknown name counts as no successor: the next queued node runs, or with none
+                // left the dialogue ends.
+                if (DialogueQueue.Count == 0)
+                {
+                    EndDialogue(InstantComplete);
+                    return;
+                }
+                nextNode = DialogueQueue.Front();
+                DialogueQueue.RemoveAt(0);
             }
 
             // During a room load the next node waits for PostRoomLoaded so its lines and commands
