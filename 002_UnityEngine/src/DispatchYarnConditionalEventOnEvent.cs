@@ -61,21 +61,20 @@ public struct YarnComparison {
 			}
 		}
 
-		// Operands read stored-value-first, so LessThan is true when Value is below the stored
-		// variable, not the other way round.
+		// The stored variable is the left operand, so LessThan is true when it is below Value.
 		switch (Comparison) {
 			case ComparisonType.LessThan:
-				return Value < toCheck;
+				return toCheck < Value;
 			case ComparisonType.LessThanOrEqualTo:
-				return Value <= toCheck;
+				return toCheck <= Value;
 			case ComparisonType.EqualTo:
 				return Value.Equals(toCheck);
 			case ComparisonType.NotEqualTo:
 				return !Value.Equals(toCheck);
 			case ComparisonType.GreaterThanOrEqualTo:
-				return Value >= toCheck;
+				return toCheck >= Value;
 			case ComparisonType.GreaterThan:
-				return Value > toCheck;
+				return toCheck > Value;
 		}
 		return false;
 	}

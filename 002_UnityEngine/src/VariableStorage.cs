@@ -149,7 +149,7 @@ public class VariableStorage : IVariableStorage, ISerializationCallbackReceiver
             variableName = variableName.Remove(0, 1);
         }
         var storage = VariableStorageManager.GetStorageFromName(variableName, out variableName);
-        return storage.GetValue(variableName);
+        return storage?.GetValue(variableName);
     }
     public static bool TryGetVariable(string variableName, out Value var) {
         // Clean up variable name
@@ -163,8 +163,6 @@ public class VariableStorage : IVariableStorage, ISerializationCallbackReceiver
         }
         // Get the variable out of the correct collection
         var storage = VariableStorageManager.GetStorageFromName(variableName, out variableName);
-        // Only the Try form tolerates an unknown holder; Get, Set and Remove dereference the
-        // storage directly and throw on a name like "Unknown.X".
         if (storage == null) {
             var = new Value();
             return false;
@@ -186,7 +184,7 @@ public class VariableStorage : IVariableStorage, ISerializationCallbackReceiver
         }
         // Get the variable in the appropriate dictionary
         var storage = VariableStorageManager.GetStorageFromName(variableName, out variableName);
-        storage.SetValue(variableName, value, serializeVariable);
+        storage?.SetValue(variableName, value, serializeVariable);
     }
     public static void RemoveVariable(string variableName) {
         if (string.IsNullOrEmpty(variableName)) return;
@@ -194,6 +192,6 @@ public class VariableStorage : IVariableStorage, ISerializationCallbackReceiver
             variableName = variableName.Remove(0, 1);
         }
         var storage = VariableStorageManager.GetStorageFromName(variableName, out variableName);
-        storage.RemoveValue(variableName);
+        storage?.RemoveValue(variableName);
     }
 }

@@ -174,7 +174,18 @@ public class JobTestsDialogue
     }
 
     [Fact]
-    public void J08_ConditionalEventComparesTheValueWithTheStoredVariable()
+    public void J07_AnUnknownHolderReadsAsMissingAndTheDialogueGoesOn()
+    {
+        Dialogue(Node("Start", "<<set $Nobody.Mood to 2>>\n<<if $Nobody.Mood == null>>\nStill here\n<<endif>>"));
+
+        Manager.StartDialogue("Start");
+        Host.RunFor(1f);
+
+        Assert.Equal("Still here", TextBox.TextComp.text);
+    }
+
+    [Fact]
+    public void J08_ConditionalEventComparesTheStoredVariableWithTheValue()
     {
         var check = On<DispatchYarnConditionalEventOnEvent>("Check", c =>
         {
@@ -189,6 +200,6 @@ public class JobTestsDialogue
         VariableStorage.SetVariable("$Score", new Yarn.Value(2));
         check.gameObject.DispatchEvent("Check");
 
-        Assert.Equal(new[] { "ConditionTrue", "ConditionFalse" }, events);
+        Assert.Equal(new[] { "ConditionFalse", "ConditionTrue" }, events);
     }
 }
