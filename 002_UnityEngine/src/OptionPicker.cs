@@ -104,6 +104,7 @@ public class OptionPicker : MonoBehaviour {
     }
 
     private OptionChooser OptionChooser;
+    private EventRoutine SpawnRoutine;
 
 	private void Awake() {
 		EventSystem.Connect(DialogueManagerObj, "PickOptionResult", OnPickOption);
@@ -113,6 +114,8 @@ public class OptionPicker : MonoBehaviour {
 
 	private void OnRoomLoaded(EventData obj) {
 		DestroyButtons();
+		SpawnRoutine?.KillRoutine();
+		EventSystem.Disconnect(Game.GameSession, Events.Update, OnLogicUpdate);
 	}
 
 	private void OnPickOption(EventData eventData) {
@@ -129,7 +132,7 @@ public class OptionPicker : MonoBehaviour {
 					routine.KillRoutine();
 				}
 			};
-			EventRoutine.Create(Game.GameSession, Events.Update, onUpdate, true, false);
+			SpawnRoutine = EventRoutine.Create(Game.GameSession, Events.Update, onUpdate, true, false);
 		} else {
 			SpawnButtons(result);
 		}

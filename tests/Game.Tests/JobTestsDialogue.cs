@@ -110,6 +110,20 @@ public class JobTestsDialogue
     }
 
     [Fact]
+    public void J02_EndDialogueDuringTheOptionsDelayShowsNoButtons()
+    {
+        Dialogue(Node("Start", "-> Tea\n-> Coffee\nDone"));
+        OptionPicker picker = Picker();
+        Manager.StartDialogue("Start");
+        Host.RunFor(0.2f);
+
+        Game.GameSession.DispatchEvent("EndDialogue");
+        Host.RunFor(0.5f);
+
+        Assert.Empty(picker.GetComponentsInChildren<Button>(true));
+    }
+
+    [Fact]
     public void J03_PreprocessingExpandsNameTagsExpressionsAndKeepsStandardTags()
     {
         Dialogue();
