@@ -169,7 +169,7 @@ public class YarnLibrary : Yarn.Library
         // Removes all matching values
         RegisterFunction(nameof(ArrayRemoveAll), -1, ArrayRemoveAll);
         
-        // Removes matching values
+        // Removes the first match of each value
         RegisterFunction("ArrayRemoveFrom", -1, ArrayRemoveFirst);
         
         // Returns the index of a value
@@ -709,7 +709,7 @@ public class YarnLibrary : Yarn.Library
     {
         var name = parameters.Front().AsString;
         var list = YarnArrayStorage.GetYarnArrayFromName(name);
-        if (list != null)
+        if (list != null && list.Count > 0)
         {
             // The int overload of Random.Range excludes the maximum, so the index stays in
             // 0..Count-1.
@@ -905,7 +905,7 @@ public class YarnLibrary : Yarn.Library
                 if (parameters[i].Equals(list[j]))
                 {
                     list.RemoveAt(j);
-                    j--;
+                    break;
                 }
             }
         }
@@ -971,7 +971,7 @@ public class YarnLibrary : Yarn.Library
         var storage = VariableStorageManager.GetYarnArrayStorageFromName(name, out name);
         // The size is truncated toward zero. A size of 0 or less stores an empty array.
         var size = (int)parameters[1].AsNumber;
-        var paramsAsList = new List<Yarn.Value>( size );
+        var paramsAsList = new List<Yarn.Value>( System.Math.Max(size, 0) );
         Yarn.Value valueParam = null;
         
         if (parameters.Length >= 3)

@@ -92,6 +92,15 @@ public class YarnTests
     }
 
     [Fact]
+    public void J06_ArrayRemoveFromTakesTheFirstMatchAndAnEmptyArrayHasNoRandomPick()
+    {
+        Run("<<YarnArray(\"Gifts\", \"Rose\", \"Tea\", \"Rose\")>>\n<<ArrayRemoveFrom(\"Gifts\", \"Rose\")>>\n<<YarnArraySize(\"Empty\", 0)>>", 1);
+
+        Assert.Equal(new List<string> { "Tea", "Rose" }, YarnArrayStorage.GetYarnArrayFromName("Gifts").ConvertAll(v => v.AsString));
+        Assert.Equal(Yarn.Value.Type.Null, Manager.ExecuteStatement("ArrayRandomFrom(\"Empty\")").type);
+    }
+
+    [Fact]
     public void ExpressionsFollowPrecedenceAndValueRules()
     {
         Assert.True(Manager.ExecuteStatement(" (1 + 2) * 3 >= 9 && \"a\" + 1 == \"a1\" && -4 % 3 == -1 && $Missing == null").AsBool);
