@@ -174,9 +174,16 @@ public static class TagProcesser {
 		}
 
 
-		// Needs a '>' and at least one name character; "<>" or "</>" is not a tag.
-		if (closingTagIndex == -1 || closingTagIndex - nameIndex <= 0) {
+		// Needs a '>' and at least one name character; "<>" or "</>" is not a tag, but one may follow it.
+		if (closingTagIndex == -1) {
 			return false;
+		}
+		if (closingTagIndex - nameIndex <= 0) {
+			if (!GetNextTag(input.Substring(closingTagIndex + 1), out outInfo)) {
+				return false;
+			}
+			outInfo.Index += closingTagIndex + 1;
+			return true;
 		}
 		//open and close tag
 		closingTagIndex = closingTagIndex - openingIndex;
@@ -246,7 +253,7 @@ public static class TagProcesser {
 		for (int i = 0; i < splitWords.Length; i++) {
 			int offsetIndex = 0;
 			foreach (TagInfo tag in tagStack) {
-				splitWords[i] = tag.TagText + splitWords[i];
+				splitWords[i] = splitWords[i].Insert(offsetIndex, tag.TagText);
 				offsetIndex += tag.TagText.Length;
 			}
 
@@ -266,9 +273,9 @@ public static class TagProcesser {
 				secondHalf = splitWords[i].Substring(offsetIndex, splitWords[i].Length - offsetIndex);
 			}
 
-			foreach (TagInfo openTag in tagStack) {
-				// Only i, b and color are carried across words.
-				splitWords[i] += string.Format("</{0}>", ValidTags[openTag.ValidTagIndex]);
+			for (int j = tagStack.Count - 1; j >= 0; j--) {
+				// Only i, b and color are carried across words; the newest is closed first.
+				splitWords[i] += string.Format("</{0}>", ValidTags[tagStack[j].ValidTagIndex]);
 			}
 		}
 	}
