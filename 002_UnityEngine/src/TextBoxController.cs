@@ -94,8 +94,11 @@ public class TextBoxController : UIBehaviour {
         DestroyGroup();
         var words = SplitStringIntoWords(Text);
         TagProcesser.FillInSplitTags(words);
-        foreach (var word in words) {
-            if (!AddWord(word)) {
+        // Kept as in UpdateText, so "FinishText" after an overflow goes on from the word that did not fit.
+        RoutineInfo.Callback = OnWordSet;
+        RoutineInfo.StoredData = ((IEnumerable<string>) words).GetEnumerator();
+        while (RoutineInfo.StoredData.MoveNext()) {
+            if (!AddWord(RoutineInfo.StoredData.Current)) {
                 break;
             }
         }
@@ -184,10 +187,10 @@ public class TextBoxController : UIBehaviour {
         }
 
         // A trailing newline, left there by SplitStringIntoWords, ends the line; the word itself
-        // still goes onto the current line and the new line starts empty.
-        if (word.Length > 0 && word[word.Length - 1] == '\n') {
+        // still goes onto the current line and the new line, added once the word fits, starts empty.
+        bool endsLine = word.Length > 0 && word[word.Length - 1] == '\n';
+        if (endsLine) {
             word = word.Remove(word.Length - 1); // Remove the newline.
-            AddLine();
         }
 
         CurrentWord = Instantiate(WordPrefab.gameObject, line.transform).GetComponent<Text>();
@@ -212,12 +215,15 @@ public class TextBoxController : UIBehaviour {
         // height.
         if (GetHeightOfChildren(LineGroup) > GetPaddedHeight(LineGroup)) {
             // Remove the line and stop adding words.
-            Destroy(line.gameObject);
+            line.gameObject.DestroyAgnostic();
 
             SendTextRemainingEvent();
             return false;
         }
 
+        if (endsLine) {
+            AddLine();
+        }
 
         if (useEventRoutine) {
             RoutineInfo.ListenTarget = CurrentWord.gameObject;
@@ -257,7 +263,7 @@ public class TextBoxController : UIBehaviour {
             return;
         }
 
-        Destroy(LineGroup.gameObject);
+        LineGroup.gameObject.DestroyAgnostic();
         LineGroup = null;
     }
 

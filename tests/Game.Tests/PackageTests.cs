@@ -38,6 +38,42 @@ public class PackageTests
         Assert.Equal(new[] { "page", "page", "text" }, events);
     }
 
+    static RectTransform Sized(string name, float width, float height)
+    {
+        var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
+        rect.sizeDelta = new Vector2(width, height);
+        return rect;
+    }
+
+    [Fact]
+    public void WordBoxKeepsTheLinesBeforeANewlineAndGoesOnPastAnOverflowOfImmediateText()
+    {
+        var box = new GameObject("Box", typeof(RectTransform)).AddComponent<TextBoxController>();
+        box.GroupPrefab = Sized("Group", 100, 25);
+        box.LinePrefab = Sized("Line", 100, 10);
+        box.WordPrefab = Sized("Word", 40, 10).gameObject.AddComponent<UnityEngine.UI.Text>();
+        string Shown()
+        {
+            Host.Frame();
+            var lines = new List<string>();
+            foreach (Transform line in box.transform.GetChild(0))
+            {
+                var words = new List<string>();
+                foreach (Transform word in line) words.Add(word.GetComponent<UnityEngine.UI.Text>().text);
+                lines.Add(string.Join(" ", words));
+            }
+            return string.Join("|", lines);
+        }
+
+        box.gameObject.DispatchEvent("SetTextImmediate", new StringEvent("a b\nc d\ne f"));
+        Assert.Equal("a b|c d", Shown());
+
+        box.gameObject.DispatchEvent("FinishText");
+        // The cleared group goes at the frame's end, so the new one is the second child.
+        box.transform.GetChild(1).GetChild(0).GetChild(0).gameObject.DispatchEvent("WordSet");
+        Assert.Equal("e f", Shown());
+    }
+
     [Fact]
     public void J14_DatabaseLoadsItsAssetsInsideACoroutine()
     {
