@@ -35,8 +35,9 @@ public class TextMeshSpriteAnimation : TMP_SpriteAnimator
                 CurrentFrame = StartFrame;
             }
 
-            TextComp.textInfo.characterInfo[CharacterIndex].spriteIndex = CurrentFrame;
+            // Set after the mesh update, which rebuilds the character info from the text.
             TextComp.ForceMeshUpdate();
+            TextComp.textInfo.characterInfo[CharacterIndex].spriteIndex = CurrentFrame;
 
             TimePassed = 0;
         }

@@ -111,6 +111,23 @@ public class EngineTests
         Assert.Equal(new Vector2(100, 25), box.TargetCollider.offset);
     }
 
+    [Fact]
+    public void J43_TextMeshSpriteAnimationCyclesTheSpriteIndex()
+    {
+        var text = new GameObject("Emoji").AddComponent<TMPro.TextMeshProUGUI>();
+        text.text = "<sprite=2>";
+        var anim = text.gameObject.AddComponent<TextMeshSpriteAnimation>();
+        anim.StartFrame = 2;
+        anim.EndFrame = 4;
+        anim.FrameRate = 10;
+
+        Host.Frame();
+        Host.Frame(0.1f);
+        Assert.Equal(3, text.textInfo.characterInfo[0].spriteIndex);
+        Host.Frame(0.1f);
+        Assert.Equal(2, text.textInfo.characterInfo[0].spriteIndex);
+    }
+
     class Label : MonoBehaviour, UnityEngine.UI.ILayoutElement
     {
         public float minWidth => 40;
