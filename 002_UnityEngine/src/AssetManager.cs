@@ -308,6 +308,8 @@ public class RoomDatabase : ComponentAssetReferenceDatabase<Room>
     {
         base.OnAfterDeserialize(); 
         
+        RoomToSceneMap.Clear();
+        SceneToRoomsMap.Clear();
         foreach (RoomInfo room in SerializedRooms)
         {
             // false keeps rooms already in SerializedRooms from being added to it again.

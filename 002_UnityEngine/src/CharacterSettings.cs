@@ -132,7 +132,7 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
                 }
             }
             ConditionalStatement = conditional;
-            ItemDialogues = itemDialogues;
+            ItemDialogues = itemDialogues ?? new();
         }
 
         public bool TrySetCharacterPose(string yarnInitials, bool instant) => TrySetCharacterPose(yarnInitials, instant, out _);
@@ -917,7 +917,7 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
     public void ResetToDefault()
     {
         JsonUtility.FromJsonOverwrite(DefaultVariables, LocalVariables);
-        PersistentPoses = DefaultPersistentPoses;
+        PersistentPoses = new(DefaultPersistentPoses);
         Tags = InitialTags;
         YarnArrays.Clear();
         CurrentCharacterPrefab = null;

@@ -1205,6 +1205,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
                     if (!ho.IsValid())
                     {
                         Debug.LogWarning("No music cue of name: " + next);
+                        next = null;
                     }
                 }
 
@@ -1217,6 +1218,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
                     }).IsValid())
                     {
                         Debug.LogWarning("No music cue of name: " + transition);
+                        transition = null;
                     }
 
                 // If we aren't loading anything, just go to the next bit.
@@ -2177,8 +2179,13 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         // Otherwise it is looked up as a node name.
         if (character)
         {
-            // For a character with no active node, info is null.
+            // A character with no active node has no node to set.
             info = character.ActiveNode;
+            if (info == null)
+            {
+                Debug.LogWarning("Could not find node with name: " + charInitials);
+                return;
+            }
         }
         // If we can't find by initials (it's not a person), then we treat it as a node
         else
@@ -2729,8 +2736,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         // If the command is a character name, send me a speaking data
         else if (Settings.GetCharacterSettings(dataAsChange.Command))
         {
-            dataAsChange = new CommandEventData("speaking " + dataAsChange.CommandText);
-            OnSpeakingCommand(dataAsChange);
+            OnSpeakingCommand(new CommandEventData("speaking " + dataAsChange.CommandText));
         }
         // Handlers that wait, such as waitLine, delay and playLoop, clear FinishImmediately and
         // call Finish themselves later.
@@ -2892,7 +2898,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     private void OnDestroy()
     {
         YarnTriggers.Clear();
-        TriggerMap.Clear();
+        ClearYarnTriggers();
     }
 
     [Serializable]

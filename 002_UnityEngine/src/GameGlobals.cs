@@ -169,12 +169,12 @@ public class GameGlobals : ScriptableObject
 
 	public List<string> InitialYarnNodes = new List<string>();
 	public List<CustomName> Labels = new List<CustomName>();
-	private string DefaultLocationsJSON;
+	private List<string> DefaultLocationsJSON;
 
 	private void OnEnable()
 	{
 		// Snapshots the labels as loaded so ResetToDefault can restore them later.
-		DefaultLocationsJSON = JsonUtility.ToJson(Labels);
+		DefaultLocationsJSON = Labels.ConvertAll(label => JsonUtility.ToJson(label));
 		
 		foreach (CustomName nameTagPair in Labels)
 		{
@@ -215,7 +215,10 @@ public class GameGlobals : ScriptableObject
 
 	public void ResetToDefault()
 	{
-		JsonUtility.FromJsonOverwrite(DefaultLocationsJSON, Labels);
+		for (int i = 0; i < DefaultLocationsJSON.Count; i++)
+		{
+			JsonUtility.FromJsonOverwrite(DefaultLocationsJSON[i], Labels[i]);
+		}
 	}
 
 	private void OnValidate()

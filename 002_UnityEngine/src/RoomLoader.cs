@@ -56,8 +56,8 @@ public class RoomLoader : MonoBehaviour
 
     void LoadFirstRoom()
     {
-        // Waits for the UIInitialized event unless the UI is already set up and switched off.
-        if (UIVisibilityController.UIInitialized && !UIVisibilityController.IsUIOn)
+        // Waits for the UIInitialized event unless the UI is already set up.
+        if (UIVisibilityController.UIInitialized)
             LoadStartingRoom();
         else
             EventRoutine.Create(Game.GameSession, "UIInitialized", LoadStartingRoom);

@@ -43,6 +43,22 @@ public class JobTestsWorld
     }
 
     [Fact]
+    public void J09_EditingThePosesAfterAResetToDefaultKeepsTheDefaults()
+    {
+        Begin();
+        Dialogue();
+        CharacterSettings rp = Character("RP", "Rita");
+        rp.AddPersistentPose("Bench", "happy", setPose: false);
+        Game.GameSession.DispatchEvent("AllTextsInitialized");
+
+        rp.ResetToDefault();
+        rp.ClearPersistentPoses();
+        rp.ResetToDefault();
+
+        Assert.Equal(new[] { "Bench" }, rp.PersistentPoses.Select(p => p.NodeName));
+    }
+
+    [Fact]
     public void J11_TheNamePromptFadesInAndTheTypedNameGoesToYarn()
     {
         Begin();
@@ -80,6 +96,18 @@ public class JobTestsWorld
         GameGlobals.Instance.Labels[0].ActualName = "New Pier";
 
         Assert.Equal("New Pier", TextPreprocesser.PreprocessText("<Pier>"));
+    }
+
+    [Fact]
+    public void J15_ResetToDefaultGivesTheLabelsTheirNamesAsLoaded()
+    {
+        Begin();
+        GameGlobals globals = Asset<GameGlobals>("Globals", "{\"Labels\": [{\"_NameTagPair\": {\"Name\": \"Old Dock\", \"Tag\": \"Dock\"}}]}");
+        globals.Labels[0].ActualName = "New Dock";
+
+        globals.ResetToDefault();
+
+        Assert.Equal("Old Dock", TextPreprocesser.PreprocessText("<Dock>"));
     }
 
     [Fact]
@@ -127,6 +155,27 @@ public class JobTestsWorld
         Assert.Equal(new[] { "Park" }, Object.FindObjectsOfType<Room>().Select(r => r.name));
         Assert.Equal("Park", Var("$CurrentRoom").AsString);
         Assert.False(RoomManager.IsRoomBeingLoaded);
+    }
+
+    [Fact]
+    public void J13_TheStartingRoomLoadsWhenTheRoomsFinishWithTheUIOn()
+    {
+        bool uiOn = false;
+        Begin(() =>
+        {
+            var ui = new GameObject("UI");
+            Make<UIVisibilityController>(c => c.UIToggleObj = ui);
+            RoomScene();
+            Object.FindObjectOfType<RoomLoader>().StartingRoom = ((GameObject)Assets.Load("room-Porch", typeof(GameObject))).GetComponent<Room>();
+            Game.GameSession.Connect("RoomsLoaded", _ => uiOn = UIVisibilityController.IsUIOn);
+        }, "{}", "Porch", "Yard");
+
+        Host.RunFor(2);
+
+        Assert.True(uiOn);
+        Assert.Equal("Porch", RoomLoader.CurrentRoom?.name);
+        // WasUIOn is static: the tests after this one start with it false.
+        Game.GameSession.DispatchEvent("UIOff");
     }
 
     [Fact]

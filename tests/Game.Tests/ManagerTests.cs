@@ -146,6 +146,33 @@ public class ManagerTests
         Assert.Equal("MK", DialogueManager.CharacterSpeaking.YarnInitials);
     }
 
+    [Fact]
+    public void APersistentPoseWithoutItemDialoguesIsPlacedAndPlacedAgainOnItsNode()
+    {
+        CharacterSettings mk = Settings.GetCharacterSettings("MK");
+        Host.Exceptions.Clear();
+
+        mk.AddPersistentPose("Center", "happy");
+        Host.RunFor(2);
+        Assert.Empty(YarnArrayStorage.GetYarnArrayFromName("MK.ItemDialogues"));
+        mk.SetupPoses();
+        Host.RunFor(2);
+
+        Assert.Empty(Host.Exceptions);
+        Assert.Equal("Center", PoseManager.GetNodeWithCharacter("MK").NodeName);
+    }
+
+    [Fact]
+    public void SetNodeFadeForACharacterOnNoNodeIsWarnedOf()
+    {
+        Command("setNodeFade MK in=left");
+        Assert.Contains("Warning: Could not find node with name: MK", Host.Logs);
+        Command("speaking MK pose=happy");
+        Command("setNodeFade MK in=left");
+
+        Assert.Equal(PoseManager.FadeDirection.Left, PoseManager.GetNodeWithCharacter("MK").FadeInDirection);
+    }
+
     /// <summary>A save of the characters and commands as they are, in that room.</summary>
     static SaveGameManager.SaveFileInfo Save(string room)
     {

@@ -57,4 +57,16 @@ public class PackageTests
         Assert.Equal(AsyncOperationStatus.Succeeded, loaded[0].Status);
         Assert.Same(script, loaded[0].Result);
     }
+
+    [Fact]
+    public void J14_RoomDatabaseReadTwiceListsEachRoomOnce()
+    {
+        var db = new RoomDatabase();
+        string json = "{\"SerializedRooms\":[{\"RoomName\":\"Hall\",\"SceneName\":\"Town\"}]}";
+
+        JsonUtility.FromJsonOverwrite(json, db);
+        JsonUtility.FromJsonOverwrite(json, db);
+
+        Assert.Equal(new[] { "Hall" }, db.SceneToRoomsMap["Town"]);
+    }
 }
