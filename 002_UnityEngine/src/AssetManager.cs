@@ -61,6 +61,7 @@ public class AssetManager : ScriptableObject, ISerializationCallbackReceiver
                 + Instance.SoundCues.NumberOfAssetsLoading 
                 + Instance.InventoryObjects.NumberOfAssetsLoading 
                 + Instance.Rooms.NumberOfAssetsLoading 
+                + Instance.Shops.NumberOfAssetsLoading 
                 + OtherAssetsLoading
                 + poseAssets;
         }

@@ -190,5 +190,5 @@ public class PoseClassCharacter : MonoBehaviour, ICharacter
     /// </summary>
     private void Awake() => 
         _opFrag = new OptionFadeFragment(options: PoseClasses.Select(x => x.name),
-            fadeInDuration: Duration, fadeOutDuration: 0.5f, fadeInCurve: FadeInCurve, fadeOutCurve: FadeOutCurve);
+            fadeInDuration: Duration, fadeOutDuration: Duration, fadeInCurve: FadeInCurve, fadeOutCurve: FadeOutCurve);
 }
