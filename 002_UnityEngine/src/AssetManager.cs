@@ -61,6 +61,7 @@ public class AssetManager : ScriptableObject, ISerializationCallbackReceiver
                 + Instance.SoundCues.NumberOfAssetsLoading 
                 + Instance.InventoryObjects.NumberOfAssetsLoading 
                 + Instance.Rooms.NumberOfAssetsLoading 
+                + Instance.Shops.NumberOfAssetsLoading 
                 + OtherAssetsLoading
                 + poseAssets;
         }
@@ -308,6 +309,8 @@ public class RoomDatabase : ComponentAssetReferenceDatabase<Room>
     {
         base.OnAfterDeserialize(); 
         
+        RoomToSceneMap.Clear();
+        SceneToRoomsMap.Clear();
         foreach (RoomInfo room in SerializedRooms)
         {
             // false keeps rooms already in SerializedRooms from being added to it again.
