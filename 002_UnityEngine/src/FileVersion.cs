@@ -164,7 +164,7 @@ public struct FileVersion : IEquatable<FileVersion>
 	/// </summary>
 	public float ToFloat()
 	{
-		return MajorVersion + MinorVersion / (MinorVersion % 10 + 1.0f);
+		return MajorVersion + MinorVersion / (float)Math.Pow(10, MinorVersion.ToString().Length);
 	}
 	#endregion オペレーター関数
 }

@@ -80,7 +80,14 @@ public abstract class SaveableFile
             return false;
         }
 
-        data = JsonUtility.FromJson<T>(fileJson);
+        try
+        {
+            data = JsonUtility.FromJson<T>(fileJson);
+        }
+        catch (System.Exception)
+        {
+            return false;
+        }
         return true;
     }
 

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -90,6 +93,18 @@ public class FeedbackTests : IDisposable
         var attachments = mail.RootElement.GetProperty("attachments").EnumerateArray().ToList();
         Assert.Equal(new[] { "Settings.txt", "SaveData.txt", "output_log.txt" }, attachments.Select(a => a.GetProperty("filename").GetString()));
         Assert.Equal("log line", Encoding.Default.GetString(Convert.FromBase64String(attachments[2].GetProperty("content").GetString())));
+    }
+
+    [Fact]
+    public void J35_ASelfSignedServerCertificateIsRefused()
+    {
+        using var key = ECDsa.Create();
+        using X509Certificate2 certificate = new CertificateRequest("CN=api.sendgrid.com", key, HashAlgorithmName.SHA256)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        using var chain = new X509Chain();
+        chain.Build(certificate);
+
+        Assert.False(form.MyRemoteCertificateValidationCallback(null, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
     }
 
     [Fact]

@@ -198,6 +198,19 @@ public class JobTestsUi
     }
 
     [Fact]
+    public void J24_ACapEqualToTheActiveQualityHoldsOnTheNextResolutionChange()
+    {
+        Begin();
+        Game.GameSession.DispatchEvent("ResolutionChanged", new ResolutionEventData(new Vector2Int(1920, 1080), new Vector2Int(1280, 720)));
+        GraphicsSettings.Instance.MaximumOutlineRes = GraphicsSettings.PostProcessQuality.RES_1280x720;
+
+        Game.GameSession.DispatchEvent("ResolutionChanged", new ResolutionEventData(new Vector2Int(1280, 720), new Vector2Int(1920, 1080)));
+
+        Assert.True(Shader.IsKeywordEnabled("RES_1280x720"));
+        Assert.False(Shader.IsKeywordEnabled("RES_1920x1080"));
+    }
+
+    [Fact]
     public void J26_PlayMusicCrossFadesFromTheOldCueToTheNew()
     {
         Begin();
@@ -393,6 +406,29 @@ public class JobTestsUi
         Host.RunFor(2f);
 
         Assert.Equal(("B", "Garden"), (TextBox.TextComp.text, RoomLoader.CurrentRoom.name));
+    }
+
+    [Fact]
+    public void J31_ATruncatedSaveStopsNeitherTheStartNorTheSettingsLoad()
+    {
+        Begin();
+        Directory.CreateDirectory(Path.Combine(Host.PersistentDataPath, "Saves"));
+        File.WriteAllText(Path.Combine(Host.PersistentDataPath, "Saves", "cut.pone"), "{\"Version\": {\"MajorVersion\": 6,");
+        Asset<Settings>("Settings", "{}");
+        Record(Game.GameSession, "SettingsLoaded");
+
+        Saves();
+        Host.Frame();
+
+        Assert.Equal(new[] { "SettingsLoaded" }, events);
+    }
+
+    [Fact]
+    public void J31_AFileVersionReadsAsMajorDotMinor()
+    {
+        Assert.Equal(1.1f, new FileVersion(1, 1).ToFloat(), 5);
+        Assert.Equal(6.25f, new FileVersion(6, 25).ToFloat(), 5);
+        Assert.True(new FileVersion(1, 10).ToFloat() < new FileVersion(2, 0).ToFloat());
     }
 
     [Fact]
