@@ -62,9 +62,12 @@ public class ColorSaturationBrightnessPicker : XYSlider
             {
                 value = "#" + value;
             }
-            // If parsing fails, col is left at its default value and is still applied.
-            Color col; ColorUtility.TryParseHtmlString(value, out col);
-            RGBColor = col;
+            // Text that is not a colour leaves the current colour as it is.
+            Color col;
+            if (ColorUtility.TryParseHtmlString(value, out col))
+            {
+                RGBColor = col;
+            }
         }
     }
 

@@ -46,7 +46,9 @@ public class ColorThemePicker : MonoBehaviour
 
     void OnDisable()
     {
-        Dropdown.onValueChanged.RemoveListener(SetTheme);
+        if (Dropdown) {
+            Dropdown.onValueChanged.RemoveListener(SetTheme);
+        }
     }
 
     void SetTheme(int index) {

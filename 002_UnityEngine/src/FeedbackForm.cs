@@ -179,7 +179,7 @@ public class FeedbackForm : MonoBehaviour {
         var saveString = SaveGameManager.GetSaveJson();
 
         // Settings and save data are always attached; the log adds a third attachment only if its
-        // file exists.
+        // file exists and is not empty.
         int attachmentCount = 2;
         // The path is built in the Windows LocalLow form from the company and product names; on
         // other systems the file is not found and no log is attached.
@@ -191,7 +191,7 @@ public class FeedbackForm : MonoBehaviour {
             using (FileStream fs = File.Open(logFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (StreamReader streamReader = new StreamReader(fs)) {
                 logBytes = Encoding.Default.GetBytes(streamReader.ReadToEnd());
-                attachmentCount += 1;
+                attachmentCount += logBytes.Length != 0 ? 1 : 0;
             }
         }
 
@@ -212,8 +212,6 @@ public class FeedbackForm : MonoBehaviour {
         newAttachment.content = Convert.ToBase64String(bytes);
         request.attachments[1] = newAttachment;
 
-        // An existing but empty log file leaves the third slot at its default value, with null
-        // fields.
         if (logBytes.Length != 0) {
             newAttachment.filename = "output_log.txt";
             newAttachment.content = Convert.ToBase64String(logBytes);

@@ -54,10 +54,10 @@ public class GameCanvasFadeController : MonoBehaviour {
     }
 
     IEnumerator FadeCanvas() {
-        // The flag is set only after this wait, so two events in the same frame can each start a
+        // The flag is set before this wait, so a second event in the same frame starts no second
         // coroutine.
-        yield return new WaitForEndOfFrame();
         RoutineRunning = true;
+        yield return new WaitForEndOfFrame();
         while (RoutineRunning) {
             if (FadingIn) {
                 // Reactivates the group first, because a finished fade-out leaves it inactive.

@@ -75,18 +75,18 @@ public class PauseMenuManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Only the first layer pauses the game and shows the blocking background; later layers are
-    /// just pushed.
+    /// Only the first layer pauses the game and shows the blocking background; every layer gives
+    /// the background its sorting order.
     /// </summary>
     public void OnAddUILayer(UILayerObject layer) {
         if (MenuLayers.Count == 0) {
             Game.Paused = true;
             Time.timeScale = 0;
             BlockingBackground.SetActive(true);
+        }
 
-            if (BlockingCanvas) {
-                BlockingCanvas.sortingOrder = layer.BlockingLayer;
-            }
+        if (BlockingCanvas) {
+            BlockingCanvas.sortingOrder = layer.BlockingLayer;
         }
 
         MenuLayers.Push(layer);

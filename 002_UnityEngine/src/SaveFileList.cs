@@ -56,7 +56,7 @@ public class SaveFileList : MonoBehaviour {
         }
 
         // Newest first; the order starts at sibling index 1, leaving the first child in place.
-        list.Sort((x, y) => x.LastDateTime > y.LastDateTime ? -1 : 1);
+        list.Sort((x, y) => y.LastDateTime.CompareTo(x.LastDateTime));
         for (int i = 0; i < list.Count; i++) {
             list[i].transform.SetSiblingIndex(i + 1);
         }

@@ -54,6 +54,11 @@ public class SaveFileScript : MonoBehaviour
 	/// </summary>
 	public void UpdateDateTimeAndThumbnail()
 	{
+		// The last refresh's sprite and texture are freed before they are replaced.
+		if ( Thumbnail.sprite ) {
+			Destroy( Thumbnail.sprite.texture );
+			Destroy( Thumbnail.sprite );
+		}
 		// A missing save turns the entry back into a placeholder, so the title text no longer
 		// names a file after this.
 		if ( SaveGameManager.TryGetSaveGame( SaveFileName , out SaveableFile<SaveGameManager.SaveFileInfo> saveFile ) ) {
@@ -250,7 +255,7 @@ public class SaveFileScript : MonoBehaviour
 	/// <summary>
 	/// The autosave color
 	/// </summary>
-	public Color AutosaveColor = new Color( 0f , 185f , 100f );
+	public Color AutosaveColor = new Color( 0f , 185f / 255f , 100f / 255f );
 
 	/// <summary>
 	/// The old version color

@@ -33,6 +33,8 @@ public class UIVisibilityController : MonoBehaviour
 
     private void Start() => EventSystem.DispatchEvent(Game.GameSession, "UIInitialized");
 
+    private void OnDestroy() => SceneManager.sceneLoaded -= OnSceneLoad;
+
     private void OnUIInitialized(EventData data)
     {
         UIInitialized = true;
