@@ -64,10 +64,12 @@ public class OutlinePostProcess : MonoBehaviour
             {  
                 value = $"#{value}";
             }
-            // The parse result is not checked, so whatever the out parameter receives on failure
-            // is pushed to the material.
-            ColorUtility.TryParseHtmlString(value, out _lightingColor);
-            UpdateMaterials();
+            // A string that is not a colour leaves the current colour in place.
+            if (ColorUtility.TryParseHtmlString(value, out Color parsedColor))
+            {
+                _lightingColor = parsedColor;
+                UpdateMaterials();
+            }
         }
     }
 
@@ -206,7 +208,8 @@ public class OutlinePostProcess : MonoBehaviour
         {
             var obj = gamesObjects[i];
 
-            if (obj.layer != _outlineLayerMask)
+            // An object already listed keeps the layer stored for it, e.g. when a second camera starts.
+            if (obj.layer != _outlineLayerMask || OutlinedObjects.ContainsKey(obj))
             {
                 continue;
             }
@@ -315,9 +318,6 @@ public class OutlinePostProcess : MonoBehaviour
             _lightingCamera.Render();
 
             Graphics.Blit(source, destination, _lightingMaterial);
-            // The post-outline render in _tempTexture is overwritten by this blit before it is
-            // blended back.
-            Graphics.Blit(source, _tempTexture, _lightingMaterial);
         }
 
         if(OutlinedObjects.Count > 0 && !RoomManager.IsRoomBeingLoaded && GraphicsSettings.Instance.MaximumOutlineRes != GraphicsSettings.PostProcessQuality.None)

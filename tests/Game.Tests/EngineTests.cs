@@ -58,6 +58,21 @@ public class EngineTests
     }
 
     [Fact]
+    public void J24_ASecondPostProcessCameraStartsBesideAnObjectOnTheOutlineLayer()
+    {
+        TestScene.Begin();
+        var sign = new GameObject("Sign") { layer = LayerMask.NameToLayer("Outline") };
+        for (int i = 0; i < 2; i++)
+        {
+            TestScene.Make<OutlinePostProcess>(p => p.gameObject.AddComponent<Camera>());
+        }
+        Host.Frame();
+        OutlinePostProcess.RemoveOutlinedObject(sign);
+
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void J24_TheCameraRendersEachFrameSoAResizedScreenSwitchesTheOutlineKeyword()
     {
         PostProcessCamera();
