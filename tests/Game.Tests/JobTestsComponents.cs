@@ -66,6 +66,52 @@ public class JobTestsComponents
         Assert.Null(volume.profile);
     }
 
+    /// <summary>An enabled slider in the direction given, with the named fill rects under its fill area.</summary>
+    static MinMaxSlider Slider(MinMaxSlider.Direction direction, params string[] fills)
+    {
+        var slider = new GameObject("Slider", typeof(RectTransform));
+        slider.SetActive(false);
+        var area = new GameObject("Fill Area", typeof(RectTransform)).transform;
+        area.SetParent(slider.transform);
+        MinMaxSlider minMax = slider.AddComponent<MinMaxSlider>().Set("_direction", direction);
+        foreach (string fill in fills)
+        {
+            var rect = new GameObject(fill, typeof(RectTransform)).transform;
+            rect.SetParent(area);
+            minMax.Set(fill, rect);
+        }
+        slider.SetActive(true);
+        return minMax;
+    }
+
+    [Fact]
+    public void J33_AVerticalSlidersOuterFillsReachItsHandles()
+    {
+        MinMaxSlider slider = Slider(MinMaxSlider.Direction.BottomToTop, "_minFillRect", "_maxFillRect");
+
+        slider.MinHandleValue = 0.2f;
+        slider.MaxHandleValue = 0.7f;
+
+        RectTransform[] fills = slider.GetComponentsInChildren<RectTransform>().Skip(2).ToArray();
+        Assert.Equal((Vector2.zero, new Vector2(1, 0.2f)), (fills[0].anchorMin, fills[0].anchorMax));
+        Assert.Equal((new Vector2(0, 0.7f), Vector2.one), (fills[1].anchorMin, fills[1].anchorMax));
+    }
+
+    [Fact]
+    public void J33_AnimatedHandleValuesStayAndMoveTheFill()
+    {
+        MinMaxSlider slider = Slider(MinMaxSlider.Direction.LeftToRight, "_fillRect");
+        slider.MinHandleValue = 0.2f;
+        slider.MaxHandleValue = 0.6f;
+
+        slider.Set("_minHandleValue", 0.4f).Set("_maxHandleValue", 0.8f);
+        slider.SendMessage("OnDidApplyAnimationProperties", SendMessageOptions.DontRequireReceiver);
+
+        Assert.Equal((0.4f, 0.8f), (slider.MinHandleValue, slider.MaxHandleValue));
+        RectTransform fill = slider.GetComponentsInChildren<RectTransform>()[2];
+        Assert.Equal((new Vector2(0.4f, 0), new Vector2(0.8f, 1)), (fill.anchorMin, fill.anchorMax));
+    }
+
     [Fact]
     public void J34_CreditsListTheNamesAndScrollUpToTheirEnd()
     {

@@ -341,13 +341,13 @@ namespace UnityEngine.UI
                 _tracker.Add(this, _minFillRect, DrivenTransformProperties.Anchors);
                 _minFillRect.anchorMin = Vector2.zero;
                 // The min fill spans from the track start to the start of the range fill.
-                _minFillRect.anchorMax = new Vector2(anchorMin.x, 1);
+                _minFillRect.anchorMax = SliderAxis == Axis.Horizontal ? new Vector2(anchorMin.x, 1) : new Vector2(1, anchorMin.y);
             }
             if (_maxFillContainerRect != null)
             {
                 _tracker.Add(this, _maxFillRect, DrivenTransformProperties.Anchors);
                 // The max fill spans from the end of the range fill to the track end.
-                _maxFillRect.anchorMin = new Vector2(anchorMax.x, 0);
+                _maxFillRect.anchorMin = SliderAxis == Axis.Horizontal ? new Vector2(anchorMax.x, 0) : new Vector2(0, anchorMax.y);
                 _maxFillRect.anchorMax = Vector2.one;
             }
 
@@ -414,13 +414,13 @@ namespace UnityEngine.UI
             {
                 if (ReverseValue)
                 {
-                    NormalizedMinValue = 1 - _fillRect.anchorMax[(int)SliderAxis];
-                    NormalizedMaxValue = 1 - _fillRect.anchorMin[(int)SliderAxis];
+                    oldNormalizedMinValue = 1 - _fillRect.anchorMax[(int)SliderAxis];
+                    oldNormalizedMaxValue = 1 - _fillRect.anchorMin[(int)SliderAxis];
                 }
                 else
                 {
-                    NormalizedMinValue = _fillRect.anchorMin[(int)SliderAxis];
-                    NormalizedMaxValue = _fillRect.anchorMax[(int)SliderAxis];
+                    oldNormalizedMinValue = _fillRect.anchorMin[(int)SliderAxis];
+                    oldNormalizedMaxValue = _fillRect.anchorMax[(int)SliderAxis];
                 }
             }
             else if (_handleContainerRect != null)
