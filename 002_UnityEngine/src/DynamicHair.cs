@@ -163,13 +163,10 @@ public class DynamicHair : MonoBehaviour
 
         var objZAngle = obj.transform.eulerAngles.z;
         var parentZAngle = obj.transform.parent.eulerAngles.z;
-        var angleDif = objZAngle - parentZAngle;
+        // The bone's rest angle to its parent, the short way round: 350 under 10 gives -20.
+        var angleDif = Mathf.DeltaAngle(parentZAngle, objZAngle);
 
-        // Flips the angle difference when the two angles have different signs.
-        if (Mathf.Sign(objZAngle) != Mathf.Sign(parentZAngle))
-            angleDif *= -1f;
-
-        angleDif *= Mathf.Deg2Rad;
+        relJoint.angularOffset = angleDif;
 
         // The offset is inversed because we're saying where the parent is to the child, not vice versa.
         var vecToParent = (Vector2)obj.transform.parent.position;

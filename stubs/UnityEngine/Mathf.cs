@@ -27,6 +27,14 @@ namespace UnityEngine
         public static bool Approximately(float a, float b) =>
             Math.Abs(b - a) < Math.Max(1e-6f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
 
+        /// <summary>The turn in degrees from current to target the shorter way round, in (-180, 180].</summary>
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = target - current;
+            delta -= (float)Math.Floor(delta / 360f) * 360f;
+            return delta > 180f ? delta - 360f : delta;
+        }
+
         /// <summary>Lerps between angles in degrees along the shorter way round.</summary>
         public static float LerpAngle(float a, float b, float t)
         {

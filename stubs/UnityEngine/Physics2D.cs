@@ -39,6 +39,8 @@ namespace UnityEngine
         public float maxTorque { get; set; } = 10000f;
         public float correctionScale { get; set; } = 0.3f;
         public Vector2 linearOffset { get; set; }
+        /// <summary>In degrees.</summary>
+        public float angularOffset { get; set; }
     }
 
     /// <summary>A ray cast result; default means nothing was hit.</summary>

@@ -263,4 +263,23 @@ public class JobTestsComponents
         Host.Trigger(ghost.gameObject, "OnTriggerStay2D", strand2.gameObject.AddComponent<BoxCollider2D>());
         Assert.Equal(new Vector2(1000, -50), strand2.totalForce);
     }
+
+    [Fact]
+    public void J44_AHairBoneKeepsItsRestAngleToItsParent()
+    {
+        var room = new GameObject("Room").AddComponent<Room>();
+        var head = new GameObject("Head");
+        head.transform.SetParent(room.transform);
+        var root = new GameObject("Root").transform;
+        root.SetParent(head.transform);
+        root.eulerAngles = new Vector3(0, 0, 10);
+        var strand = new GameObject("Strand").transform;
+        strand.SetParent(root);
+        strand.eulerAngles = new Vector3(0, 0, -10);
+        head.AddComponent<DynamicHair>();
+
+        room.gameObject.SetActive(true);
+
+        Assert.Equal(-20f, strand.GetComponent<RelativeJoint2D>().angularOffset, 3);
+    }
 }
