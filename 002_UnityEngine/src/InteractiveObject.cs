@@ -31,7 +31,7 @@ public class InteractiveObject : MonoBehaviour
 		{
 			OriginalColor = TintSprite.color;
 		}
-		// Behind-objects return to this layer on Deselect.
+		// This object returns to this layer when it is a behind-object of a deselected object.
 		InitialLayer = gameObject.layer;
 		PostOutlineLayer = LayerMask.NameToLayer("PostOutline");
 
@@ -105,7 +105,7 @@ public class InteractiveObject : MonoBehaviour
 		{
 			gameObject.layer = layer;
 		}
-		// Behind-objects pass the layer on to their own behind-objects, so chains are followed.
+		// Behind-objects pass the change on to their own behind-objects, so chains are followed.
 		SetBehindObjectsLayer(layer);
 	}
 	private void SetBehindObjectsLayer(int layer)
@@ -114,7 +114,8 @@ public class InteractiveObject : MonoBehaviour
 		{
 			if (obj)
 			{
-				obj.SetLayer(layer);
+				// Any layer but PostOutline is a restore, so each object takes back its own layer.
+				obj.SetLayer(layer == PostOutlineLayer ? layer : obj.InitialLayer);
 			}
 		}
 	}

@@ -37,6 +37,13 @@ public class ScaledContentSizeFitter : ContentSizeFitter
 	protected ScaledContentSizeFitter()
 	{ }
 
+	protected override void OnDisable()
+	{
+		// The base class clears only its own tracker, so this one is released here.
+		m_Tracker.Clear();
+		base.OnDisable();
+	}
+
 	/// <summary>
 	/// Calculate and apply the size along the given axis to the RectTransform
 	/// </summary>

@@ -53,8 +53,10 @@ public class ToggleableObjectGroup : MonoBehaviour
     {
         EventSystem.Disconnect(SelectedObject, "ToggledOff", OnChildToggledOff);
         SelectedObject = null;
-        // Sent even when SetMiniconFromObject is off.
-        EventSystem.DispatchEvent(Game.GameSession, "SetMinicon", new EventData<Sprite>(null));
+        if (SetMiniconFromObject)
+        {
+            EventSystem.DispatchEvent(Game.GameSession, "SetMinicon", new EventData<Sprite>(null));
+        }
     }
 
     public void DeselectObject()

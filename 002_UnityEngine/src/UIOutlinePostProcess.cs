@@ -47,6 +47,11 @@ public class UIOutlinePostProcess : MonoBehaviour
         OnValidate();
     }
 
+    private void OnDestroy()
+    {
+        Destroy(_outlineMaterial);
+    }
+
     private void UpdateCameras()
     {
         if (_outlineCamera)
