@@ -19,8 +19,6 @@ public class ClampRotationOnEvent : OnEvent
         Vector3 newEulers;
         if (TransformSpace == Space.Self)
         {
-            // Unity reads Euler angles back in the range 0 to 360. A rotation of -30 reads as 330,
-            // so a range of -45 to 45 clamps it to 45.
             newEulers = transform.localEulerAngles;
         }
         else
@@ -30,15 +28,15 @@ public class ClampRotationOnEvent : OnEvent
 
         if (ClampXYZ.x)
         { 
-            newEulers.x = Mathf.Clamp(newEulers.x, MinRotation.x, MaxRotation.x);
+            newEulers.x = ClampAngle(newEulers.x, MinRotation.x, MaxRotation.x);
         }
         if (ClampXYZ.y)
         {
-            newEulers.y = Mathf.Clamp(newEulers.y, MinRotation.y, MaxRotation.y);
+            newEulers.y = ClampAngle(newEulers.y, MinRotation.y, MaxRotation.y);
         }
         if (ClampXYZ.z)
         {
-            newEulers.z = Mathf.Clamp(newEulers.z, MinRotation.z, MaxRotation.z);
+            newEulers.z = ClampAngle(newEulers.z, MinRotation.z, MaxRotation.z);
         }
 
         if (TransformSpace == Space.Self)
@@ -51,5 +49,12 @@ public class ClampRotationOnEvent : OnEvent
         {
             transform.eulerAngles = newEulers;
         }
+    }
+
+    // Unity reads Euler angles back in the range 0 to 360, so the angle is first taken within 180
+    // of the range's middle: with a range of -45 to 45, a rotation of -30 (read as 330) stays -30.
+    static float ClampAngle(float angle, float min, float max)
+    {
+        return Mathf.Clamp(angle - 360f * Mathf.Round((angle - (min + max) / 2f) / 360f), min, max);
     }
 }

@@ -99,4 +99,24 @@ public class ActionTests
 
         Assert.Equal(2f, go.transform.position.x, 4);
     }
+
+    [Fact]
+    public void J40_ClampRotationOnEventKeepsASmallNegativeTurnInsideARangeAroundZero()
+    {
+        var go = new GameObject("dial");
+        go.SetActive(false);
+        var clamp = go.AddComponent<ClampRotationOnEvent>();
+        clamp.MinRotation = new Vector3(0f, 0f, -45f);
+        clamp.MaxRotation = new Vector3(0f, 0f, 45f);
+        EventTests.SetField(clamp, "_ListenEventName", (Events)"Clamp");
+        go.SetActive(true);
+
+        go.transform.localEulerAngles = new Vector3(0f, 0f, -30f);
+        go.DispatchEvent("Clamp");
+        Assert.Equal(330f, go.transform.localEulerAngles.z, 3);
+        go.transform.localEulerAngles = new Vector3(0f, 0f, -60f);
+        go.DispatchEvent("Clamp");
+
+        Assert.Equal(315f, go.transform.localEulerAngles.z, 3);
+    }
 }
