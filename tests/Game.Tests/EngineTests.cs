@@ -99,6 +99,22 @@ public class EngineTests
     }
 
     [Fact]
+    public void J41_ADelegateGivenANewTargetReadsAndWritesThatTarget()
+    {
+        var first = new GameObject("First").AddComponent<SpriteRenderer>();
+        var second = new GameObject("Second").AddComponent<SpriteRenderer>();
+        second.color = Color.blue;
+        var color = new UEAT.ColorPropertyDelegate { TargetObject = first, PropInfo = typeof(SpriteRenderer).GetProperty("color") };
+
+        color.TargetObject = second;
+        Assert.Equal(Color.blue, color.GetValue());
+        color.SetValue(Color.cyan);
+
+        Assert.Equal(Color.cyan, second.color);
+        Assert.Equal(Color.white, first.color);
+    }
+
+    [Fact]
     public void J43_UIBoxCollider2DFollowsItsRectsSizeAndPivot()
     {
         var box = new GameObject("Button", typeof(RectTransform)).AddComponent<UIBoxCollider2D>();

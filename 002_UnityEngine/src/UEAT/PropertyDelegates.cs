@@ -54,14 +54,13 @@ namespace UEAT {
     public object TargetObject {
       get { return m_targetObject; }
       set {
+        m_targetObject = value;
         if(m_getMethod != null) {
-          // These rebinds use the previous m_targetObject, which is assigned only afterwards.
           m_getMethod = (Func<T>)Delegate.CreateDelegate(typeof(Func<T>), m_targetObject, m_getMethod.Method);
         }
         if(m_setMethod != null) {
           m_setMethod = (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), m_targetObject, m_setMethod.Method);
         }
-        m_targetObject = value;
       }
     }
 
