@@ -65,6 +65,7 @@ namespace Animations
             ActionSystem.Curve curve = new ActionSystem.Curve(), System.Action callback = null)
         {
             float prevAlpha = spriteToFade.color.a;
+            float prevTime = 0f;
             // Alpha follows the animator's current transition progress on layer 0, from the
             // starting alpha to the target; the routine stops if the animator is destroyed.
             while (spriteToFade && spriteToFade.color.a != targetAlpha)
@@ -78,6 +79,13 @@ namespace Animations
                 
                 float sample = (float) curve.Sample(animationTransitionInfo.normalizedTime,
                     prevAlpha, targetAlpha, 1f);
+                // A finished transition reads 0 again, so a drop in its progress ends the fade at
+                // the target.
+                if (animationTransitionInfo.normalizedTime < prevTime)
+                {
+                    sample = targetAlpha;
+                }
+                prevTime = animationTransitionInfo.normalizedTime;
 
                 Color newColor = spriteToFade.color;
                 newColor.a = sample;
