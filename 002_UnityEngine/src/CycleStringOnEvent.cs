@@ -20,9 +20,9 @@ public class CycleStringOnEvent : OnEvent {
 
     if(StringToCycle == null || StringToCycle.PropInfo == null) {
       Debug.LogError("Cannot cycle invalid color.", gameObject);
+      return;
     }
 
-    // This still runs after the error is logged, so an invalid delegate throws here.
     VariableList.Add(StringToCycle.GetValue());
 
     NextString = VariableList.GetEnumerator();

@@ -36,6 +36,13 @@ public class InteractionSound : MonoBehaviour
         MouseOver = false;
     }
 
+    private void OnDisable()
+    {
+        // Deactivating stops the sound routine before it clears itself, so the next OnMouseEnter
+        // must be able to start a new one.
+        CurrentRoutine = null;
+    }
+
     IEnumerator MouseSound()
     {
         Vector3 initialMousePos = Input.mousePosition;

@@ -189,11 +189,9 @@ public class LabGameController : MonoBehaviour
     {
         ProgressSlider.MaxHandleValue += 0.06f;
         ArrowQueue.Dequeue();
-        // EndQTE is called before the counter increments, so the final passed arrow is not in the
-        // reported count.
+        succeededArrows++;
         if (ProgressSlider.MaxHandleValue >= 1)
             EndQTE(true);
-        succeededArrows++;
         gameObject.DispatchEvent("KeyPassed");
     }
 

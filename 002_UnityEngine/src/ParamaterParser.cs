@@ -102,7 +102,7 @@ public static class ParamaterParser
     public static string Name(string input)
     {
         var parts = Parts(input);
-        return parts.Item1.ToLower().Trim();
+        return parts.Item1.ToLower(Culture).Trim();
     }
 
     public static Color? AsColorTagged(string input)

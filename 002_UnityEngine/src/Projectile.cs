@@ -60,7 +60,9 @@ public class ProjectileManager : MonoBehaviour
         // loop.
         foreach (int id in ActiveProjectiles.Keys.ToList())
         {
-            Projectile pr = ActiveProjectiles[id];
+            // A callback earlier in this loop may have finished this one already.
+            if (!ActiveProjectiles.TryGetValue(id, out Projectile pr))
+                continue;
             ProjectileState prState = ProjectileProgresses[id];
             prState.TimeSinceLastAnimate += delta;
             prState.TimeSinceStart += delta;
@@ -119,6 +121,7 @@ public class ProjectileManager : MonoBehaviour
         }
 
         foreach (int id in Instance.ActiveProjectiles.Keys.ToList())
-            Instance.FinishAndClearProjectile(id);
+            if (Instance.ActiveProjectiles.ContainsKey(id))
+                Instance.FinishAndClearProjectile(id);
     }
 }
