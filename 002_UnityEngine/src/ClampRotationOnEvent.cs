@@ -55,6 +55,7 @@ public class ClampRotationOnEvent : OnEvent
     // of the range's middle: with a range of -45 to 45, a rotation of -30 (read as 330) stays -30.
     static float ClampAngle(float angle, float min, float max)
     {
-        return Mathf.Clamp(angle - 360f * Mathf.Round((angle - (min + max) / 2f) / 360f), min, max);
+        float middle = (min + max) / 2f;
+        return Mathf.Clamp(middle + Mathf.DeltaAngle(middle, angle), min, max);
     }
 }
