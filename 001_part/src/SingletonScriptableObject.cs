@@ -2,7 +2,7 @@ using UnityEngine;
 
 using System.Linq;
 
-public abstract partial class SingletonScriptableObject<T> : ScriptableObject where T : ScriptableObject
+public abstract class SingletonScriptableObject<T> : ScriptableObject where T : ScriptableObject
 {
     private static T s_instance;
 
