@@ -42,16 +42,15 @@ public class BasicCharacter : MonoBehaviour, ICharacter
                 return;
             }
 
-            string pose = value;
             // The pose is stored even when the animator is inactive; the trigger is sent only
             // while it is active and enabled.
-            _Pose = pose;
+            _Pose = value;
 
             Animator animator = GetComponent<Animator>();
             if (animator.isActiveAndEnabled)
             {
                 // The pose name is used directly as the trigger name.
-                animator.SetTrigger(pose);
+                animator.SetTrigger(value);
             }
         }
     }
