@@ -15,7 +15,6 @@ public class CharacterLabels : MonoBehaviour
         // destroys them, so fields do not pile up.
         foreach(var label in GameGlobals.Instance.Labels)
         {
-            var labelObj = label;
             var inputField = Instantiate(InputFieldPrefab.gameObject, transform).GetComponent<InputFieldObject>();
             inputField.gameObject.name = label.ActualName;
             inputField.InputField.text = label.ActualName;
@@ -23,7 +22,7 @@ public class CharacterLabels : MonoBehaviour
             //listen to the input
             inputField.InputField.onEndEdit.AddListener((string newName) =>
             {
-                labelObj.ActualName = newName;
+                label.ActualName = newName;
                 inputField.gameObject.name = newName;
             });
 
