@@ -604,10 +604,10 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
 
     private void OnAllTextsLoaded(EventData obj)
     {
-        string setup_texts = "Setup_" + YarnInitials;
-        if (DialogueManager.Instance.NodeExists(setup_texts))
+        string setupNode = "Setup_" + YarnInitials;
+        if (DialogueManager.Instance.NodeExists(setupNode))
         {
-            DialogueManager.Instance.ExecuteExistingNode(setup_texts);
+            DialogueManager.Instance.ExecuteExistingNode(setupNode);
         }
         // Disconnects after the first run, so the Setup node executes only once per enable.
         EventSystem.Disconnect(Game.GameSession, "AllTextsLoaded", OnAllTextsLoaded);
@@ -957,10 +957,9 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
     }
     private void LoadVoice()
     {
-        string dialogueName = VoiceName;
         // An unknown or empty voice name leaves the voice null.
-        CharacterVoice.AllVoices.TryGetValue(dialogueName, out CharacterVoice character);
-        _Voice = character;
+        CharacterVoice.AllVoices.TryGetValue(VoiceName, out CharacterVoice voice);
+        _Voice = voice;
     }
 
     /// <summary>
