@@ -78,8 +78,7 @@ public class AssetReferenceDatabase : ISerializationCallbackReceiver
 
 	public AssetReference[] GetAllAssets()
 	{
-		AssetReference[] array = System.Linq.Enumerable.ToArray(AssetMap.Values);
-		return array;
+		return System.Linq.Enumerable.ToArray(AssetMap.Values);
 	}
 
 	/// <summary>
@@ -110,9 +109,9 @@ public class AssetReferenceDatabase : ISerializationCallbackReceiver
 	public virtual void OnAfterDeserialize()
 	{
 		AssetMap.Clear();
-		foreach(var assetRef in SerializedAssets)
+		foreach(var info in SerializedAssets)
 		{
-			AssetMap[assetRef.AssetTag] = new AssetReferenceObject((string)assetRef.AssetRef.RuntimeKey);
+			AssetMap[info.AssetTag] = new AssetReferenceObject((string)info.AssetRef.RuntimeKey);
 		}
 	}
 
@@ -168,11 +167,11 @@ public class AssetReferenceDatabase : ISerializationCallbackReceiver
 	public virtual IEnumerator LoadAllAssetsRoutine<T>(Action<AsyncOperationHandle<T>[]> callback) where T: UnityEngine.Object
 	{
 		var assetReferenceObjectHandles = LoadAllAssets<T>();
-		foreach(var assetRefObj in assetReferenceObjectHandles)
+		foreach(var handle in assetReferenceObjectHandles)
 		{
 			// Waits on each handle in turn, so the callback only runs after every load has
 			// finished.
-			yield return assetRefObj;
+			yield return handle;
 		}
 		callback?.Invoke(assetReferenceObjectHandles);
 	}
