@@ -22,7 +22,7 @@ public class AnimationTriggerOnEvent : EditOnEvent
     public float _FloatValue = 0f;
     public float FloatValue { get => _FloatValue; set => _FloatValue = value; }
     public bool BoolValue { get => FloatValue == 0 ? false : true; set => FloatValue = value ? 1f : 0f; }
-    public int IntValue { get => (int)FloatValue; set => FloatValue = (float)value; }
+    public int IntValue { get => (int)FloatValue; set => FloatValue = value; }
     public float Delay = 0;
 
     private Animator _TargetAnimator = null;

@@ -77,7 +77,7 @@ namespace Animations
 
                 AnimatorTransitionInfo animationTransitionInfo = animatorToFollow.GetAnimatorTransitionInfo(0);
                 
-                float sample = (float) curve.Sample(animationTransitionInfo.normalizedTime,
+                float sample = curve.Sample(animationTransitionInfo.normalizedTime,
                     prevAlpha, targetAlpha, 1f);
                 // A finished transition reads 0 again, so a drop in its progress ends the fade at
                 // the target.
