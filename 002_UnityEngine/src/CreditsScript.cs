@@ -29,10 +29,10 @@ public class CreditsScript : MonoBehaviour
         // The layout has to be rebuilt first, so that rect.height includes the added names before
         // the panel is placed below view.
         UnityEngine.UI.LayoutRebuilder.ForceRebuildLayoutImmediate((RectTransform)transform);
-        Vector2 endPos = MyRect.anchoredPosition;
+        Vector2 startPos = MyRect.anchoredPosition;
         // Starting one full panel height down puts the top of the credits just below the anchor.
-        endPos.y = -MyRect.rect.height;
-        MyRect.anchoredPosition = endPos;
+        startPos.y = -MyRect.rect.height;
+        MyRect.anchoredPosition = startPos;
     }
 
     void AddNames() {
