@@ -60,18 +60,18 @@ public class DispatchMouseEvents : MonoBehaviour
     {
         // When UI starts or stops covering the pointer while it stays over the collider, a
         // matching exit or enter is sent.
-        bool blockChanged = IsMouseBlocked();
+        bool nowBlocked = IsMouseBlocked();
 
         //Dispatch the appropriate enter and exit events if we've changed.
-        if(Blocked && !blockChanged)
+        if(Blocked && !nowBlocked)
         {
             EventSystem.DispatchEvent(gameObject, Events.MouseEnter, null);
-        }else if(!Blocked && blockChanged)
+        }else if(!Blocked && nowBlocked)
         {
             EventSystem.DispatchEvent(gameObject, Events.MouseExit, null);
         }
 
-        Blocked = blockChanged;
+        Blocked = nowBlocked;
         if (!Blocked)
         {
             EventSystem.DispatchEvent(gameObject, Events.MouseOver, null);
