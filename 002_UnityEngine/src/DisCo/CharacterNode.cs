@@ -180,11 +180,11 @@ namespace DisCo {
             }
 
             if(hasItemDialogues) {
-              foreach(var itemsKVP in itemDialogueValues) {
-                if(!string.IsNullOrEmpty(itemsKVP.AsString)) {
+              foreach(var itemDialogue in itemDialogueValues) {
+                if(!string.IsNullOrEmpty(itemDialogue.AsString)) {
                   // Entries read as "Item|Node"; a bare "Item" falls back to the talk node. For
                   // example "Key|OpenDoor" gives ObjectName Key and NodeName OpenDoor.
-                  var pair = itemsKVP.AsString.Split('|');
+                  var pair = itemDialogue.AsString.Split('|');
 
                   var newDialoguePair = new StartDialogueOnInventoryObjectUse.ObjectEventPair();
                   newDialoguePair.ObjectName = pair[0];
@@ -230,24 +230,24 @@ namespace DisCo {
       const bool Resize = true;
 
       //Add / Refresh either the polygon2D or the Box2D to ensure the sprite is set to the right size.
-      Collider2D poly2D = characterInstance.GetComponent<PolygonCollider2D>();
+      Collider2D characterCollider = characterInstance.GetComponent<PolygonCollider2D>();
 
       // An existing polygon collider is kept as it is; otherwise a box sized to the renderer is
       // used.
-      if(!poly2D) {
+      if(!characterCollider) {
         var box = characterInstance.GetOrAddComponent<BoxCollider2D>();
         box.ResizeToRenderer(Resize);
-        poly2D = box;
+        characterCollider = box;
       }
 
       var startDialogue = characterInstance.GetOrAddComponent<StartDialogueOnInventoryObjectUse>();
 
       //If there's a self dialogue set up.
       if(string.IsNullOrEmpty(startDialogue.NoItemDialogue) && startDialogue.ItemDialoguePairs.Count == 0 && string.IsNullOrEmpty(startDialogue.AnyItemDialogue)) {
-        poly2D.enabled = false;
+        characterCollider.enabled = false;
       }
       else { //If there's an item dialogue set.
-        poly2D.enabled = true;
+        characterCollider.enabled = true;
       }
     }
 
