@@ -190,13 +190,13 @@ public class DateInfo : ScriptableObject
 		data["date_name"] = name;
 		data["char_initials"] = Character.YarnInitials;
 
-		Yarn.Value var;
-		Character.LocalVariables.TryGetValue("RP", out var);
-		float characterRP = var.AsNumber;
+		Yarn.Value value;
+		Character.LocalVariables.TryGetValue("RP", out value);
+		float characterRP = value.AsNumber;
 		data["char_rp"] = characterRP;
 
-		VariableStorage.TryGetVariable("Bits", out var);
-		float currentBits = var.AsNumber;
+		VariableStorage.TryGetVariable("Bits", out value);
+		float currentBits = value.AsNumber;
 		data["current_bits"] = currentBits;
 	}
 
@@ -264,7 +264,7 @@ public class DateInfo : ScriptableObject
 		int currentBits = (int)(float)eventData["current_bits"];
 
 		VariableStorage.TryGetVariable("Date_Start_Bits", out dateStart);
-		eventData["bits_change"] = (int)currentBits - dateStart.AsNumber;
+		eventData["bits_change"] = currentBits - dateStart.AsNumber;
 
 		VariableStorage.RemoveVariable("Date_Start_Bits");
 		Analytics.CustomEvent("Date_End", eventData as IDictionary<string, object>);
