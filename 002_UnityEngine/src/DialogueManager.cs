@@ -342,8 +342,7 @@ public class DialogueManager : MonoBehaviour
     {
         // Every pick is appended; OnStartDialogue clears the list, so it holds the choices made
         // since the last start.
-        var num = (int)(obj as IntegerEvent);
-        ChoiceResults.Add(num);
+        ChoiceResults.Add((int)(obj as IntegerEvent));
     }
 
     public void OnGameLoaded(EventData eventData)
@@ -794,14 +793,14 @@ public class CommandEventData : EventData
         {
             return arg;
         }
-        var group1 = match.Groups[1].Value;
-        var group2 = match.Groups[2].Value;
+        var namePrefix = match.Groups[1].Value;
+        var functionCall = match.Groups[2].Value;
 
         // It is - evaluate it
-        var val = DialogueManager.Instance.ExecuteStatement(group2);
+        var val = DialogueManager.Instance.ExecuteStatement(functionCall);
 
         // return the evaluated value
-        return group1 + val.AsString;
+        return namePrefix + val.AsString;
     }
 
     private static string ReplaceSpaceLiterals(string arg)
