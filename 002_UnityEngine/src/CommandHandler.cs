@@ -541,8 +541,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             return;
         }
 
-        string colorString = args[0].ToLower();
-        SetDurationFromString(colorString);
+        string durationString = args[0].ToLower();
+        SetDurationFromString(durationString);
     }
 
     #endregion
@@ -1723,18 +1723,18 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     private void OnEditPersistentCommand(CommandEventData data) => Delayable(MinParamaters("editPersistent", 2, "editPersistent command is missing yarn initials or node name.", (data) =>
     {
         string yarnInitials = data.Data[0];
-        string poseName = data.Data[1];
+        string nodeName = data.Data[1];
         // A positional "node=..." given as the second argument is accepted by stripping the
         // prefix. A later node tag still overrides it.
-        if (poseName.StartsWith("node="))
+        if (nodeName.StartsWith("node="))
         {
-            poseName = poseName.Remove(0, "node=".Length);
+            nodeName = nodeName.Remove(0, "node=".Length);
         }
         bool setPose = true;
         bool instant = false;
         bool addIfNotFound = false;
-        CharacterSettings temp = Settings.GetCharacterSettings(yarnInitials);
-        bool allowMultiple = temp ? temp.AllowMultiplePoses : false;
+        CharacterSettings character = Settings.GetCharacterSettings(yarnInitials);
+        bool allowMultiple = character ? character.AllowMultiplePoses : false;
         List<StartDialogueOnInventoryObjectUse.ObjectEventPair> itemDialogues = new List<StartDialogueOnInventoryObjectUse.ObjectEventPair>();
         string pose = null;
         string dialogue = null;
@@ -1748,7 +1748,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             switch (ParamaterParser.Name(tag))
             {
                 case "node":
-                    poseName = ParamaterParser.AsStringTagged(tag);
+                    nodeName = ParamaterParser.AsStringTagged(tag);
                     break;
                 case "pose":
                     pose = ParamaterParser.AsStringTagged(tag);
@@ -1808,7 +1808,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         CharacterSettings settings = Settings.GetCharacterSettings(yarnInitials);
         if (settings)
         {
-            settings.EditPersistentPose(poseName, pose, dialogue,
+            settings.EditPersistentPose(nodeName, pose, dialogue,
                 addIfNotFound, transformation, conditions, setPose, instant, allowMultiple, id, itemDialogues);
         }
     }))(data);
