@@ -1172,7 +1172,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             }
 
             // When the loop/transition has finish playing.
-            Action cb = () =>
+            Action onLoopFinished = () =>
             {
                 EventSystem.DispatchEvent(Game.GameSession, "CommandFinished", data);
 
@@ -1189,20 +1189,20 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             MusicCue nextLoaded = null, transitionLoaded = null;
 
             // All actions in this function we want to run exactly once at the start.
-            Action p = () =>
+            Action loadAndPlay = () =>
             {
                 if (next != null)
                 {
-                    AsyncOperationHandle<MusicCue> ho =
+                    AsyncOperationHandle<MusicCue> nextHandle =
                     AssetManager.Instance.MusicCues.LoadAsset(next, (o) =>
                     {
                         nextLoaded = o.Result;
                         // With both cues requested, whichever load completes second starts
                         // playback, so PlayLoop runs once with both results.
                         if (transition == null || transitionLoaded != null)
-                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, cb, transitionLoaded);
+                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, onLoopFinished, transitionLoaded);
                     });
-                    if (!ho.IsValid())
+                    if (!nextHandle.IsValid())
                     {
                         Debug.LogWarning("No music cue of name: " + next);
                         next = null;
@@ -1214,7 +1214,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
                     {
                         transitionLoaded = o.Result;
                         if (next == null || nextLoaded != null)
-                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, cb, transitionLoaded);
+                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, onLoopFinished, transitionLoaded);
                     }).IsValid())
                     {
                         Debug.LogWarning("No music cue of name: " + transition);
@@ -1223,11 +1223,11 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
                 // If we aren't loading anything, just go to the next bit.
                 if (next == null && transition == null)
-                    yarngameui.GetComponent<LoopController>().PlayLoop(null, cb, null);
+                    yarngameui.GetComponent<LoopController>().PlayLoop(null, onLoopFinished, null);
             };
 
             // All loading starts on the next NextPage, not when the command is read.
-            EventRoutine.Create(Game.GameSession, "NextPage", p, false, true);
+            EventRoutine.Create(Game.GameSession, "NextPage", loadAndPlay, false, true);
         }
         else
             Debug.LogWarning("Attempted run command 'playLoop' without YarnGameUI.");
