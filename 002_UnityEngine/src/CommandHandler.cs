@@ -2469,19 +2469,19 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         // For the next function, we want to always perform it after the room loads... to be safe...
         Action speakingAction = () =>
         {
-            var c = Settings.GetCharacterSettings(yarnInitials);
+            var character = Settings.GetCharacterSettings(yarnInitials);
 
             if (color.HasValue)
             {
-                c.NameColor = color.Value;
+                character.NameColor = color.Value;
             }
 
             if (rename != null)
             {
-                c.Rename(rename);
+                character.Rename(rename);
             }
 
-            SetSpeakingCharacter(c);
+            SetSpeakingCharacter(character);
         };
 
         if (Instance.RoomWillBeLoaded)
@@ -2501,11 +2501,11 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     /// <param name="data"></param>
     private void OnSetMysteryCharacterCommand(CommandEventData data) => Delayable(MinParamaters("setMysteryCharacter", 1, "setMysteryCharacter command is missing character initials.", (data) =>
     {
-        var c = Settings.GetCharacterSettings("???");
-        var info = Settings.GetCharacterSettings(data.Data[0]);
-        if (info)
+        var mysteryCharacter = Settings.GetCharacterSettings("???");
+        var character = Settings.GetCharacterSettings(data.Data[0]);
+        if (character)
         {
-            c.Voice = info.Voice;
+            mysteryCharacter.Voice = character.Voice;
         }
     }))(data);
 
@@ -2521,8 +2521,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         OnSetMysteryCharacterCommand(data);
         // Mystery speaking first copies the named character's voice onto "???". It then makes
         // "???" the speaker through a fresh command, so the speaker is never the real initials.
-        CommandEventData Data = new CommandEventData("speaking ???");
-        Instance.OnSpeakingCommand(Data);
+        CommandEventData speakingData = new CommandEventData("speaking ???");
+        Instance.OnSpeakingCommand(speakingData);
     }
 
     private void OnAutosave(CommandEventData data)
@@ -2772,13 +2772,13 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     /// <summary>
     /// Set the character that is currently speaking. Used to colour the name of the character.
     /// </summary>
-    /// <param name="name">the name of the character.</param>
-    private void SetSpeakingCharacter(CharacterSettings name, bool setImmediately = false)
+    /// <param name="character">the character.</param>
+    private void SetSpeakingCharacter(CharacterSettings character, bool setImmediately = false)
     {
         // A null character leaves the current speaker unchanged.
-        if (name != null)
+        if (character != null)
         {
-            DialogueManager.CharacterSpeaking = name;
+            DialogueManager.CharacterSpeaking = character;
         }
     }
 
