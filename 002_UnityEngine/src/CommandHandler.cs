@@ -2602,9 +2602,9 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     {
         // Fade-out-in passes the fade-in as the fade-out's completion callback. The delay checks
         // run again then, so the fade-in is queued or run by the same rules.
-        void Delay()
+        void ThenFadeIn()
         { OnFadeInCommand(data); };
-        Fade(data, FadeInOut, false, Delay);
+        Fade(data, FadeInOut, false, ThenFadeIn);
     }
 
     private void OnFadeInBelowUICommand(CommandEventData data)
@@ -2619,8 +2619,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
     private void OnFadeOutInBelowUICommand(CommandEventData data)
     {
-        void Delay() { OnFadeInBelowUICommand(data); };
-        Fade(data, FadeInOutBelowUI, false, Delay);
+        void ThenFadeIn() { OnFadeInBelowUICommand(data); };
+        Fade(data, FadeInOutBelowUI, false, ThenFadeIn);
     }
 
     private void Fade(CommandEventData data, FadeController controller, bool fadingIn, Action onFadeFinished = null)
@@ -2644,13 +2644,13 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         // Each fade resets color to black and duration to the initial duration unless tags say
         // otherwise. Settings from earlier fades do not carry over.
         float duration = FadeController.Instance.InitialFadeDuration;
-        Color c = Color.black;
+        Color color = Color.black;
         foreach (var tag in args)
         {
             switch (ParamaterParser.Name(tag))
             {
                 case "color":
-                    c = ParamaterParser.AsColorTagged(tag) ?? c;
+                    color = ParamaterParser.AsColorTagged(tag) ?? color;
                     break;
                 case "duration":
                     duration = ParamaterParser.AsFloatTagged(tag) ?? duration;
@@ -2661,7 +2661,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             }
         }
 
-        controller.SetFadeColor(c);
+        controller.SetFadeColor(color);
         controller.SetFadeDuration(duration);
 
         if (fadingIn)
