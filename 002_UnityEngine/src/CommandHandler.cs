@@ -1846,9 +1846,9 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
                     break;
                 case "direction":
                     // An unknown direction is skipped and the previous direction is kept.
-                    if (!Enum.TryParse(ParamaterParser.AsStringTagged(tag), true, out FadeDirection defaultDir))
+                    if (!Enum.TryParse(ParamaterParser.AsStringTagged(tag), true, out FadeDirection parsedDirection))
                         continue;
-                    direction = defaultDir;
+                    direction = parsedDirection;
                     break;
                 default:
                     WarnName("clearCharacter", tag);
@@ -2362,9 +2362,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         float intensity = 0.8f;
         string dir = "both";
 
-        var sData = data.Data;
-
-        foreach (var tag in sData)
+        foreach (var tag in data.Data)
         {
             switch (ParamaterParser.Name(tag))
             {
@@ -2726,23 +2724,23 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
     private void OnCommandResult(EventData data)
     {
-        var dataAsChange = data as CommandEventData;
+        var commandData = data as CommandEventData;
         // A command name that matches no command but matches character initials is treated as
         // "speaking" with the whole command text. "MK pose=x" behaves like "speaking MK pose=x".
-        if (CommandMap.TryGetValue(dataAsChange.Command, out Command FuncToInvoke))
+        if (CommandMap.TryGetValue(commandData.Command, out Command handler))
         {
-            FuncToInvoke(dataAsChange);
+            handler(commandData);
         }
         // If the command is a character name, send me a speaking data
-        else if (Settings.GetCharacterSettings(dataAsChange.Command))
+        else if (Settings.GetCharacterSettings(commandData.Command))
         {
-            OnSpeakingCommand(new CommandEventData("speaking " + dataAsChange.CommandText));
+            OnSpeakingCommand(new CommandEventData("speaking " + commandData.CommandText));
         }
         // Handlers that wait, such as waitLine, delay and playLoop, clear FinishImmediately and
         // call Finish themselves later.
-        if (dataAsChange.FinishImmediately)
+        if (commandData.FinishImmediately)
         {
-            dataAsChange.Finish();
+            commandData.Finish();
         }
     }
 
