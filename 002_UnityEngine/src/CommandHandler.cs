@@ -541,8 +541,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             return;
         }
 
-        string colorString = args[0].ToLower();
-        SetDurationFromString(colorString);
+        string durationString = args[0].ToLower();
+        SetDurationFromString(durationString);
     }
 
     #endregion
@@ -1172,7 +1172,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             }
 
             // When the loop/transition has finish playing.
-            Action cb = () =>
+            Action onLoopFinished = () =>
             {
                 EventSystem.DispatchEvent(Game.GameSession, "CommandFinished", data);
 
@@ -1189,20 +1189,20 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             MusicCue nextLoaded = null, transitionLoaded = null;
 
             // All actions in this function we want to run exactly once at the start.
-            Action p = () =>
+            Action loadAndPlay = () =>
             {
                 if (next != null)
                 {
-                    AsyncOperationHandle<MusicCue> ho =
+                    AsyncOperationHandle<MusicCue> nextHandle =
                     AssetManager.Instance.MusicCues.LoadAsset(next, (o) =>
                     {
                         nextLoaded = o.Result;
                         // With both cues requested, whichever load completes second starts
                         // playback, so PlayLoop runs once with both results.
                         if (transition == null || transitionLoaded != null)
-                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, cb, transitionLoaded);
+                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, onLoopFinished, transitionLoaded);
                     });
-                    if (!ho.IsValid())
+                    if (!nextHandle.IsValid())
                     {
                         Debug.LogWarning("No music cue of name: " + next);
                         next = null;
@@ -1214,7 +1214,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
                     {
                         transitionLoaded = o.Result;
                         if (next == null || nextLoaded != null)
-                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, cb, transitionLoaded);
+                            yarngameui.GetComponent<LoopController>().PlayLoop(nextLoaded, onLoopFinished, transitionLoaded);
                     }).IsValid())
                     {
                         Debug.LogWarning("No music cue of name: " + transition);
@@ -1223,11 +1223,11 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
                 // If we aren't loading anything, just go to the next bit.
                 if (next == null && transition == null)
-                    yarngameui.GetComponent<LoopController>().PlayLoop(null, cb, null);
+                    yarngameui.GetComponent<LoopController>().PlayLoop(null, onLoopFinished, null);
             };
 
             // All loading starts on the next NextPage, not when the command is read.
-            EventRoutine.Create(Game.GameSession, "NextPage", p, false, true);
+            EventRoutine.Create(Game.GameSession, "NextPage", loadAndPlay, false, true);
         }
         else
             Debug.LogWarning("Attempted run command 'playLoop' without YarnGameUI.");
@@ -1723,18 +1723,18 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     private void OnEditPersistentCommand(CommandEventData data) => Delayable(MinParamaters("editPersistent", 2, "editPersistent command is missing yarn initials or node name.", (data) =>
     {
         string yarnInitials = data.Data[0];
-        string poseName = data.Data[1];
+        string nodeName = data.Data[1];
         // A positional "node=..." given as the second argument is accepted by stripping the
         // prefix. A later node tag still overrides it.
-        if (poseName.StartsWith("node="))
+        if (nodeName.StartsWith("node="))
         {
-            poseName = poseName.Remove(0, "node=".Length);
+            nodeName = nodeName.Remove(0, "node=".Length);
         }
         bool setPose = true;
         bool instant = false;
         bool addIfNotFound = false;
-        CharacterSettings temp = Settings.GetCharacterSettings(yarnInitials);
-        bool allowMultiple = temp ? temp.AllowMultiplePoses : false;
+        CharacterSettings character = Settings.GetCharacterSettings(yarnInitials);
+        bool allowMultiple = character ? character.AllowMultiplePoses : false;
         List<StartDialogueOnInventoryObjectUse.ObjectEventPair> itemDialogues = new List<StartDialogueOnInventoryObjectUse.ObjectEventPair>();
         string pose = null;
         string dialogue = null;
@@ -1748,7 +1748,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             switch (ParamaterParser.Name(tag))
             {
                 case "node":
-                    poseName = ParamaterParser.AsStringTagged(tag);
+                    nodeName = ParamaterParser.AsStringTagged(tag);
                     break;
                 case "pose":
                     pose = ParamaterParser.AsStringTagged(tag);
@@ -1808,7 +1808,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         CharacterSettings settings = Settings.GetCharacterSettings(yarnInitials);
         if (settings)
         {
-            settings.EditPersistentPose(poseName, pose, dialogue,
+            settings.EditPersistentPose(nodeName, pose, dialogue,
                 addIfNotFound, transformation, conditions, setPose, instant, allowMultiple, id, itemDialogues);
         }
     }))(data);
@@ -1846,9 +1846,9 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
                     break;
                 case "direction":
                     // An unknown direction is skipped and the previous direction is kept.
-                    if (!Enum.TryParse(ParamaterParser.AsStringTagged(tag), true, out FadeDirection defaultDir))
+                    if (!Enum.TryParse(ParamaterParser.AsStringTagged(tag), true, out FadeDirection parsedDirection))
                         continue;
-                    direction = defaultDir;
+                    direction = parsedDirection;
                     break;
                 default:
                     WarnName("clearCharacter", tag);
@@ -2362,9 +2362,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         float intensity = 0.8f;
         string dir = "both";
 
-        var sData = data.Data;
-
-        foreach (var tag in sData)
+        foreach (var tag in data.Data)
         {
             switch (ParamaterParser.Name(tag))
             {
@@ -2469,19 +2467,19 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         // For the next function, we want to always perform it after the room loads... to be safe...
         Action speakingAction = () =>
         {
-            var c = Settings.GetCharacterSettings(yarnInitials);
+            var character = Settings.GetCharacterSettings(yarnInitials);
 
             if (color.HasValue)
             {
-                c.NameColor = color.Value;
+                character.NameColor = color.Value;
             }
 
             if (rename != null)
             {
-                c.Rename(rename);
+                character.Rename(rename);
             }
 
-            SetSpeakingCharacter(c);
+            SetSpeakingCharacter(character);
         };
 
         if (Instance.RoomWillBeLoaded)
@@ -2501,11 +2499,11 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     /// <param name="data"></param>
     private void OnSetMysteryCharacterCommand(CommandEventData data) => Delayable(MinParamaters("setMysteryCharacter", 1, "setMysteryCharacter command is missing character initials.", (data) =>
     {
-        var c = Settings.GetCharacterSettings("???");
-        var info = Settings.GetCharacterSettings(data.Data[0]);
-        if (info)
+        var mysteryCharacter = Settings.GetCharacterSettings("???");
+        var character = Settings.GetCharacterSettings(data.Data[0]);
+        if (character)
         {
-            c.Voice = info.Voice;
+            mysteryCharacter.Voice = character.Voice;
         }
     }))(data);
 
@@ -2521,8 +2519,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         OnSetMysteryCharacterCommand(data);
         // Mystery speaking first copies the named character's voice onto "???". It then makes
         // "???" the speaker through a fresh command, so the speaker is never the real initials.
-        CommandEventData Data = new CommandEventData("speaking ???");
-        Instance.OnSpeakingCommand(Data);
+        CommandEventData speakingData = new CommandEventData("speaking ???");
+        Instance.OnSpeakingCommand(speakingData);
     }
 
     private void OnAutosave(CommandEventData data)
@@ -2602,9 +2600,9 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     {
         // Fade-out-in passes the fade-in as the fade-out's completion callback. The delay checks
         // run again then, so the fade-in is queued or run by the same rules.
-        void Delay()
+        void ThenFadeIn()
         { OnFadeInCommand(data); };
-        Fade(data, FadeInOut, false, Delay);
+        Fade(data, FadeInOut, false, ThenFadeIn);
     }
 
     private void OnFadeInBelowUICommand(CommandEventData data)
@@ -2619,8 +2617,8 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
     private void OnFadeOutInBelowUICommand(CommandEventData data)
     {
-        void Delay() { OnFadeInBelowUICommand(data); };
-        Fade(data, FadeInOutBelowUI, false, Delay);
+        void ThenFadeIn() { OnFadeInBelowUICommand(data); };
+        Fade(data, FadeInOutBelowUI, false, ThenFadeIn);
     }
 
     private void Fade(CommandEventData data, FadeController controller, bool fadingIn, Action onFadeFinished = null)
@@ -2644,13 +2642,13 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
         // Each fade resets color to black and duration to the initial duration unless tags say
         // otherwise. Settings from earlier fades do not carry over.
         float duration = FadeController.Instance.InitialFadeDuration;
-        Color c = Color.black;
+        Color color = Color.black;
         foreach (var tag in args)
         {
             switch (ParamaterParser.Name(tag))
             {
                 case "color":
-                    c = ParamaterParser.AsColorTagged(tag) ?? c;
+                    color = ParamaterParser.AsColorTagged(tag) ?? color;
                     break;
                 case "duration":
                     duration = ParamaterParser.AsFloatTagged(tag) ?? duration;
@@ -2661,7 +2659,7 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
             }
         }
 
-        controller.SetFadeColor(c);
+        controller.SetFadeColor(color);
         controller.SetFadeDuration(duration);
 
         if (fadingIn)
@@ -2726,23 +2724,23 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
 
     private void OnCommandResult(EventData data)
     {
-        var dataAsChange = data as CommandEventData;
+        var commandData = data as CommandEventData;
         // A command name that matches no command but matches character initials is treated as
         // "speaking" with the whole command text. "MK pose=x" behaves like "speaking MK pose=x".
-        if (CommandMap.TryGetValue(dataAsChange.Command, out Command FuncToInvoke))
+        if (CommandMap.TryGetValue(commandData.Command, out Command handler))
         {
-            FuncToInvoke(dataAsChange);
+            handler(commandData);
         }
         // If the command is a character name, send me a speaking data
-        else if (Settings.GetCharacterSettings(dataAsChange.Command))
+        else if (Settings.GetCharacterSettings(commandData.Command))
         {
-            OnSpeakingCommand(new CommandEventData("speaking " + dataAsChange.CommandText));
+            OnSpeakingCommand(new CommandEventData("speaking " + commandData.CommandText));
         }
         // Handlers that wait, such as waitLine, delay and playLoop, clear FinishImmediately and
         // call Finish themselves later.
-        if (dataAsChange.FinishImmediately)
+        if (commandData.FinishImmediately)
         {
-            dataAsChange.Finish();
+            commandData.Finish();
         }
     }
 
@@ -2772,13 +2770,13 @@ public class CommandHandler : MonoBehaviour, ISerializationCallbackReceiver
     /// <summary>
     /// Set the character that is currently speaking. Used to colour the name of the character.
     /// </summary>
-    /// <param name="name">the name of the character.</param>
-    private void SetSpeakingCharacter(CharacterSettings name, bool setImmediately = false)
+    /// <param name="character">the character.</param>
+    private void SetSpeakingCharacter(CharacterSettings character, bool setImmediately = false)
     {
         // A null character leaves the current speaker unchanged.
-        if (name != null)
+        if (character != null)
         {
-            DialogueManager.CharacterSpeaking = name;
+            DialogueManager.CharacterSpeaking = character;
         }
     }
 
