@@ -169,8 +169,8 @@ public class DynamicHair : MonoBehaviour
         relJoint.angularOffset = angleDif;
 
         // The offset is inversed because we're saying where the parent is to the child, not vice versa.
-        var vecToParent = (Vector2)obj.transform.parent.position;
-        var offset = (Vector2)obj.transform.InverseTransformVector(vecToParent - (Vector2)obj.transform.position);
+        var parentPosition = (Vector2)obj.transform.parent.position;
+        var offset = (Vector2)obj.transform.InverseTransformVector(parentPosition - (Vector2)obj.transform.position);
 
         // The parent offset is taken in local space and rescaled by world scale to give the joint
         // a world-sized offset.
