@@ -154,8 +154,7 @@ public class FeedbackForm : MonoBehaviour {
         // The invariant culture keeps the version format the same whatever the player's locale is.
         request.content[0].value += "\n\nVersion: " + GameGlobals.CurrentVersion.ToString(CultureInfo.InvariantCulture);
 
-        var runtimePlatform = Application.platform;
-        String platformString = runtimePlatform.ToString();
+        String platformString = Application.platform.ToString();
         // A pointer size of 4 bytes means the process is running as 32-bit.
         if (IntPtr.Size == 4) {
             platformString += " (32-bit)";
@@ -220,12 +219,10 @@ public class FeedbackForm : MonoBehaviour {
 
         var json = Json.JsonParser.Serialize(request, false);
 
-        string url = MailApiUrl;
-
         bytes = System.Text.Encoding.Default.GetBytes(json);
 
         // The empty body is replaced by the raw JSON upload handler below.
-        var post = UnityWebRequest.Post(url, "");
+        var post = UnityWebRequest.Post(MailApiUrl, "");
         post.SetRequestHeader("Authorization", "Bearer " + ApiKey );
         post.SetRequestHeader("crossDomain", "true");
         post.uploadHandler = new UploadHandlerRaw(bytes);
@@ -233,10 +230,7 @@ public class FeedbackForm : MonoBehaviour {
         // application/json.
         post.uploadHandler.contentType = "application/json";
 
-        var coroutine = post.SendWebRequest();
-
-        
-        StartCoroutine(WaitForRequest(coroutine));
+        StartCoroutine(WaitForRequest(post.SendWebRequest()));
 
 
     }
