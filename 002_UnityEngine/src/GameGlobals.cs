@@ -176,12 +176,12 @@ public class GameGlobals : ScriptableObject
 		// Snapshots the labels as loaded so ResetToDefault can restore them later.
 		DefaultLocationsJSON = Labels.ConvertAll(label => JsonUtility.ToJson(label));
 		
-		foreach (CustomName nameTagPair in Labels)
+		foreach (CustomName label in Labels)
 		{
 			// Labels with an empty tag are kept but never registered as replacement tags.
-			if (!string.IsNullOrEmpty(nameTagPair.NameTagPair.Tag))
+			if (!string.IsNullOrEmpty(label.NameTagPair.Tag))
 			{
-				CustomTags.AddReplacementTag(nameTagPair);
+				CustomTags.AddReplacementTag(label);
 			}
 		}
 	}
