@@ -48,9 +48,9 @@ public class InteractiveTrigger : CallUnityEventOnEvent
 		}
 	}
 
-	public void LoadRoom(Room roomName)
+	public void LoadRoom(Room room)
 	{
-		RoomManager.LoadRoom(roomName.Name);
+		RoomManager.LoadRoom(room.Name);
 	}
 
 	public void StartDialogue(string nodeName)
