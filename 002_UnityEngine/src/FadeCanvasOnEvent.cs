@@ -11,7 +11,6 @@ public class FadeCanvasOnEvent : EditOnEvent {
     public float Duration = 0.25f;
 
     public override void OnEventFunc(EventData data) {
-        // Actions from the base class run first in the sequence, then the alpha tween.
         var sequence = Action.Sequence(GetActions(this));
 
         // Tweens the group's alpha to TargetVal over Duration seconds using the chosen ease.
