@@ -243,13 +243,13 @@ public class SerializableInventory : IEnumerable<InventoryObjectInfo>
 
 	public void AddItem(string name, int count = 1)
 	{
-		if (AssetManager.Instance.InventoryObjects.GetAsset(name) is var info && info != null)
+		if (AssetManager.Instance.InventoryObjects.GetAsset(name) is var assetRef && assetRef != null)
 		{
 			// Loading is asynchronous, so the item appears only when the load completes, not when
 			// this returns.
-			AddressableAssetExtensions.LoadWithDependencies<InventoryObject>(info).Completed += (o) =>
+			AddressableAssetExtensions.LoadWithDependencies<InventoryObject>(assetRef).Completed += (o) =>
 			{
-				AddItem(info, o.Result, count, name);
+				AddItem(assetRef, o.Result, count, name);
 			};
 		}
 		else
