@@ -51,7 +51,7 @@ public class MassEditScaleOnEvent : EditOnEvent
 
             // Scale is added, not multiplied, to localScale at fill time, e.g. (1,1,1) plus
             // (0.5,0.5,0) targets (1.5,1.5,1); a zero entry keeps the size.
-            var action = Action.Property(Seq,
+            Action.Property(Seq,
                   this.transform.GetProperty<Transform, Vector3>((Transform o) => o.localScale),
                   transform.localScale + scale.Scale,
                   scale.Duration,

@@ -104,7 +104,7 @@ public class OutlinePostProcess : MonoBehaviour
         _lightingLayerMask = LayerMask.NameToLayer("Lighting");
         // NameToLayer gives a layer index, not a bit mask; the cameras turn these into masks with
         // a shift.
-        _characterLayerMask = (int)PoseManager.Instance.CharacterLayer;
+        _characterLayerMask = PoseManager.Instance.CharacterLayer;
 
         _attachedCamera = GetComponent<Camera>();
 
@@ -135,8 +135,6 @@ public class OutlinePostProcess : MonoBehaviour
         Vector2Int currentRes = new Vector2Int(_tempTexture.width, _tempTexture.height);
         _lastResolution = (Integer2)currentRes;
         Game.GameSession.DispatchEvent("ResolutionChanged", new ResolutionEventData(currentRes, currentRes));
-
-        var camera = GetComponent<Camera>();
 
 
         _blurComp = gameObject.GetOrAddComponent<Blur>();
