@@ -44,12 +44,11 @@ public class MultiEventRoutine : EventRoutine
 
 		public void Send()
 		{
-			GameObject sendTarget = this.Target;
-			if (sendTarget is null)
+			if (Target is null)
 			{
 				return;
 			}
-			EventSystem.DispatchEvent(sendTarget, EventName, Data);
+			EventSystem.DispatchEvent(Target, EventName, Data);
 		}
 
 		public SendEventInfo(GameObject target, Events eventName, EventData data)
@@ -121,10 +120,9 @@ public class MultiEventRoutine : EventRoutine
 		RecievedEvents[index].EventRecieved = true;
 		var ev = RecievedEvents[index];
 		
-		var listenTarget = this.ListenTarget;
-		if (!(listenTarget is null))
+		if (!(ListenTarget is null))
 		{
-			EventSystem.Disconnect(listenTarget, ev.EventName, ev.Callback);
+			EventSystem.Disconnect(ListenTarget, ev.EventName, ev.Callback);
 		}
 		RecievedCount++;
 

@@ -310,9 +310,7 @@ public class OptionPicker : MonoBehaviour {
     //run a string yarn expression and get if it is true or false
     private static bool ParseStatement(string statement)
     {
-        Value return_val = DialogueManager.Instance.ExecuteStatement(statement);
-
-        return return_val.boolValue;
+        return DialogueManager.Instance.ExecuteStatement(statement).boolValue;
     }
 	
 	public void DestroyButtons() {
