@@ -108,11 +108,11 @@ public class OptionPicker : MonoBehaviour {
 
 	private void Awake() {
 		EventSystem.Connect(DialogueManagerObj, "PickOptionResult", OnPickOption);
-		EventSystem.Connect(Game.GameSession, "GameLoaded", OnRoomLoaded);
-		EventSystem.Connect(Game.GameSession, "EndDialogue", OnRoomLoaded);
+		EventSystem.Connect(Game.GameSession, "GameLoaded", OnGameLoadedOrDialogueEnded);
+		EventSystem.Connect(Game.GameSession, "EndDialogue", OnGameLoadedOrDialogueEnded);
 	}
 
-	private void OnRoomLoaded(EventData obj) {
+	private void OnGameLoadedOrDialogueEnded(EventData obj) {
 		DestroyButtons();
 		SpawnRoutine?.KillRoutine();
 		EventSystem.Disconnect(Game.GameSession, Events.Update, OnLogicUpdate);

@@ -18,12 +18,12 @@ public class PlayerBitsDisplay : MonoBehaviour {
         InitialTimeText = TimeText.text;
         InitialBitsText = BitsText.text;
         
-        EventSystem.Connect(Game.GameSession, "WorldTimeUpdated", OnPreTimePassed);
+        EventSystem.Connect(Game.GameSession, "WorldTimeUpdated", OnWorldTimeUpdated);
         // Fills the time text once right away instead of waiting for the first "WorldTimeUpdated".
-        OnPreTimePassed(null);
+        OnWorldTimeUpdated(null);
     }
 
-    private void OnPreTimePassed(EventData? obj) {
+    private void OnWorldTimeUpdated(EventData? obj) {
         TimeText.text = string.Format(InitialTimeText!, WorldManager.Instance.CurrentTime.ToString());
     }
 
