@@ -22,13 +22,13 @@ public class OrientToMouse2DOnEvent : OnEvent
         difference = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, Mathf.Atan2(difference.y, difference.x) * 180 / 3.1415927f + Offset);
 
         // LerpAngle clamps this fraction to 1, e.g. 100 × 0.016 = 1.6 snaps at once.
-        float Time = LerpSpeed * UnityEngine.Time.smoothDeltaTime;
+        float lerpFraction = LerpSpeed * UnityEngine.Time.smoothDeltaTime;
         if (UseTimeScaleOrPaused.x)
         {
-            Time *= Game.GameTimeScale;
+            lerpFraction *= Game.GameTimeScale;
         }
 
-        difference.z = Mathf.LerpAngle(transform.eulerAngles.z, difference.z, Time);
+        difference.z = Mathf.LerpAngle(transform.eulerAngles.z, difference.z, lerpFraction);
         transform.eulerAngles = difference;
 
     }

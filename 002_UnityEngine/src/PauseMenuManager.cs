@@ -96,13 +96,13 @@ public class PauseMenuManager : MonoBehaviour {
         RemoveLayer(layer);
     }
 
-    private void RemoveLayer(UILayerObject gameobj) {
+    private void RemoveLayer(UILayerObject layer) {
         if (MenuLayers.Count == 0) {
             return;
         }
 
         // Only the top layer can be removed; removing any lower layer is ignored.
-        if (MenuLayers.Peek() != gameobj) {
+        if (MenuLayers.Peek() != layer) {
             return;
         }
 
