@@ -20,11 +20,11 @@ public class ObjectSerializer<T> : ISerializationCallbackReceiver where T : Obje
     {
         foreach (var dataPair in ObjectData)
         {
-            T character = GetObjectForData(dataPair);
+            T obj = GetObjectForData(dataPair);
             // Entries with no matching object are skipped. ObjectData is cleared afterwards so
             // stale data is not applied twice.
-            if (character)
-                DeserializeObject(dataPair.ObjectData, character);
+            if (obj)
+                DeserializeObject(dataPair.ObjectData, obj);
         }
 
         ObjectData.Clear();
@@ -35,10 +35,10 @@ public class ObjectSerializer<T> : ISerializationCallbackReceiver where T : Obje
     /// </summary>
     public virtual T GetObjectForData(NameObjectPair dataPair)
     {
-        foreach (var character in ObjectList)
+        foreach (var obj in ObjectList)
         {
-            if (character.name == dataPair.Name)
-                return character;
+            if (obj.name == dataPair.Name)
+                return obj;
         }
 
         return default;
