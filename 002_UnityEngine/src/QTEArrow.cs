@@ -139,7 +139,7 @@ public class QTEArrow : MonoBehaviour
         // Setting Failed first stops Fail from dispatching again while the fade-out runs.
         State = ArrowState.Failed;
         ColoredSprite.color = Color.black;
-        var sequence = ActionExtensions.GetActions(this).Sequence(false);
+        var sequence = this.GetActions().Sequence(false);
         sequence.Property(ColoredSprite.GetProperty(o => o.color), Color.clear, 0.33f);
         sequence.Call(Destroy, gameObject);
     }
