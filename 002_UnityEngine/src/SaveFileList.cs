@@ -63,11 +63,11 @@ public class SaveFileList : MonoBehaviour {
     }
 
     private SaveFileScript CreateSaveFile(string name, bool createNewSave = false) {
-        var go = Instantiate(SaveFilePrefab.gameObject, transform).GetComponent<SaveFileScript>();
-        go.Saving = Saving;
-        go.SetFileName(name, createNewSave);
+        var saveFile = Instantiate(SaveFilePrefab.gameObject, transform).GetComponent<SaveFileScript>();
+        saveFile.Saving = Saving;
+        saveFile.SetFileName(name, createNewSave);
 
-        return go;
+        return saveFile;
     }
 
     /// <summary>
