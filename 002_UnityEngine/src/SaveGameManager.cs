@@ -240,7 +240,7 @@ public class SaveGameManager : MonoBehaviour
     /// </summary>
     public static bool RenameSaveGame(string fileName, string newName)
     {
-        if (Instance.SaveFileList.TryGetValue(newName, out var what))
+        if (Instance.SaveFileList.TryGetValue(newName, out _))
             return false;
 
         if (!Instance.SaveFileList.TryGetValue(fileName, out var oldFile))
@@ -374,7 +374,7 @@ public class SaveGameManager : MonoBehaviour
         var previousCamTarget = camera.targetTexture;
         var postProcess = camera.GetComponent<OutlinePostProcess>();
         var renderTexture = Instance.ThumbnailTexture;
-        var generateTexture = new Texture2D(renderTexture.width, renderTexture.height);
+        var thumbnail = new Texture2D(renderTexture.width, renderTexture.height);
 
         var previousAspect = camera.aspect;
 
@@ -389,7 +389,7 @@ public class SaveGameManager : MonoBehaviour
 
         if (postProcess)
         {
-            RenderTexture temp = RenderTexture.GetTemporary(generateTexture.width, generateTexture.height);
+            RenderTexture temp = RenderTexture.GetTemporary(thumbnail.width, thumbnail.height);
             Graphics.Blit(renderTexture, temp);
             // The outline effect does not run on a manual Render, so it is applied by hand through
             // a temporary copy of the image.
@@ -399,8 +399,8 @@ public class SaveGameManager : MonoBehaviour
 
         // ReadPixels copies from the active render texture, so this must be set first.
         RenderTexture.active = renderTexture;
-        generateTexture.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
-        generateTexture.Apply();
+        thumbnail.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
+        thumbnail.Apply();
 
         Camera.main.targetTexture = previousCamTarget;
 
@@ -408,7 +408,7 @@ public class SaveGameManager : MonoBehaviour
 
         camera.rect = previousRect;
 
-        return generateTexture;
+        return thumbnail;
     }
 
     public static FileVersion GetFileVersion(string path)
