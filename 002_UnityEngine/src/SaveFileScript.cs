@@ -362,9 +362,9 @@ public class SaveFileScript : MonoBehaviour
 		}
 
 		Texture2D thumbnail = SaveGameManager.GenerateThumbnail();
-		SaveGameManager.SaveGame( SaveFileName , thumbnail, false, ( val ) =>
+		SaveGameManager.SaveGame( SaveFileName , thumbnail, false, ( saved ) =>
 		{
-			if ( val == true ) {
+			if ( saved ) {
 				UpdateDateTimeAndThumbnail();
 				// On success the entry moves to sibling index 1, which puts the newest save second
 				// in its parent.
