@@ -62,13 +62,13 @@ public class TextBoxController : UIBehaviour {
     }
 
     private void OnSetText(EventData data) {
-        string trimmed = data as StringEvent;
-        UpdateText(trimmed);
+        string text = data as StringEvent;
+        UpdateText(text);
     }
 
     private void OnSetTextImmediate(EventData data) {
-        string trimmed = data as StringEvent;
-        UpdateTextImmediate(trimmed);
+        string text = data as StringEvent;
+        UpdateTextImmediate(text);
     }
 
     private void OnSetLastWord(EventData data) {
@@ -248,8 +248,8 @@ public class TextBoxController : UIBehaviour {
     private void OnFinishText(EventRoutine data) {
         DestroyGroup();
 
-        var point = (data as EventRoutine<IEnumerator<string>>).StoredData;
-        AddWord(point.Current, true);
+        var enumerator = (data as EventRoutine<IEnumerator<string>>).StoredData;
+        AddWord(enumerator.Current, true);
     }
 
     private void SendTextRemainingEvent() {
