@@ -162,9 +162,7 @@ public class TextBoxController : UIBehaviour {
         text = text.Replace("\n", "\n ");
 
         // We split the text into words using the seperators(spaces usually).
-        var words = text.Split(Seperators);
-
-        return words;
+        return text.Split(Seperators);
     }
 
     /// <summary>
@@ -272,9 +270,8 @@ public class TextBoxController : UIBehaviour {
             AddGroup();
         }
 
-        var line = Instantiate(LinePrefab.gameObject,
+        return Instantiate(LinePrefab.gameObject,
             LineGroup.transform).transform as RectTransform;
-        return line;
     }
 
     private RectTransform AddGroup() {
