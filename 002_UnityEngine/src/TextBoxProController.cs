@@ -232,7 +232,7 @@ public class TextBoxProController : MonoBehaviour
 
         // This reads the page's full length, not the visible count; equality below means the last
         // character of the page has just been shown.
-        int previousVisibleCharacters = MaxVisibleCharacters;
+        int maxVisibleCharacters = MaxVisibleCharacters;
 
         TextComp.maxVisibleCharacters = CurrentVisibleCharacters;
 
@@ -246,7 +246,7 @@ public class TextBoxProController : MonoBehaviour
 
         UpdateCharacterDelay();
 
-        if (CurrentVisibleCharacters == previousVisibleCharacters)
+        if (CurrentVisibleCharacters == maxVisibleCharacters)
         {
             FinishPage();
         }
