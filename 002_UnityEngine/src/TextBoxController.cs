@@ -62,13 +62,13 @@ public class TextBoxController : UIBehaviour {
     }
 
     private void OnSetText(EventData data) {
-        string trimmed = data as StringEvent;
-        UpdateText(trimmed);
+        string text = data as StringEvent;
+        UpdateText(text);
     }
 
     private void OnSetTextImmediate(EventData data) {
-        string trimmed = data as StringEvent;
-        UpdateTextImmediate(trimmed);
+        string text = data as StringEvent;
+        UpdateTextImmediate(text);
     }
 
     private void OnSetLastWord(EventData data) {
@@ -162,9 +162,7 @@ public class TextBoxController : UIBehaviour {
         text = text.Replace("\n", "\n ");
 
         // We split the text into words using the seperators(spaces usually).
-        var words = text.Split(Seperators);
-
-        return words;
+        return text.Split(Seperators);
     }
 
     /// <summary>
@@ -248,8 +246,8 @@ public class TextBoxController : UIBehaviour {
     private void OnFinishText(EventRoutine data) {
         DestroyGroup();
 
-        var point = (data as EventRoutine<IEnumerator<string>>).StoredData;
-        AddWord(point.Current, true);
+        var enumerator = (data as EventRoutine<IEnumerator<string>>).StoredData;
+        AddWord(enumerator.Current, true);
     }
 
     private void SendTextRemainingEvent() {
@@ -272,9 +270,8 @@ public class TextBoxController : UIBehaviour {
             AddGroup();
         }
 
-        var line = Instantiate(LinePrefab.gameObject,
+        return Instantiate(LinePrefab.gameObject,
             LineGroup.transform).transform as RectTransform;
-        return line;
     }
 
     private RectTransform AddGroup() {
