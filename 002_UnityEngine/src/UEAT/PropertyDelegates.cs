@@ -36,8 +36,8 @@ namespace UEAT {
 
           var setMethodInfo = value.GetSetMethod();
           if(setMethodInfo != null) {
-            var getAndValidateTargetObject = GetAndValidateTargetObject(setMethodInfo);
-            m_setMethod = (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), getAndValidateTargetObject, setMethodInfo);
+            var targetObject = GetAndValidateTargetObject(setMethodInfo);
+            m_setMethod = (Action<T>)Delegate.CreateDelegate(typeof(Action<T>), targetObject, setMethodInfo);
           }
           else {
             m_setMethod = null;
@@ -95,17 +95,17 @@ namespace UEAT {
     /// </summary>
     public bool IsValid {
       get {
-        var getMethod = PropInfo.GetGetMethod();
+        var accessor = PropInfo.GetGetMethod();
         //Also we may not have a getter, but a setter.
-        if(getMethod == null) {
-          //get our intenral setter
-          getMethod = PropInfo.GetSetMethod();
+        if(accessor == null) {
+          //get our internal setter
+          accessor = PropInfo.GetSetMethod();
           //Ultimately only cares if both our getter / setter aren't null. 
-          if(getMethod == null) {
+          if(accessor == null) {
             return false;
           }
         }
-        if(!getMethod.IsStatic) {
+        if(!accessor.IsStatic) {
           // Equals(null) also catches destroyed Unity objects, which are non-null references.
           if(TargetObject == null || TargetObject.Equals(null)) {
             return false;
@@ -377,35 +377,35 @@ namespace UEAT {
     /// ToString and pass null through. Other targets throw on a null obj.
     /// </summary>
     public static object ConvertValueToType(object obj, UnityPropertyDelegate objToConvertTo) {
-      var val = objToConvertTo.PropertyType;
+      var targetType = objToConvertTo.PropertyType;
 
-      if(val == typeof(string)) {
+      if(targetType == typeof(string)) {
         return obj?.ToString();
       }
 
       var objType = obj.GetType();
-      if(objType == val) {
+      if(objType == targetType) {
         return obj;
       }
       //Try Converting a string version
       if(objType == typeof(string)) {
-        if(val == typeof(float)) {
+        if(targetType == typeof(float)) {
           // Invariant culture means "1.5" parses the same way regardless of the machine locale.
           return float.Parse((string)obj, NumberStyles.Float, CultureInfo.InvariantCulture);
         } 
-        else if(val == typeof(int)) {
+        else if(targetType == typeof(int)) {
           return int.Parse((string)obj, NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
-        else if(val == typeof(bool)) {
+        else if(targetType == typeof(bool)) {
           return bool.Parse((string)obj);
         }
       }
-      else if(val.IsDerivedFrom(typeof(UnityPropertyDelegate), true)) {
+      else if(targetType.IsDerivedFrom(typeof(UnityPropertyDelegate), true)) {
         return ConvertValueToType(obj, objToConvertTo.GetValue() as UnityPropertyDelegate);
       }
 
       //We have a valid conversion value.
-      return Convert.ChangeType(obj, val);
+      return Convert.ChangeType(obj, targetType);
     }
   }
 
