@@ -318,7 +318,7 @@ namespace UnityEngine.UI
             get
             {
                 // Based on the X range only, e.g. range 0..50 gives 5; it is used for both axes.
-                return WholeNumbers ? 1 : ((MaxXValue - MinXValue) * (float)0.1);
+                return WholeNumbers ? 1 : ((MaxXValue - MinXValue) * 0.1f);
             }
         }
 
@@ -417,18 +417,16 @@ namespace UnityEngine.UI
             _handleValue = ClampValue(_handleValue);
             var oldX = NormalizedXValue;
             var oldY = NormalizedYValue;
-            float newX = oldX;
-            float newY = oldY;
             if (_handleContainerRect != null)
             {
                 // Anchors are stored in screen orientation; flip them back into value orientation
                 // before comparing.
                 Vector2 val = GetValueWithOrientation(HandleRect.anchorMax);
-                newX = val.x;
-                newY = val.y;
+                oldX = val.x;
+                oldY = val.y;
             }
             UpdateVisuals();
-            if (newX != NormalizedXValue || newY != NormalizedYValue)
+            if (oldX != NormalizedXValue || oldY != NormalizedYValue)
                 _onValueChanged.Invoke(_handleValue);
         }
 
@@ -518,7 +516,7 @@ namespace UnityEngine.UI
 
             _tracker.Clear();
 
-            if (!(_handleContainerRect != null))
+            if (_handleContainerRect == null)
                 return;
 
 
@@ -545,8 +543,7 @@ namespace UnityEngine.UI
         // ----- DRAG FUNCTIONS ----- //
         private void UpdateDrag(PointerEventData eventData, Camera cam)
         {
-            RectTransform handleContainerRect = _handleContainerRect;
-            if (!(handleContainerRect != null) || !RectTransformUtility.ScreenPointToLocalPointInRectangle(handleContainerRect, eventData.position, cam, out Vector2 localPoint))
+            if (_handleContainerRect == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(_handleContainerRect, eventData.position, cam, out Vector2 localPoint))
                 return;
 
             // Shift from pivot-relative to bottom-left-relative coordinates, e.g. pivot 0.5 on a
