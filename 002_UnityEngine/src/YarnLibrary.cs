@@ -63,8 +63,7 @@ public class YarnLibrary : Yarn.Library
         RegisterFunction("LoadSceneAdditive", 1, (parameters) =>
         {
             var val = parameters[0].GetValueIfVariable();
-            LoadSceneMode loadSceneMode = LoadSceneMode.Additive;
-            SceneManager.LoadScene(val.AsString, loadSceneMode);
+            SceneManager.LoadScene(val.AsString, LoadSceneMode.Additive);
         });
         
         // Select a String from 1 or many parameters (args)
@@ -448,9 +447,7 @@ public class YarnLibrary : Yarn.Library
         
         // The choice ID is the text before the first '|', e.g. "Go home | Label: Leave" gives "Go
         // home".
-        var test = choice.Split('|').Front().Trim();
-        
-        return new Yarn.Value(test);
+        return new Yarn.Value(choice.Split('|').Front().Trim());
     }
     
     public Yarn.Value ChoiceLabel(Yarn.Value[] parameters)
@@ -474,9 +471,9 @@ public class YarnLibrary : Yarn.Library
     /// <summary>
     /// Choice strings have the form "Id | Tag: value | Tag: value". The ID segment is searched too.
     /// </summary>
-    public string GetChoiceTagValue(string param, string tagName)
+    public string GetChoiceTagValue(string choice, string tagName)
     {
-        var splitAtTags = param.Split('|');
+        var splitAtTags = choice.Split('|');
         
         for (var index = 0; index < splitAtTags.Length; index++)
         {
@@ -811,32 +808,32 @@ public class YarnLibrary : Yarn.Library
     
     private void ArrayTransform(Yarn.Value[] parameters)
     {
-        var name1 = parameters.Front().AsString;
-        var list = YarnArrayStorage.GetYarnArrayFromName(name1);
+        var sourceName = parameters.Front().AsString;
+        var list = YarnArrayStorage.GetYarnArrayFromName(sourceName);
         // A missing or empty source returns before any destination array is created.
         if (list == null || list.Count == 0) return;
-        var func = parameters[1].AsString;
+        var functionName = parameters[1].AsString;
 
         if (parameters.Length >= 3)
         {
-            var name2 = parameters[2].AsString;
+            var destinationName = parameters[2].AsString;
             // With a destination name the function runs over a copy, leaving the source array
             // unchanged. Without one, the source is rewritten in place.
             list = new List<Yarn.Value>(list);
             // The copy is stored before the function is checked, so an unknown or multi-argument
             // function still leaves an untransformed copy under the new name.
-            YarnArrayStorage.AddYarnArray(name2, list);
+            YarnArrayStorage.AddYarnArray(destinationName, list);
         }
 
-        if (FunctionExists(func))
+        if (FunctionExists(functionName))
         {
-            var function = GetFunction(func);
+            var function = GetFunction(functionName);
             
             // Only functions callable with a single value can map elements: fixed one-argument or
             // variadic.
             if (function.paramCount != -1 && function.paramCount != 1)
             {
-                UnityEngine.Debug.LogError($"Function {func} takes more than 1 argument.");
+                UnityEngine.Debug.LogError($"Function {functionName} takes more than 1 argument.");
                 return;
             }
             
@@ -971,7 +968,7 @@ public class YarnLibrary : Yarn.Library
         var storage = VariableStorageManager.GetYarnArrayStorageFromName(name, out name);
         // The size is truncated toward zero. A size of 0 or less stores an empty array.
         var size = (int)parameters[1].AsNumber;
-        var paramsAsList = new List<Yarn.Value>( System.Math.Max(size, 0) );
+        var array = new List<Yarn.Value>( System.Math.Max(size, 0) );
         Yarn.Value valueParam = null;
         
         if (parameters.Length >= 3)
@@ -982,10 +979,10 @@ public class YarnLibrary : Yarn.Library
         
         for (int i = 0; i < size; i++)
         {
-            paramsAsList.Add(new Yarn.Value(valueParam));
+            array.Add(new Yarn.Value(valueParam));
         }
         
-        storage.SetArray(name, paramsAsList);
+        storage.SetArray(name, array);
         
         return val;
     }
