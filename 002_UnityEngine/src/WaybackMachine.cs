@@ -51,7 +51,7 @@ public class WaybackMachine : MonoBehaviour, ISerializationCallbackReceiver
                 // Characters whose "StringifyName" local is true are stored by full name instead
                 // of their Yarn initials, and both forms must resolve through
                 // GetCharacterSettings.
-                if (character.LocalVariables.TryGetValue("StringifyName", out Yarn.Value bool_Stringify) && bool_Stringify.AsBool) {
+                if (character.LocalVariables.TryGetValue("StringifyName", out Yarn.Value stringify) && stringify.AsBool) {
                     CharacterObjectName = character.FullName;
                 }
             }
@@ -81,7 +81,7 @@ public class WaybackMachine : MonoBehaviour, ISerializationCallbackReceiver
         set {
             if (!value) { LastCharacterName = null; return; }
             LastCharacterName = value.YarnInitials;
-            if (value.LocalVariables.TryGetValue("StringifyName", out Yarn.Value bool_Stringify) && bool_Stringify.AsBool) {
+            if (value.LocalVariables.TryGetValue("StringifyName", out Yarn.Value stringify) && stringify.AsBool) {
                 LastCharacterName = value.FullName;
             }
         }
