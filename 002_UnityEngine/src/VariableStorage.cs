@@ -177,10 +177,10 @@ public class VariableStorage : IVariableStorage, ISerializationCallbackReceiver
         }
         // If value is a variable, lookup the var name of the value
         if (value != null && value.type == Value.Type.Variable) {
-            string var = value.variableName;
+            string referencedName = value.variableName;
             // Set value = the value of the variable's name
-            value = GetVariable(var);
-            if (value == null) throw new System.MemberAccessException("No variable set with name: " + var);
+            value = GetVariable(referencedName);
+            if (value == null) throw new System.MemberAccessException("No variable set with name: " + referencedName);
         }
         // Get the variable in the appropriate dictionary
         var storage = VariableStorageManager.GetStorageFromName(variableName, out variableName);
