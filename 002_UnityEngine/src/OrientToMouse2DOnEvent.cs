@@ -19,7 +19,7 @@ public class OrientToMouse2DOnEvent : OnEvent
         // The vector runs from the mouse to this object, so angle 0 means the mouse is directly to
         // the left; Offset shifts this.
         Vector3 difference = transform.position - Camera.main.ScreenToWorldPoint(Input.mousePosition);
-        difference = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, Mathf.Atan2(difference.y, difference.x) * 180 / 3.1415927f + Offset);
+        difference = new Vector3(transform.eulerAngles.x, transform.eulerAngles.y, Mathf.Atan2(difference.y, difference.x) * 180 / Mathf.PI + Offset);
 
         // LerpAngle clamps this fraction to 1, e.g. 100 × 0.016 = 1.6 snaps at once.
         float lerpFraction = LerpSpeed * UnityEngine.Time.smoothDeltaTime;

@@ -7,6 +7,7 @@ namespace UnityEngine
     /// <summary>Float maths with Unity's rules (Lerp clamps t, Sign(0) is 1).</summary>
     public static class Mathf
     {
+        public const float PI = (float)Math.PI;
         public const float Deg2Rad = (float)Math.PI / 180f;
         public const float Infinity = float.PositiveInfinity;
 
