@@ -78,7 +78,7 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
     private string DefaultLastName;
     private string DefaultNickname;
     private Color DefaultNameColor;
-    private static Dictionary<string, int> poseMap = new();
+    private static Dictionary<string, int> poseDepths = new();
 
 
     public static ReadOnlyCollection<CharacterSettings> AllCharacters => _AllCharacters.AsReadOnly();
@@ -402,21 +402,21 @@ public class CharacterSettings : ScriptableObject, ISerializationCallbackReceive
     public AssetReference GetPrefabForPose(string pose, out bool wasChanged, Action<GameObject, AssetReference> onPrefabLoaded)
     {
         // First check recursion depth.
-        if (poseMap.TryGetValue(pose, out int current_depth))
+        if (poseDepths.TryGetValue(pose, out int current_depth))
         {
             current_depth++;
             if (current_depth > 15)
             {
                 throw new Exception($"Exceeded recursion depth \"{pose}\" on character {name}.");
             }
-            poseMap[pose] = current_depth;
+            poseDepths[pose] = current_depth;
         }
         else
         {
-            poseMap[pose] = 1;
+            poseDepths[pose] = 1;
         }
         try { return LoadPrefabForPose(pose, out wasChanged, onPrefabLoaded); }
-        finally { poseMap[pose]--; }
+        finally { poseDepths[pose]--; }
     }
 
     private AssetReference LoadPrefabForPose(string pose, out bool wasChanged, Action<GameObject, AssetReference> onPrefabLoaded)
